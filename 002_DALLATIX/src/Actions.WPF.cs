@@ -5,7 +5,6 @@ using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using OutsideLogic;
 using System.Windows.Media.Imaging;
 
 namespace DALLATIX
@@ -124,7 +123,7 @@ namespace DALLATIX
             // Underscores mark WPF access keys in captions, so they are removed before the caption
             // is logged or passed to the handlers.
             string caption = Caption.Replace("_", "");
-            Perf.PerfLog.LogEvent(Perf.PerfEvents.PSA_EXECUTE, "PSA Invoke: " + caption);
+            PerfLog.LogEvent(PerfEvents.PSA_EXECUTE, "PSA Invoke: " + caption);
 
             // new PSA buttons created by plugins have no command ID and no corresponding button tag
             // so we allow them to execute their handlers, but pass an unregistered tag

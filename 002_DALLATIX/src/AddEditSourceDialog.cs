@@ -11,15 +11,6 @@ using mshtml;
 
 namespace DALLATIX
 {
-    public enum AddEditSourceStatus
-    {
-        None,
-        Connecting,
-        Downloading,
-        Error,
-        Done
-    };
-
     /// <summary>
     /// Interaction logic for AddEditSourceDialog.xaml
     /// </summary>

@@ -106,9 +106,9 @@ namespace DALLATIX
             if (allowDownloads)
                 opt = (BrowserOptions.Images | BrowserOptions.Videos | BrowserOptions.BackgroundSounds);
             else
-                opt = (BrowserOptions.DontUseCache | BrowserOptions.NoActiveXDownload | BrowserOptions.ForceOffline);
+                opt = (BrowserOptions.IgnoreCache | BrowserOptions.NoActiveXDownload | BrowserOptions.AlwaysOffline);
             if (secure)
-                opt |= (BrowserOptions.NoJava | BrowserOptions.NoActiveXRun);
+                opt |= (BrowserOptions.NoJava | BrowserOptions.DontRunActiveX);
             if (!allowScripts)
                 opt |= BrowserOptions.NoScripts;
 

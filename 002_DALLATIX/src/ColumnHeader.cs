@@ -399,7 +399,7 @@ namespace DALLATIX
                 this.edit.Text = initial;
             }
             ToLogic.ShowSearchHomePages(App.MainForm.searchInterfaceMode != SearchInterfaceMode.STANDARD_REFINE);
-            if (App.MainForm.searchInterfaceMode != SearchInterfaceMode.STANDARD)
+            if (App.MainForm.searchInterfaceMode != SearchInterfaceMode.STANDARD_REFINE)
             {
                 App.MainForm.ShowMustSearchHint(true, this.edit);
                 this.edit.Background = App.MainForm.sarBrush;

@@ -78,7 +78,7 @@ namespace DALLATIX {
 			// Both paths must be UNC ("\\\\server\\share" form), since the export runs in a
 			// separate local service that cannot rely on this user's mapped drives.
 			if ((metaDataPath == "") ||  (networkPath == "")  ||  (!networkPath.StartsWith("\\\\")) || (!metaDataPath.StartsWith("\\\\"))) {
-				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.checkPaths"), ToLogic.GetTranslatedText("IDS_3002"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONINFORMATION);
+				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.checkPaths"), ToLogic.GetTranslatedText("IDS_3002"), Utils.MB_OK + Utils.MB_ICONINFORMATION);
 				return;
 			}
 
@@ -86,7 +86,7 @@ namespace DALLATIX {
 			bool validDir = Utils.CheckPathWritable(metaDataPath, out ex);
 			if (!validDir) {
 				String message = ToLogic.GetTranslatedText("TContentExportDialog.noAccessToFolder") + metaDataPath + "\r\n" + ToLogic.GetTranslatedText("TContentExportDialog.errorMessage") + ex;
-				Utils.X1MessageDlg(message, ToLogic.GetTranslatedText("IDS_3001"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONERROR);
+				Utils.X1MessageDlg(message, ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK + Utils.MB_ICONERROR);
 				return;
 			}
 		
@@ -95,14 +95,14 @@ namespace DALLATIX {
 			var isEmpty = (Directory.GetFiles(metaDataPath).Length == 0 && Directory.GetDirectories(metaDataPath).Length == 0);
 			if (!isEmpty) {
 				String message = ToLogic.GetTranslatedText("TContentExportDialog.metadataPathNotEmpty") + metaDataPath;
-				Utils.X1MessageDlg(message,  ToLogic.GetTranslatedText("IDS_3001"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONERROR);
+				Utils.X1MessageDlg(message,  ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK + Utils.MB_ICONERROR);
 				return;
 			}
 
 			validDir = Utils.CheckPathWritable(networkPath, out ex);
 			if (!validDir) {
 				String message = ToLogic.GetTranslatedText("TContentExportDialog.noAccessToFolder") + networkPath + "\r\n" + ToLogic.GetTranslatedText("TContentExportDialog.errorMessage") + ex;
-				Utils.X1MessageDlg(message, ToLogic.GetTranslatedText("IDS_3001"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONERROR);
+				Utils.X1MessageDlg(message, ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK + Utils.MB_ICONERROR);
 				return;			
 			}
 			
@@ -114,7 +114,7 @@ namespace DALLATIX {
 			int firstSelectedId = ToLogic.GetFirstSelection(out offset, out tabId);
 
 			if (firstSelectedId == -1) {
-				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.exportEnsureResults"), ToLogic.GetTranslatedText("IDS_3002"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONINFORMATION);
+				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.exportEnsureResults"), ToLogic.GetTranslatedText("IDS_3002"), Utils.MB_OK + Utils.MB_ICONINFORMATION);
 				return;
 			}
 
@@ -139,7 +139,7 @@ namespace DALLATIX {
 			}
 
 			if (dbOrigin.Equals("")) {
-				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.ErrorGettingSearchUID"), ToLogic.GetTranslatedText("IDS_3001"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONERROR);
+				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.ErrorGettingSearchUID"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK + Utils.MB_ICONERROR);
 				return;
 			}
 
@@ -212,7 +212,7 @@ namespace DALLATIX {
 			String returnValue;
 			String error;
 			if (!sr.SendServerRequest(url, out returnValue, out error)) {
-				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.exportLocalServerError"), ToLogic.GetTranslatedText("IDS_3001"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONERROR);
+				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.exportLocalServerError"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK + Utils.MB_ICONERROR);
 			}
 			
 			// The dialog closes even when the request fails; the error box is shown first.

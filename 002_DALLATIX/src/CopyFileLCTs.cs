@@ -26,7 +26,7 @@ namespace DALLATIX
             {
                 Utils.X1MessageDlg(ToLogic.GetTranslatedText("IDS_949"),
                                     ToLogic.GetTranslatedText("IDS_3001"),
-                                    MessageDlgFlags.mbOK | MessageDlgFlags.mbError);
+                                    Utils.MB_OK | Utils.MB_ICONERROR);
                 return;
             }
 

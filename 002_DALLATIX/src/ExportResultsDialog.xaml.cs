@@ -280,14 +280,14 @@ namespace DALLATIX
                         // The %s placeholder in the translated text is replaced with the quoted
                         // file name.
                         errorMessage = errorMessage.Replace("%s", "'" + fileName + "'");
-                        Utils.X1MessageDlg(errorMessage, ToLogic.GetTranslatedText("IDS_3001"), (uint)Utils.MsgButtons.Ok | (uint)Utils.MsgStyle.Error);
+                        Utils.X1MessageDlg(errorMessage, ToLogic.GetTranslatedText("IDS_3001"), (uint)Utils.MB_OK | (uint)Utils.MB_ICONERROR);
                         return;
                     }
 
                     if (extension != ".txt" && extension != ".csv")
                     {
                         Utils.X1MessageDlg(ToLogic.GetTranslatedText("EnterFile"), ToLogic.GetTranslatedText("IDS_3001"),
-                                     (uint)Utils.MsgButtons.Ok | (uint)Utils.MsgStyle.Error);
+                                     (uint)Utils.MB_OK | (uint)Utils.MB_ICONERROR);
                         return;
                     }
 
@@ -299,8 +299,8 @@ namespace DALLATIX
                             (otherRadioButton.IsChecked != true || otherTextBox.Text != ","))
                         {
                             if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("ExportToCSVError"), ToLogic.GetTranslatedText("IDS_3000"),
-                                (uint)Utils.MsgButtons.YesNo | (uint)Utils.MsgStyle.Warning) ==
-                                (uint)Utils.MsgButtons.No)
+                                (uint)Utils.MB_YESNO | (uint)Utils.MB_ICONWARNING) ==
+                                (uint)Utils.IDNO)
                             {
                                 return;
                             }

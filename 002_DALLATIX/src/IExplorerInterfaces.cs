@@ -98,4 +98,91 @@ namespace DALLATIX
         Videos = 0x00000020,
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    public struct tagMSG
+    {
+        public IntPtr hwnd;
+        public uint message;
+        public IntPtr wParam;
+        public IntPtr lParam;
+        public uint time;
+        public mshtml.tagPOINT pt;
+    }
+
+    [ComImport, Guid("00000118-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IOleClientSite
+    {
+        [PreserveSig] int SaveObject();
+        [PreserveSig] int GetMoniker(int dwAssign, int dwWhichMoniker, [MarshalAs(UnmanagedType.Interface)] out object moniker);
+        [PreserveSig] int GetContainer([MarshalAs(UnmanagedType.Interface)] out object container);
+        [PreserveSig] int ShowObject();
+        [PreserveSig] int OnShowWindow(int fShow);
+        [PreserveSig] int RequestNewObjectLayout();
+    }
+
+    [ComImport, Guid("BD3F23C0-D43E-11CF-893B-00AA00BDCE1A"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IDocHostUIHandler
+    {
+        [PreserveSig] int ShowContextMenu(uint dwID, ref mshtml.tagPOINT ppt, [MarshalAs(UnmanagedType.IUnknown)] object pcmdtReserved, [MarshalAs(UnmanagedType.IDispatch)] object pdispReserved);
+        void GetHostInfo(ref DOCHOSTUIINFO pInfo);
+        void ShowUI(uint dwID, IntPtr pActiveObject, IntPtr pCommandTarget, IntPtr pFrame, IntPtr pDoc);
+        void HideUI();
+        void UpdateUI();
+        void EnableModeless(int fEnable);
+        void OnDocWindowActivate(int fActivate);
+        void OnFrameWindowActivate(int fActivate);
+        void ResizeBorder(ref mshtml.tagRECT prcBorder, IntPtr pUIWindow, int fRameWindow);
+        [PreserveSig] int TranslateAccelerator(ref tagMSG lpMsg, ref Guid pguidCmdGroup, uint nCmdID);
+        void GetOptionKeyPath([MarshalAs(UnmanagedType.LPWStr)] ref string pchKey, uint dw);
+        void GetDropTarget(IntPtr pDropTarget, ref IntPtr ppDropTarget);
+        void GetExternal([MarshalAs(UnmanagedType.IDispatch)] ref object ppDispatch);
+        void TranslateUrl(uint dwTranslate, [MarshalAs(UnmanagedType.LPWStr)] string pchURLIn, [MarshalAs(UnmanagedType.LPWStr)] ref string ppchURLOut);
+        void FilterDataObject(System.Windows.Forms.IDataObject pDO, ref System.Windows.Forms.IDataObject ppDORet);
+    }
+
+    // SetClientSite is the first slot of IOleObject; the slots after it are not called.
+    [ComImport, Guid("00000112-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IOleObject
+    {
+        void SetClientSite(IOleClientSite pClientSite);
+    }
+
+    [ComImport, Guid("B196B288-BAB4-101A-B69C-00AA00341D07"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IOleControl
+    {
+        void GetControlInfo(IntPtr pCI);
+        void OnMnemonic(ref tagMSG pMsg);
+        void OnAmbientPropertyChange(int dispID);
+    }
+
+    // IShellLinkW, declared in vtable order up to SetPath.
+    [ComImport, Guid("000214F9-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IShellLink
+    {
+        void GetPath([Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder pszFile, int cch, IntPtr pfd, uint fFlags);
+        void GetIDList(out IntPtr ppidl);
+        void SetIDList(IntPtr pidl);
+        void GetDescription([Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder pszName, int cch);
+        void SetDescription([MarshalAs(UnmanagedType.LPWStr)] string pszName);
+        void GetWorkingDirectory([Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder pszDir, int cch);
+        void SetWorkingDirectory([MarshalAs(UnmanagedType.LPWStr)] string pszDir);
+        void GetArguments([Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder pszArgs, int cch);
+        void SetArguments([MarshalAs(UnmanagedType.LPWStr)] string pszArgs);
+        void GetHotkey(out ushort pwHotkey);
+        void SetHotkey(ushort wHotkey);
+        void GetShowCmd(out int piShowCmd);
+        void SetShowCmd(int iShowCmd);
+        void GetIconLocation([Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder pszIconPath, int cch, out int piIcon);
+        void SetIconLocation([MarshalAs(UnmanagedType.LPWStr)] string pszIconPath, int iIcon);
+        void SetRelativePath([MarshalAs(UnmanagedType.LPWStr)] string pszPathRel, uint dwReserved);
+        void Resolve(IntPtr hwnd, uint fFlags);
+        void SetPath([MarshalAs(UnmanagedType.LPWStr)] string pszFile);
+    }
+
+    // The shell's link object (CLSID_ShellLink).
+    [ComImport, Guid("00021401-0000-0000-C000-000000000046")]
+    public class ShellLink
+    {
+    }
+
 }

@@ -208,17 +208,17 @@ namespace DALLATIX
                 // check if local file is to blame for failure
                 if (Path.GetExtension(fileTextBox.Text) != ".nsf")
                 {
-                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_FILE"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONSTOP + Utils.MB_APPLMODAL));
+                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_FILE"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
                 }
                 else
                 {
-                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONSTOP + Utils.MB_APPLMODAL));
+                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
                 }
             }
             else
             {
                 // report problem
-                Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONSTOP + Utils.MB_APPLMODAL));
+                Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
             }
         }
 

@@ -298,7 +298,7 @@ namespace DALLATIX
             {
                 App.MainForm.HandleSearchChanged();
                 AddNewSearchTerm(textBox.Text);
-                if (App.MainForm.searchInterfaceMode != MainWindow.SearchInterface.Default)
+                if (App.MainForm.searchInterfaceMode != SearchInterfaceMode.STANDARD_REFINE)
                     ToLogic.HandleFederatorSearchButtonClick(); // Don't save refine search properties
             }
             else if (args.Key == Key.Escape)
@@ -337,7 +337,7 @@ namespace DALLATIX
                 textBox.Select(oldText.Length, 0);
             }
 
-            if (App.MainForm.searchInterfaceMode != MainWindow.SearchInterface.Default)
+            if (App.MainForm.searchInterfaceMode != SearchInterfaceMode.STANDARD_REFINE)
             {
                 App.MainForm.ShowMustSearchHint(true, null);
                 Background = App.MainForm.sarBrush;

@@ -1503,7 +1503,7 @@ namespace DALLATIX
 					Utils.X1MessageDlg(
 						ToLogic.GetTranslatedText("RestartRequired"),
 						ToLogic.GetTranslatedText("IDS_3002"),
-						StandardButtons.OK);
+						Utils.MB_OK);
 					this.restartApp = true;
 					Close();
 				}

@@ -52,7 +52,7 @@ namespace DALLATIX
 			{
 				// if we're in the middle of tagging, warn that big change are about to happen
 				confirmingCancel = true;
-				if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("RestoreTagsDialog.CancelWarning"), ToLogic.GetTranslatedText("RestoreTagsDialog.CancelTitle"), Utils.Constants.MB_YESNO) == Utils.Constants.IDYES)
+				if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("RestoreTagsDialog.CancelWarning"), ToLogic.GetTranslatedText("RestoreTagsDialog.CancelTitle"), Utils.MB_YESNO) == Utils.IDYES)
 				{
 					Close();
 				}

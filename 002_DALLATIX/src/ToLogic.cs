@@ -274,6 +274,7 @@ namespace DALLATIX
 		private const int IS_ADMIN_INSTALL = 340;
 		private const int IS_YAHOO_EDITION = 341;
 		private const int IS_VIRGILIO_EDITION = 342;
+		private const int IS_CYLARA_EDITION = IS_VIRGILIO_EDITION;
 		private const int GET_STRING_FROM_REG = 343;
 		private const int SAVE_STRING_IN_REG = 344;
 		private const int SET_MAIN_WINDOW_HANDLE_IN_REGISTRY = 347;

@@ -74,7 +74,7 @@ namespace DALLATIX {
 					// Only characters in the 0-255 range are accepted; the first one outside it is
 					// selected so the user can see which character was rejected.
 					if (Convert.ToInt32(character) >= 256) {
-						Utils.X1MessageDlg(ToLogic.GetTranslatedText("UNSUPPORTED_EXTENSIONS"), ToLogic.GetTranslatedText("IDS_3001"), MessageBoxConstants.MB_OK + MessageBoxConstants.MB_ICONERROR);
+						Utils.X1MessageDlg(ToLogic.GetTranslatedText("UNSUPPORTED_EXTENSIONS"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK + Utils.MB_ICONERROR);
 						customTextBox.SelectionStart = i;
 						customTextBox.SelectionLength = 1;
 						customTextBox.Focus();

@@ -4,7 +4,6 @@ using System.Windows.Interop;
 using System.Diagnostics;
 using System.Windows.Threading;
 
-using PushExportPopup;
 
 using X1Export;
 

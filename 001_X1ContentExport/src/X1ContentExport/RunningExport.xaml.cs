@@ -340,6 +340,7 @@ namespace X1ContentExport
         protected override void OnInitialized(EventArgs e)
         {
             this.Loaded += new RoutedEventHandler(PowerAwareWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(RunningExport_Loaded);
             Closed += new EventHandler(PowerAwareWindow_Closed);
             base.OnInitialized(e);
         }

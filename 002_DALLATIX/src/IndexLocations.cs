@@ -1,0 +1,10 @@
+namespace DALLATIX
+{
+
+    public enum IndexLocations
+    {
+        Any,
+        Local,
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace DALLATIX
+{
+
+    public enum Office11Schemes
+    {
+        None,
+        NormalColor,
+        Homestead,
+        Metallic,
+    }
+
+}

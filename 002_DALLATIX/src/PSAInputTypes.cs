@@ -1,0 +1,10 @@
+namespace DALLATIX
+{
+
+    public enum PSAInputTypes
+    {
+        Items,
+        Files,
+    }
+
+}

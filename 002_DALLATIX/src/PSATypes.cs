@@ -1,0 +1,10 @@
+namespace DALLATIX
+{
+
+    public enum PSATypes
+    {
+        Annotate,
+        CopyFilesToFolder,
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace DALLATIX
+{
+
+    public enum PseudoContactAction
+    {
+        SendEmail,
+        ScheduleTime,
+        AddToContacts,
+        EditContact,
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace DALLATIX
+{
+
+    public enum ViewSplitMode
+    {
+        ResultsOnly,
+        LeftRight,
+        TopBottom,
+        ViewOnly,
+    }
+
+}
