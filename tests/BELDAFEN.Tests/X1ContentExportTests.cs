@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using System.Web;
+using DALLATIX;
 using X1ContentExport;
 using X1Export;
 using Xunit;
@@ -35,16 +37,16 @@ namespace BELDAFEN.Tests
             lw.Configure(new string[] { "http://localhost:" + port + "/", "http://127.0.0.1:" + port + "/" }, "/", Directory.GetCurrentDirectory());
             lw.Start();
             string folder = @"\\srv\share\meta data+1";
-            string reply;
+            // As ContentExportClientDialog builds it and sends it through DALLATIX's ServerRequest.
+            string cmd = "http://localhost:" + port + "/x1?cmd=clientexport&metadata_path=" + HttpUtility.UrlEncode(folder)
+                + "&export_path=" + HttpUtility.UrlEncode(folder) + "&connectorUID=1,111313";
+            string reply, error;
+            bool sent;
             RequestQuery rq;
             try
             {
                 Task<RequestQuery> waiting = Task.Run(() => lw.ProcessRequest("Waiting on a request..."));
-                WebClient client = new WebClient();
-                client.Proxy = null;
-                // As ContentExportClientDialog builds it.
-                reply = client.DownloadString("http://localhost:" + port + "/x1?cmd=clientexport&metadata_path=" + WebUtility.UrlEncode(folder)
-                    + "&export_path=" + WebUtility.UrlEncode(folder) + "&connectorUID=1,111313");
+                sent = new ServerRequest().SendServerRequest(cmd, out reply, out error);
                 rq = waiting.Result;
             }
             finally
@@ -52,6 +54,7 @@ namespace BELDAFEN.Tests
                 lw.Stop();
             }
 
+            Assert.True(sent, error);
             Assert.Equal("Waiting on a request...", reply);
             Assert.Equal("clientexport", rq.Cmd);
             Assert.Equal(folder, rq.MetadataPath);
@@ -61,6 +64,9 @@ namespace BELDAFEN.Tests
             Assert.Equal("", rq.Schema);
             // A stopped listener throws, which ends RunningExport's request loop.
             Assert.ThrowsAny<Exception>(() => lw.ProcessRequest("Waiting on a request..."));
+            // With nothing listening, DALLATIX gets false and the error text for its message box.
+            Assert.False(new ServerRequest().SendServerRequest(cmd, out reply, out error));
+            Assert.NotEqual("", error);
         }
 
         [Fact]
