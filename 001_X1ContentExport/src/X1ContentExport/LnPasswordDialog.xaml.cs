@@ -12,9 +12,12 @@ namespace X1ContentExport
             InitializeComponent();
         }
 
+        // The window stays open while the password is empty: RunningExport asks again until it
+        // gets one, and a closed window can't be shown again.
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
+            if (Password.Password != "")
+                DialogResult = true;
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
