@@ -631,8 +631,8 @@ namespace DALLATIX
 
         /// <summary>
         /// Writes one line per custom control, in enumeration order, so the logic can match each
-        /// line to its field by position: "+t" and the text for a text or pull-down field, "+c1" or
-        /// "+c0" for a checkbox, and "-t" for a disabled control. The source name is trimmed.
+        /// line to its field by position: "+t" and the text for a text, password or pull-down field,
+        /// "+c1" or "+c0" for a checkbox, and "-t" for a disabled control. The source name is trimmed.
         /// </summary>
         void SetFieldsFromControls()
         {
@@ -654,6 +654,8 @@ namespace DALLATIX
                     }
                     else if (c is ComboBox)
                         extHostEntries += "+" + 't' + ((ComboBox)c).Text + "\r\n";
+                    else if (c is PasswordBox)
+                        extHostEntries += "+" + 't' + ((PasswordBox)c).Password + "\r\n";
                     else if (c is CheckBox)
                     {
                         if (((CheckBox)c).IsChecked ?? false)

@@ -10,6 +10,7 @@ namespace DALLATIX
     /// </summary>
     public partial class ColumnChooserDialog : Window
     {
+        private StackPanel columnsPanel;
 
         //do not allow creation except by construction from togo
         private ColumnChooserDialog()
@@ -25,11 +26,35 @@ namespace DALLATIX
             {
                 this.Title += " - " + modeName;
             }
+            columnsPanel = new StackPanel();
+            foreach (ColumnHeader header in ColumnHeaderPanel.visiblePanel.visibleHeaders.Concat(ColumnHeaderPanel.visiblePanel.invisibleHeaders))
+            {
+                CheckBox c = new CheckBox();
+                c.Content = header.Text;
+                c.IsChecked = ColumnHeaderPanel.visiblePanel.IsVisibleHeader(header);
+                c.Tag = header;
+                columnsPanel.Children.Add(c);
+            }
+            frame.Content = columnsPanel;
         }
 
         private void HandleLoaded(object sender, RoutedEventArgs e)
         {
             Utils.RemoveMinMaxButtons(this);
+        }
+
+        private void HandleOkButtonClick(object sender, RoutedEventArgs e)
+        {
+            ColumnHeaderPanel headerPanel = ColumnHeaderPanel.visiblePanel;
+            foreach (CheckBox c in columnsPanel.Children)
+            {
+                ColumnHeader header = (ColumnHeader)c.Tag;
+                if (c.IsChecked == true && !headerPanel.IsVisibleHeader(header))
+                    headerPanel.ShowHeader(header.ID, 0, headerPanel.visibleHeaders.Count);
+                else if (c.IsChecked == false && headerPanel.IsVisibleHeader(header))
+                    headerPanel.HideHeader(header.ID);
+            }
+            DialogResult = true;
         }
 
 

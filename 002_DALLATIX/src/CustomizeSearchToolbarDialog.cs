@@ -35,8 +35,8 @@ namespace DALLATIX
                     availableListBox.Items.Add(SearchToolbarListItem.Create(
                         command, this));
 
-            // Any add, remove or move marks the dialog as changed. A double-click calls the base
-            // handlers directly, so it does not raise Click and does not set the flag.
+            // Any add, remove or move marks the dialog as changed. A double-click raises the add or
+            // remove button's Click, so it sets the flag too.
             moveUpButton.Click += new System.Windows.RoutedEventHandler(HandleSelectedChange);
             moveDownButton.Click += new System.Windows.RoutedEventHandler(HandleSelectedChange);
             removeButton.Click += new System.Windows.RoutedEventHandler(HandleSelectedChange);

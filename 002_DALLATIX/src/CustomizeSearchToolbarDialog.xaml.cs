@@ -156,9 +156,9 @@ namespace DALLATIX
         public void HandleDoubleClick (object sender, System.Windows.Input.MouseEventArgs args)
         {
             if (availableListBox.Items.Contains(sender))
-                HandleAddButtonClick(sender, args);
+                addButton.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
             else if(selectedListBox.Items.Contains(sender))
-                HandleRemoveButtonClick(sender, args);
+                removeButton.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
         }
     }
 

@@ -438,6 +438,7 @@ namespace DALLATIX
 		}
 
 		public void UpdateRightPane(bool forceHighlight, bool forceUpdate) {
+			this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ToLogic.UpdatePreviewPane(forceHighlight, forceUpdate)));
 		}
 
 		/// <summary>
@@ -935,6 +936,7 @@ namespace DALLATIX
 			ToLogic.SetSearchChanged(true);
 			ToLogic.SetupSearchTerms(this.MainSearchText, false);
 			this.previewPane.EnableUpdateTimer(true);
+			this.AllSearchesTree.StartGuidedNavUpdateTimer();
 
 			MainSearchEdit.mainSearchEdit.UpdateLayout();
 

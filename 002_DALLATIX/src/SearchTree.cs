@@ -271,6 +271,9 @@ namespace DALLATIX
 
             ToLogic.DoUpdateVisibleSearch(isFavorites);
 
+            if (node != null && !isFavorites)
+                node.InitializeGuidedNavCategoryNodes();
+
             // Saving is disallowed when the selected node holds a factory search; with no
             // selection the flag is left as it was.
             if (node != null)

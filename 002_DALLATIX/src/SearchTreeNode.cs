@@ -523,10 +523,10 @@ namespace DALLATIX
         }
 
         /// <summary>
-        /// Runs once per search. If the search already has children, nothing is added, so expanding
-        /// again does not duplicate the categories.
+        /// Runs once per search. If the search already has children, nothing is added, so selecting
+        /// it again does not duplicate the categories.
         /// </summary>
-        void InitializeGuidedNavCategoryNodes()
+        public void InitializeGuidedNavCategoryNodes()
         {
             if (!IsSearch || Items.Count > 0)
             {
