@@ -4,16 +4,17 @@
  * and runs no search, so searches find nothing. It answers what the program needs to start:
  * the API version, translated text (the key itself), the data and exe folders, the INI settings
  * (defaults, and values written since start, kept in memory), the paths of the files in its
- * resources folder, crash reports (printed to stderr, then the process ends), and the start-up
+ * resources folder, crash reports (the UI's crash query dialog asks the user for a description;
+ * message, stack and description are printed to stderr, then the process ends), and the start-up
  * layout an engine with no search gives the main window: one empty column header panel, the
- * preview pane folded away, and an empty child window for the plug-in views. Every code that
- * hands it a result slot gets the empty string there; every other code does nothing; every call
- * returns 0.
+ * preview pane folded away, the status pane hidden, and an empty child window for the plug-in
+ * views. Every code that hands it a result slot gets the empty string there; every other code
+ * does nothing; every call returns 0.
  *
- * Build (the library must have the program's bitness and sit beside DALLATIX.exe, with the
- * resources folder beside it):
- *   MSVC:   cl /LD x1lib.c /link /DEF:x1lib.def
- *   MinGW:  gcc -shared -Wall -o x1lib.dll x1lib.c -Wl,--kill-at
+ * Build (the library must be 32-bit like DALLATIX.exe and sit beside it, with the resources
+ * folder beside it):
+ *   MSVC (x86):   cl /LD x1lib.c /link /DEF:x1lib.def
+ *   MinGW (i686): i686-w64-mingw32-gcc -shared -Wall -o x1lib.dll x1lib.c -Wl,--kill-at
  *   Linux:  gcc -shared -fPIC -Wall -Werror -o libx1lib.so x1lib.c
  */
 #ifdef _WIN32
@@ -64,8 +65,10 @@
 
 /* UI callbacks made (FromLogic.cs) */
 #define SET_SPLITTER_ALIGNMENT 51 /* three args */
+#define SHOW_STATUS_PANE 147 /* one arg */
 #define ENSURE_HEADER_PANEL_VISIBLE 232 /* two args */
 #define INIT_TABS_HEADER_PANEL 243 /* one arg */
+#define SHOW_CRASH_QUERY_DIALOG 317 /* two args */
 #define RESULTS_ONLY 0 /* ViewSplitMode.ResultsOnly */
 
 /* Every code whose ToLogic wrapper passes result slots, with a bit per slot argument (bit 0 is
@@ -100,6 +103,9 @@ static UICallback uiMethods[5];
 
 /* The one search tab's column header panel (the UI's handle). */
 static intptr_t tabHeaderPanel;
+
+/* The user's description of a crash; its address is the handle the UI answers on. */
+static char crashDescription[4096];
 
 /* ---- answers into UI string slots ---- */
 
@@ -332,6 +338,7 @@ static int Logic(int id, intptr_t *a)
 		return 0;
 	case LOAD_UI_STATE: /* no saved layout: the results alone, no sizes */
 		uiMethod3(SET_SPLITTER_ALIGNMENT, RESULTS_ONLY, -1, -1);
+		uiMethod1(SHOW_STATUS_PANE, 0);
 		return 0;
 	case CREATE_PLUGIN_VIEW_PARENT_WINDOW: /* a1 parent window, a2 HWND*: WPF's HwndHost needs one */
 #ifdef _WIN32
@@ -339,8 +346,10 @@ static int Logic(int id, intptr_t *a)
 										(HWND)a[0], NULL, GetModuleHandleA(NULL), NULL);
 #endif
 		return 0;
-	case HANDLE_CRASH: /* a1 message, a2 stack */
-		fprintf(stderr, "%s\n%s\n", a[0] ? (const char *)a[0] : "", a[1] ? (const char *)a[1] : "");
+	case HANDLE_CRASH: /* a1 message, a2 stack; the UI asks the user what happened */
+		uiMethod2(SHOW_CRASH_QUERY_DIALOG, a[0], (intptr_t)crashDescription);
+		fprintf(stderr, "%s\n%s\n%s\n", a[0] ? (const char *)a[0] : "", a[1] ? (const char *)a[1] : "",
+				crashDescription);
 		fflush(stderr);
 		exit(1);
 	}
@@ -374,11 +383,12 @@ X1EXPORT void X1CALL RegisterUICallbacks(SetUIStringFn p1, UICallback p2, UIMeth
 	uiMethods[4] = p9;
 }
 
-/* The UI's answer to a string the engine asked for; this engine asks for none. */
+/* The UI's answer to a string the engine asked for: the crash description. The UI frees p
+ * when this returns, so it is copied. */
 X1EXPORT void X1CALL SetLogicString(intptr_t handle, intptr_t p)
 {
-	(void)handle;
-	(void)p;
+	if (handle == (intptr_t)crashDescription && p)
+		snprintf(crashDescription, sizeof crashDescription, "%s", (const char *)p);
 }
 
 X1EXPORT int X1CALL LogicMethodNoArgs(int id)
