@@ -112,6 +112,7 @@ namespace BELDAFEN.Tests
                 new ExportItemFiles("Files.1", "Local Files", "txt", "", "", "../escaped.txt", "", "1")
             };
             ExportResult exportResult = new ExportResult();
+            exportResult.MetadataFile = "Files.results.part2";
             Progress progress = new Progress();
 
             Exporter exporter = FilesExporter.GetInstance();
@@ -120,6 +121,7 @@ namespace BELDAFEN.Tests
 
             ExportItem failed = Assert.Single(exportResult.ItemsFailedList);
             Assert.Equal(1, failed.Position);
+            Assert.Equal("Files.results.part2", failed.MetadataFile);
             Assert.Contains("outside the target folder", failed.FailureDesc);
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "escaped.txt")));
             Assert.Equal("Completed.", progress.Status);

@@ -453,7 +453,7 @@ namespace X1ContentExport
                 case NativeMethods.WM_POWERBROADCAST:      // 0x0218
                     if (_osVersion >= 6) //is Vista or greater
                     {
-	                    if (wParam.ToInt32() == 4)
+	                    if (wParam.ToInt32() == 4 && m_status != "Waiting on a request...")
 	                    {
 	                        Shutdown.m_shutdown = true;
 	                        Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new VoidHandler(() => { }));
@@ -1468,7 +1468,10 @@ namespace X1ContentExport
             IProgressContext ctx = (IProgressContext)obj;
             RunningExport window = (RunningExport)obj;
             if (Shutdown.m_shutdown)
+            {
+                window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
                 return;
+            }
 
             window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new SeeFailedOpsDelegate(window.SetFailedOpsTbVisibility), Visibility.Hidden);
             List<string> exportedResultFiles = null;
@@ -1629,6 +1632,7 @@ namespace X1ContentExport
 
 	                if (Shutdown.m_shutdown)
 	                {
+	                    window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
 	                    return;
 	                }
                 
@@ -1642,6 +1646,7 @@ namespace X1ContentExport
                 
 	                if (Shutdown.m_shutdown)
 	                {
+	                    window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
 	                    return;
 	                }
                 
@@ -1650,6 +1655,7 @@ namespace X1ContentExport
 	                {
 	                    if (Shutdown.m_shutdown)
 	                    {
+	                        window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
 	                        return;
 	                    }
 	                    Thread.Sleep(2000);
@@ -1678,6 +1684,7 @@ namespace X1ContentExport
 
 	            if (Shutdown.m_shutdown)
 	            {
+	                window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
 	                return;
 	            }
             
@@ -1691,6 +1698,7 @@ namespace X1ContentExport
             
 	            if (Shutdown.m_shutdown)
 	            {
+	                window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
 	                return;
 	            }
             
@@ -1701,6 +1709,7 @@ namespace X1ContentExport
 	                {
 	                    if (Shutdown.m_shutdown)
 	                    {
+	                        window.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShutdownCleanupDoneDelegate(window.SetCleanupDone), true);
 	                        return;
 	                    }
 	                    Thread.Sleep(2000);
@@ -1918,7 +1927,6 @@ namespace X1ContentExport
             {
                 foreach (ExportItem item in exportResult.ItemsFailedList)
                 {
-                    item.MetadataFile = exportResult.MetadataFile;
                     failedExportItemsCollection.Add(item);
                 }
             }

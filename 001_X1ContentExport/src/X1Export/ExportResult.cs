@@ -11,12 +11,13 @@ namespace X1Export
         public List<ExportItem> ItemsFailedList { get { return itemsFailedList; } set { itemsFailedList = value; } }
 
         /// <summary>
-        /// Writes the description onto the caller's own item and stores that same instance. Adding
-        /// one item twice gives two entries that both show the last description.
+        /// Writes the description and the current results file onto the caller's own item and stores
+        /// that same instance. Adding one item twice gives two entries that both show the last description.
         /// </summary>
         public void Add(ExportItem exportItem, string description)
         {
             exportItem.FailureDesc = description;
+            exportItem.MetadataFile = metadataFile;
             itemsFailedList.Add(exportItem);
         }
 

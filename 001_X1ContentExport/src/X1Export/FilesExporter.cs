@@ -49,9 +49,9 @@ namespace X1Export
                 // The security descriptor is read only after File.Copy, from a FileInfo made
                 // before the copy, which covers the case where the target file has just been
                 // created.
-                FileSecurity FileSec = sfi.GetAccessControl(AccessControlSections.All);
-                FileSecurity tarFileSec = dfi.GetAccessControl(AccessControlSections.All);
-                tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm());
+                FileSecurity FileSec = sfi.GetAccessControl(AccessControlSections.Access);
+                FileSecurity tarFileSec = dfi.GetAccessControl(AccessControlSections.Access);
+                tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm(), AccessControlSections.Access);
                 try
                 {
                     dfi.SetAccessControl(tarFileSec);
@@ -175,9 +175,9 @@ namespace X1Export
                         DirectoryInfo sdi = new DirectoryInfo(directory);
                         DirectoryInfo tardi = new DirectoryInfo(targetPath);
 
-                        DirectorySecurity FileSec = sdi.GetAccessControl(AccessControlSections.All);
-                        DirectorySecurity tarFileSec = tardi.GetAccessControl(AccessControlSections.All);
-                        tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm());
+                        DirectorySecurity FileSec = sdi.GetAccessControl(AccessControlSections.Access);
+                        DirectorySecurity tarFileSec = tardi.GetAccessControl(AccessControlSections.Access);
+                        tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm(), AccessControlSections.Access);
                         try
                         {
                             tardi.SetAccessControl(tarFileSec);
@@ -219,9 +219,9 @@ namespace X1Export
                                 FileAttributes attributes = File.GetAttributes(sourceFile);
                                 File.SetAttributes(targetPath + Path.DirectorySeparatorChar + displayName, attributes);
 
-                                FileSecurity FileSec = sfi.GetAccessControl(AccessControlSections.All);
-                                FileSecurity tarFileSec = dfi.GetAccessControl(AccessControlSections.All);
-                                tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm());
+                                FileSecurity FileSec = sfi.GetAccessControl(AccessControlSections.Access);
+                                FileSecurity tarFileSec = dfi.GetAccessControl(AccessControlSections.Access);
+                                tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm(), AccessControlSections.Access);
                                 try
                                 {
                                     dfi.SetAccessControl(tarFileSec);
@@ -357,9 +357,9 @@ namespace X1Export
                 DirectoryInfo sdi = new DirectoryInfo(directory);
                 DirectoryInfo tardi = new DirectoryInfo(targetPath);
 
-                DirectorySecurity FileSec = sdi.GetAccessControl(AccessControlSections.All);
-                DirectorySecurity tarFileSec = tardi.GetAccessControl(AccessControlSections.All);
-                tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm());
+                DirectorySecurity FileSec = sdi.GetAccessControl(AccessControlSections.Access);
+                DirectorySecurity tarFileSec = tardi.GetAccessControl(AccessControlSections.Access);
+                tarFileSec.SetSecurityDescriptorBinaryForm(FileSec.GetSecurityDescriptorBinaryForm(), AccessControlSections.Access);
                 try
                 {
                     tardi.SetAccessControl(tarFileSec);

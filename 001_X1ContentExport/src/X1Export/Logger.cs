@@ -20,6 +20,7 @@ namespace X1Export
                 logDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +
                    "\\BELDAFEN Desktop Search";
             }
+            Directory.CreateDirectory(logDirectory);
         }
         
         /// <summary>
@@ -81,8 +82,7 @@ namespace X1Export
             catch (Exception ex)
             {
                 Console.WriteLine( ex.Message.ToString() );
-                // A logging failure is shown in a message box; if the log directory is missing,
-                // every Log call will show one.
+                // A logging failure is shown in a message box.
                 MessageBox.Show( ex.Message, "Logger.Log" , MessageBoxButton.OK);
             }
         }

@@ -91,8 +91,8 @@ namespace X1Export
 
                     // Remove(0, 2) strips the leading "./", so the copy keeps the source's
                     // relative folder under targetDir. For example "./mail\abc.nsf" becomes
-                    // targetDir + "mail\abc.nsf".
-                    string notesFullPath = targetDir + uriPath.Remove(0, 2);
+                    // targetDir + "\mail\abc.nsf", with exactly one separator between them.
+                    string notesFullPath = (targetDir.EndsWith("\\") ? targetDir : targetDir + System.IO.Path.DirectorySeparatorChar) + uriPath.Remove(0, 2);
                     // The first item from a database creates the copy; later items from the same
                     // database reuse that file.
                     if (!System.IO.File.Exists(notesFullPath))
