@@ -1743,6 +1743,9 @@ namespace X1ContentExport
             }
 
             exportedResultFiles = EnumerateResultsFiles(window.RequestQuery, true);
+            List<string> existingDirs = Directory.Exists(window.RequestQuery.ExportPath)
+                ? new List<string>(Directory.GetDirectories(window.RequestQuery.ExportPath, "*"))
+                : new List<string>();
             foreach (string resultFile in exportedResultFiles)
             {
                 if (exportedResultFiles.Count > 1)
@@ -1765,10 +1768,12 @@ namespace X1ContentExport
                         sr1.Close();
                     }
 
+                    string columnHeader = errMsg;
                     if (!ProcessResultFile(exportType, ref window, ctx, resultFile, window.RequestQuery.ExportPath, ref window.exportResult, ref errMsg))
                     {
                         X1Export.Logger.Error("Failed processing results file " + resultFile);
                         X1Export.Logger.Error("Cause: " + errMsg);
+                        errMsg = columnHeader;
                         atLeastOneExportError = true;
                     }
                 }
@@ -1783,6 +1788,10 @@ namespace X1ContentExport
                     string[] dirToDelete = Directory.GetDirectories(window.RequestQuery.ExportPath, "*");
                     for (int i = 0; i < dirToDelete.Length; i++)
                     {
+                        if (existingDirs.Contains(dirToDelete[i]))
+                        {
+                            continue;
+                        }
                         try
                         {
                             Directory.Delete(dirToDelete[i], true);
