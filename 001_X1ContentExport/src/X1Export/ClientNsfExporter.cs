@@ -48,10 +48,10 @@ namespace X1Export
             // the password prompt. If the folder is missing, it stays empty.
             appdata = Path.Combine(appdata, "Lotus\\Notes\\Data");
             string keyFileName = "";
-            if (System.IO.Directory.Exists(appdata))
+            if (System.IO.File.Exists(appdata + Path.DirectorySeparatorChar + "notes.ini"))
             {
-                // The folder existing does not guarantee notes.ini exists; if it is absent,
-                // StreamReader throws and construction fails.
+                // The file is read only when notes.ini exists; if it is absent, the key file
+                // name stays empty.
                 using (StreamReader reader = new StreamReader(appdata + Path.DirectorySeparatorChar + "notes.ini"))
                 {
                     string content;
@@ -153,7 +153,7 @@ namespace X1Export
                     string notesFullPath = targetDir.EndsWith("\\") ? targetDir : targetDir + Path.DirectorySeparatorChar;
                     // Only the file name is kept, so databases with the same name from different
                     // folders or servers share one target file.
-                    notesFullPath += uriPath.Substring(uriPath.LastIndexOf('\\') + 1);
+                    notesFullPath += uriPath.Substring(uriPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
                     if (!File.Exists(notesFullPath))
                     {
