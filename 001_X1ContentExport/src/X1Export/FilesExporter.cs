@@ -427,9 +427,9 @@ namespace X1Export
                     // The target folder on local machine where the file will be exported to
                     string targetPath = targetDir + "\\" + directory;
                     CheckInsideTargetDir(targetDir, targetPath);
-                    // Here targetPath and displayName are joined without a separator, which
-                    // matches the destination passed to Robocopy below.
-                    CheckInsideTargetDir(targetDir, targetPath + displayName);
+                    // Here targetPath and displayName are joined with a separator, which
+                    // matches the destination file that Robocopy writes below.
+                    CheckInsideTargetDir(targetDir, targetPath + Path.DirectorySeparatorChar + displayName);
 
                     Process myProc = null;
 
@@ -450,9 +450,9 @@ namespace X1Export
                             myProc.WaitForExit(60 * 1000);
                             int exitCode = myProc.ExitCode;
 
-                            // Only negative exit codes are treated as errors. Robocopy reports
-                            // copy results through non-negative codes.
-                            if (exitCode < 0)
+                            // Negative exit codes and Robocopy's failure codes, 8 and above,
+                            // are treated as errors.
+                            if (exitCode < 0 || exitCode >= 8)
                             {
                                 Logger.Error("Unexpected error: exit code = " + exitCode);
                             }
@@ -473,14 +473,14 @@ namespace X1Export
                     {
                         myProc.StartInfo.UseShellExecute = false;
                         myProc.StartInfo.RedirectStandardOutput = true;
-                        myProc.StartInfo.Arguments = QuoteArgument(sourceFile) + " " + QuoteArgument(targetPath + displayName) + " /COPYALL /E";
+                        myProc.StartInfo.Arguments = QuoteArgument(Path.GetDirectoryName(sourceFile)) + " " + QuoteArgument(targetPath) + " " + QuoteArgument(displayName) + " /COPYALL";
                         myProc.StartInfo.FileName = "Robocopy.exe";
                         myProc.Start();
                         myProc.StandardOutput.ReadToEnd();
                         myProc.WaitForExit(60 * 1000);
                         int exitCode = myProc.ExitCode;
 
-                        if (exitCode < 0)
+                        if (exitCode < 0 || exitCode >= 8)
                         {
                             Logger.Error("Unexpected error: exit code = " + exitCode);
                             exportResult.Add(exportItem, "Unexpected error: exit code = " + exitCode);
