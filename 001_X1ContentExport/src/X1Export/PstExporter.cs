@@ -126,7 +126,7 @@ namespace X1Export
                 ++pos;
                 
                 // These flags record which stores were added for this item, so the catch block
-                // removes only those.
+                // removes only those, and never a source store that was open before the export.
                 bool srcStoreAdded = false, destStoreAdded = false;
 
                 try
@@ -201,9 +201,9 @@ namespace X1Export
                                     Logger.Error("GetStorePath could not resolve a valid store path for store with storeId = " + folder.StoreID + " and name=" + folder.Name);
                                 }
                             }
-                            // The path must match sourcePath exactly, including case, for the
-                            // store to be used.
-                            if (destFolderPathAfterTrim != sourcePath)
+                            // The path must match sourcePath, with forward slashes read as
+                            // backslashes, exactly including case, for the store to be used.
+                            if (destFolderPathAfterTrim != sourcePath.Replace('/', '\\'))
                             {
                                 continue;
                             }
@@ -312,9 +312,15 @@ namespace X1Export
                             {
                                 Marshal.ReleaseComObject(mailItem);
                                 // remove pst
-                                m_outlookNS.RemoveStore(folder);
+                                if (!StoreIdInList(folder.StoreID, existingStoreIds))
+                                {
+                                    m_outlookNS.RemoveStore(folder);
+                                }
                                 m_outlookNS.RemoveStore(destFolderPaneRootFolder);
-                                Marshal.ReleaseComObject(destFolderPaneAccessedFolder);
+                                if (destFolderPaneAccessedFolder != destFolderPaneRootFolder)
+                                {
+                                    Marshal.ReleaseComObject(destFolderPaneAccessedFolder);
+                                }
                                 Marshal.ReleaseComObject(destFolderPaneRootFolder);
                                 Marshal.ReleaseComObject(folder);
                                 continue;
@@ -433,9 +439,15 @@ namespace X1Export
 
                                 Marshal.ReleaseComObject(item1);
                                 // remove pst
-                                m_outlookNS.RemoveStore(folder);
+                                if (!StoreIdInList(folder.StoreID, existingStoreIds))
+                                {
+                                    m_outlookNS.RemoveStore(folder);
+                                }
                                 m_outlookNS.RemoveStore(destFolderPaneRootFolder);
-                                Marshal.ReleaseComObject(destFolderPaneAccessedFolder);
+                                if (destFolderPaneAccessedFolder != destFolderPaneRootFolder)
+                                {
+                                    Marshal.ReleaseComObject(destFolderPaneAccessedFolder);
+                                }
                                 Marshal.ReleaseComObject(destFolderPaneRootFolder);
                                 Marshal.ReleaseComObject(folder);
                                 continue;
@@ -776,16 +788,22 @@ namespace X1Export
                     }
                     else
                     {
-                        // Any item type not listed ends this item with an error. Both stores are
+                        // Any item type not listed ends this item with an error. The stores are
                         // then removed in the catch block.
                         throw new System.Exception("An object returned from GetItemFromId is of unhandled type = " + item1.GetType());
                     }
 
-                    // Both stores are removed from the profile for every item, so each item opens
-                    // and closes its own pair.
-                    m_outlookNS.RemoveStore(folder);
+                    // The target store, and the source store unless it was open before the
+                    // export, are removed from the profile for every item.
+                    if (!StoreIdInList(folder.StoreID, existingStoreIds))
+                    {
+                        m_outlookNS.RemoveStore(folder);
+                    }
                     m_outlookNS.RemoveStore(destFolderPaneRootFolder);
-                    Marshal.ReleaseComObject(destFolderPaneAccessedFolder);
+                    if (destFolderPaneAccessedFolder != destFolderPaneRootFolder)
+                    {
+                        Marshal.ReleaseComObject(destFolderPaneAccessedFolder);
+                    }
                     Marshal.ReleaseComObject(destFolderPaneRootFolder);
                     Marshal.ReleaseComObject(folder);
                 }
@@ -794,7 +812,7 @@ namespace X1Export
                     // Cleanup errors are swallowed so the original failure is the one recorded.
                     try
                     {
-                        if (srcStoreAdded)
+                        if (srcStoreAdded && !StoreIdInList(folder.StoreID, existingStoreIds))
                         {
                             m_outlookNS.RemoveStore(folder);
                         }
@@ -855,9 +873,8 @@ namespace X1Export
         }
 
         /// <summary>
-        /// Returns true for an empty result only when the folder holds items. Any mail item with a
-        /// different subject or attachment set makes it return false at once, so one unlike item
-        /// gives "not present". If no mail items are compared at all, it returns true.
+        /// Returns true when some mail item in the folder has the same subject and attachment set.
+        /// An empty folder, or one with no such mail item, gives false.
         /// </summary>
         private bool ItemExistsInDestPstFolder(MailItem item, MAPIFolder folderPathSubFolder)
         {
@@ -875,15 +892,15 @@ namespace X1Export
 
                     if (item.Subject != itemIn1StoreItem.Subject)
                     {
-                        return false;
+                        continue;
                     }
 
                     if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
                     {
-                        return false;
+                        continue;
                     }
 
-                    bool attachFoundInDest = false;
+                    bool attachFoundInDest = true;
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
@@ -901,13 +918,17 @@ namespace X1Export
                         }
                         if (attachFoundInDest == false)
                         {
-                            return false;
+                            break;
                         }
+                    }
+                    if (attachFoundInDest)
+                    {
+                        return true;
                     }
                 }
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -931,15 +952,15 @@ namespace X1Export
 
                     if (item.Subject != itemIn1StoreItem.Subject)
                     {
-                        return false;
+                        continue;
                     }
 
                     if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
                     {
-                        return false;
+                        continue;
                     }
 
-                    bool attachFoundInDest = false;
+                    bool attachFoundInDest = true;
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
@@ -954,8 +975,12 @@ namespace X1Export
                         }
                         if (attachFoundInDest == false)
                         {
-                            return false;
+                            break;
                         }
+                    }
+                    if (attachFoundInDest)
+                    {
+                        return true;
                     }
                 }
                 if (items[itemIt] is MeetingItem && obj is MeetingItem)
@@ -965,15 +990,15 @@ namespace X1Export
 
                     if (item.Subject != itemIn1StoreItem.Subject)
                     {
-                        return false;
+                        continue;
                     }
 
                     if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
                     {
-                        return false;
+                        continue;
                     }
 
-                    bool attachFoundInDest = false;
+                    bool attachFoundInDest = true;
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
@@ -988,8 +1013,12 @@ namespace X1Export
                         }
                         if (attachFoundInDest == false)
                         {
-                            return false;
+                            break;
                         }
+                    }
+                    if (attachFoundInDest)
+                    {
+                        return true;
                     }
                 }
                 if (items[itemIt] is ContactItem && obj is ContactItem)
@@ -999,15 +1028,15 @@ namespace X1Export
 
                     if (item.Subject != itemIn1StoreItem.Subject)
                     {
-                        return false;
+                        continue;
                     }
 
                     if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
                     {
-                        return false;
+                        continue;
                     }
 
-                    bool attachFoundInDest = false;
+                    bool attachFoundInDest = true;
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
@@ -1022,8 +1051,12 @@ namespace X1Export
                         }
                         if (attachFoundInDest == false)
                         {
-                            return false;
+                            break;
                         }
+                    }
+                    if (attachFoundInDest)
+                    {
+                        return true;
                     }
                 }
                 if (items[itemIt] is TaskItem && obj is TaskItem)
@@ -1033,15 +1066,15 @@ namespace X1Export
 
                     if (item.Subject != itemIn1StoreItem.Subject)
                     {
-                        return false;
+                        continue;
                     }
 
                     if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
                     {
-                        return false;
+                        continue;
                     }
 
-                    bool attachFoundInDest = false;
+                    bool attachFoundInDest = true;
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
@@ -1056,13 +1089,17 @@ namespace X1Export
                         }
                         if (attachFoundInDest == false)
                         {
-                            return false;
+                            break;
                         }
+                    }
+                    if (attachFoundInDest)
+                    {
+                        return true;
                     }
                 }
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -1126,7 +1163,7 @@ namespace X1Export
                     }
                     else if (exchSource == "Pst Public Folders")
                     {
-                        currentFolder = parentFolder.Folders.Add(arrFolders[i], OlDefaultFolders.olPublicFoldersAllPublicFolders);
+                        currentFolder = parentFolder.Folders.Add(arrFolders[i], OlDefaultFolders.olFolderInbox);
                     }
                     else
                     {
