@@ -32,6 +32,7 @@ namespace DALLATIX
         private DragAdorner dragAdorner;
         private AdornerLayer dragLayer;
         private ColumnHeader dragHeader;
+        private Point dragOffset;
 
         public List<ColumnHeader> visibleHeaders;
         public List<ColumnHeader> invisibleHeaders;
@@ -329,7 +330,8 @@ namespace DALLATIX
             {
                 visibleHeaders[j] = header;
 
-                Rebuild();
+                if (!visibleHeaders.Contains(null))
+                    Rebuild();
             }
             else
             {
@@ -391,6 +393,7 @@ namespace DALLATIX
         public void BeginDrag(ColumnHeader header, Point offset)
         {
             dragHeader = header;
+            dragOffset = offset;
 
             dragLayer = AdornerLayer.GetAdornerLayer(grid);
             dragAdorner = new DragAdorner(grid, header, dragLayer, offset);
@@ -430,7 +433,7 @@ namespace DALLATIX
                 Point localPos = args.GetPosition(rightHeader);
                 // Moves right once the dragged header's right edge, taken from the pointer,
                 // reaches past the middle of the right neighbour.
-                if (localPos.X + dragHeader.ActualWidth > rightHeader.ActualWidth/2)
+                if (localPos.X + dragHeader.ActualWidth - dragOffset.X > rightHeader.ActualWidth/2)
                 {
                     MoveHeader(dragHeader, headerIndex + 1);
                 }
