@@ -1122,9 +1122,8 @@ namespace DALLATIX {
 							ToLogic.GetTranslatedText("IDS_3002"), MB_ICONINFORMATION);
 						return;
 					} else {
-						// The source id here comes from the selected node, while ReportCanExecute
-						// takes it from the current tab.
-						uint sourceID = ToLogic.GetTabSourceID(pNode);
+						// The source id here comes from the current tab, as in ReportCanExecute.
+						uint sourceID = ToLogic.GetTabSourceID(ToLogic.GetCurrentTab());
 						string namespaces;
 						ToLogic.GetNamespaces(sourceID, out namespaces);
 
