@@ -100,6 +100,7 @@ namespace DALLATIX {
 			timer.Interval = TimeSpan.FromMilliseconds(200);
 			timer.Tick += HandleTimer;
 			timer.IsEnabled = true;
+			Closed += (s, e) => timer.Stop();
 
 			// Checking the first button runs HandleRadioButtonChecked, which shows the first image
 			// and sets lastImageTime.
