@@ -311,11 +311,11 @@ namespace DALLATIX
                 else if (Utils.ShowSaveDialog(title, filter, out fileName, out filterIndex) == true)
                 {
                     // With no extension, a .csv suffix is added only when Comma is selected and
-                    // the first filter entry is chosen; every other case gets .txt.
+                    // the second filter entry (CSV) is chosen; every other case gets .txt.
                     if (System.IO.Path.GetExtension(fileName) == "")
                     {
 
-                        if (commaRadioButton.IsChecked == true && filterIndex == 1)
+                        if (commaRadioButton.IsChecked == true && filterIndex == 2)
                         {
                             fileName = fileName + ".csv";
                         }
