@@ -948,7 +948,7 @@ namespace DALLATIX
         {
             X1TreeViewNode node = folderTreeView.SelectedNode;
             // Remove buttons only apply to top-level network or external nodes.
-            removeButton.IsEnabled = (node != null && node.Level == 0 && ToLogic.IsFileTreeNodePathNetwork((IntPtr)node.DataObject));
+            removeButton.IsEnabled = (!networkIsReadOnly && node != null && node.Level == 0 && ToLogic.IsFileTreeNodePathNetwork((IntPtr)node.DataObject));
             removeExternalButton.IsEnabled = (node != null && node.Level == 0 && ToLogic.IsFileTreeNodePathExternal((IntPtr)node.DataObject));
         }
 
