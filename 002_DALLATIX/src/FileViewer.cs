@@ -115,6 +115,7 @@ namespace DALLATIX
                 catch
                 {
                     // It's ok, since a failure on an image shouldn't be too catastrophic
+                    imageViewer.Source = null;
                 }
                 ShowViewer(imageViewer);
             }
