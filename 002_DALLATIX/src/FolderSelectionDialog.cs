@@ -119,7 +119,9 @@ namespace DALLATIX
             try
             {
                 // initialize the tree with some data
-                ToLogic.InitSelectTree(dbid, incScanId);
+                string errorStr = ToLogic.InitSelectTree(dbid, incScanId);
+                if (errorStr != "")
+                    return;
 
                 // save changes
                 ToLogic.SaveFoldersListsViaConduit(dbid, incScanId);
