@@ -92,14 +92,17 @@ namespace DALLATIX
             if (bookmarkInfo != null)
                 bookmarkInfo.Clear();
             
-            // StopHighlighting sets state to DONE and reads bookmarkInfo, so a null info fails
-            // here; state becomes DOCUMENTSTART below only when a document is present.
+            // StopHighlighting sets state to DONE and reads bookmarkInfo when present; state
+            // becomes DOCUMENTSTART below only when a document is present.
             StopHighlighting();
             if (parentDoc == null)
                 return;
 
-            bookmarkInfo.CurBookmark = -1;
-            bookmarkInfo.LastBookmark = -1;
+            if (bookmarkInfo != null)
+            {
+                bookmarkInfo.CurBookmark = -1;
+                bookmarkInfo.LastBookmark = -1;
+            }
 
             frames = parentDoc.frames;
             frameIndex = 0;
@@ -163,7 +166,7 @@ namespace DALLATIX
             
         private void StopHighlighting()
         {
-            if (!bookmarkInfo.HasBookmarks())
+            if (bookmarkInfo != null && !bookmarkInfo.HasBookmarks())
                 bookmarkInfo.CurBookmark = 0;
             
             state = HighlightState.DONE;
@@ -204,10 +207,13 @@ namespace DALLATIX
             }
 
             if (currDoc == null)
+            {
                 currDoc = parentDoc;
+                ++frameIndex;
+            }
 
-            // Set to DONE first, so every early return below leaves the machine stopped.
-            state = HighlightState.DONE;
+            // Set to DOCUMENTSTEP first, so every early return below moves on to the next document.
+            state = HighlightState.DOCUMENTSTEP;
 
             IHTMLElement el = currDoc.body;
             if (el == null)
@@ -245,7 +251,7 @@ namespace DALLATIX
         
         private void DocumentStep()
         {
-            if (frames != null && frames.length > 0 && frameIndex < frames.length)
+            if (frames != null && frames.length > 0 && frameIndex <= frames.length)
             {
                 state = HighlightState.DOCUMENTSTART;
                 return;
