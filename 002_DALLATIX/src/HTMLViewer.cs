@@ -215,12 +215,12 @@ namespace DALLATIX
         
         public void UpdateBrowser(string html, bool justHighlight)
         {
-            IHTMLDocument2 doc = (IHTMLDocument2)browser.Document.DomDocument;
+            IHTMLDocument2 doc = (browser.Document == null) ? null : (IHTMLDocument2)browser.Document.DomDocument;
             if (doc == null)
             {
                 Navigate("about:blank");
                 ToLogic.ResetSearchHomePageShowing();
-                doc = (IHTMLDocument2)browser.Document.DomDocument;
+                doc = (browser.Document == null) ? null : (IHTMLDocument2)browser.Document.DomDocument;
                 justHighlight = false;
             }
             if (doc != null)
