@@ -263,7 +263,21 @@ namespace DALLATIX {
                 file.Close();
                 file = null;
             }
+            if( secondary != null ) {
+                secondary.Detach();
+            }
             secondary = null;
+        }
+
+        private void Detach() {
+            viewer.StellentControl.Open -= new AxOUTSIDEXLib._Doixctrl_OpenEventHandler( HandleOpen );
+            viewer.StellentControl.Close -= new AxOUTSIDEXLib._Doixctrl_CloseEventHandler( HandleClose );
+            viewer.StellentControl.Read -= new AxOUTSIDEXLib._Doixctrl_ReadEventHandler( HandleRead );
+            viewer.StellentControl.Write -= new AxOUTSIDEXLib._Doixctrl_WriteEventHandler( HandleWrite );
+            viewer.StellentControl.Seek -= new AxOUTSIDEXLib._Doixctrl_SeekEventHandler( HandleSeek );
+            viewer.StellentControl.Tell -= new AxOUTSIDEXLib._Doixctrl_TellEventHandler( HandleTell );
+            viewer.StellentControl.GetInfo -= new AxOUTSIDEXLib._Doixctrl_GetInfoEventHandler( HandleGetInfo );
+            CloseFile();
         }
 
         #endregion
