@@ -22,6 +22,8 @@ namespace DALLATIX
     }
     class IconHelper
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         /// <summary>
         /// Round-trips through a PNG stream to turn a GDI icon into a WPF image; freezing lets the
         /// frame cross threads.
@@ -70,7 +72,8 @@ namespace DALLATIX
                 // Zero attributes make the shell look at the real file, hence the temporary file
                 // above.
                 Win32.SHGetFileInfoW(filename, 0, out shinfo, Marshal.SizeOf(shinfo), Win32.SHGFI_SMALLICON | Win32.SHGFI_ICON);
-                icon = System.Drawing.Icon.FromHandle(shinfo.hIcon);
+                icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(shinfo.hIcon).Clone();
+                DestroyIcon(shinfo.hIcon);
             }
             catch
             {
