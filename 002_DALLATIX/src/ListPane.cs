@@ -549,7 +549,6 @@ namespace DALLATIX {
 					ChangeScrollPos(clientHeight, itemList);
 				}
 				Refresh();
-				ToLogic.ReleaseItemList();
 			}
 			finally {
 				ToLogic.ReleaseItemList();
