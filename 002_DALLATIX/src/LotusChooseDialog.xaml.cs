@@ -130,7 +130,7 @@ namespace DALLATIX
                 if (Utils.X1ShowDialog(dlg))
                 {
                     aFolder = dlg.Folder;
-                    CopyEmail = !dlg.Add;
+                    CopyEmail = dlg.Add;
                     NewFolder = dlg.NewFolder;
                     return true;
                 }
