@@ -363,7 +363,7 @@ namespace DALLATIX
 			} else if (msg == WM_POWERBROADCAST) {
 				// Only a resume-critical power broadcast is consumed; every other power event is
 				// left unhandled for default processing.
-				handled = wParam == (IntPtr) 10; // PBT_APMRESUMECRITICAL
+				handled = wParam == (IntPtr) 6; // PBT_APMRESUMECRITICAL
 				if (handled) {
 					ToLogic.HandlePowerBroadcast();
 				}
