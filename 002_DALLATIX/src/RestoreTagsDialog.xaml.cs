@@ -145,7 +145,10 @@ namespace DALLATIX
 						// no item[1].
 						string[] item = str.Split(null, 2);
 						// if file has dupes, last tag wins
-						backupDict[item[0]] = item[1];
+						if (item.Length > 1)
+						{
+							backupDict[item[0]] = item[1];
+						}
 					}
 					else
 					{
