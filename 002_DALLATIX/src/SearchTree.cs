@@ -21,7 +21,7 @@ namespace DALLATIX
         private int handle;
 
         private SearchTreeNode selectedNode;
-        private SearchTreeNode lastSelectedNode; // used for restoring selection if HandleSelectionChanged rejects the change
+        private SearchTreeNode lastSelectedNode; // selection held before the current one
         /// <summary>
         /// Node the context menu acts on; set before opening or taken from the selection on open,
         /// and cleared when the menu closes, so click handlers must check it for null.
@@ -232,10 +232,10 @@ namespace DALLATIX
                 {
                     // Restoring the previous node keeps the selection where it was; with no
                     // previous node the rejected node is just deselected.
-                    if (lastSelectedNode != null)
+                    if (selectedNode != null)
                     {
                         disableHandleSelectionChange = true;
-                        lastSelectedNode.IsSelected = true;
+                        selectedNode.IsSelected = true;
                         disableHandleSelectionChange = false;
                         return;
                     }
@@ -257,8 +257,8 @@ namespace DALLATIX
             if (node != null)
                 PerfLog.LogEvent(PerfEvents.SEARCH_TREE_NODE_SELECTED, "Search tree node selected: " + node.Caption);
             
-            // Shift the previous selection before storing the new one, so lastSelectedNode is
-            // available for the next rejection.
+            // Shift the previous selection before storing the new one, so lastSelectedNode holds
+            // the selection before the current one.
             lastSelectedNode = selectedNode; 
             selectedNode = (SearchTreeNode)SelectedItem;
 
