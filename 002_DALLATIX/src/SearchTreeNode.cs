@@ -577,6 +577,10 @@ namespace DALLATIX
                 string line = reader.ReadLine();
                 while (line != null)
                 {
+                    if (line.IndexOf(NODE_DISPLAY_NAME + "=") == 0)
+                    {
+                        DisplayName = line.Substring(NODE_DISPLAY_NAME.Length + 1);
+                    }
                     properties.Add(line);
                     line = reader.ReadLine();
                 }
