@@ -33,9 +33,15 @@ namespace DALLATIX
         {
                 try
                 {
-                    // Each call adds the handler again to the same WebClient. Calling this
-                    // repeatedly makes earlier handlers run for later requests as well.
-                    wc.DownloadDataCompleted += handler;
+                    // The handler is attached for this request only and detaches itself
+                    // once the request completes.
+                    DownloadDataCompletedEventHandler wrapper = null;
+                    wrapper = (sender, args) =>
+                    {
+                        wc.DownloadDataCompleted -= wrapper;
+                        handler(sender, args);
+                    };
+                    wc.DownloadDataCompleted += wrapper;
                     wc.DownloadDataAsync(new Uri(uri));
 
                 } catch(WebException e)
@@ -56,8 +62,8 @@ namespace DALLATIX
             try
             {
                 byte[] responseArray = wc.DownloadData(uri);
-                // The body is decoded as ASCII, so any byte above 127 becomes '?'.
-                response = Encoding.ASCII.GetString(responseArray);
+                // The body is decoded as UTF-8, which also covers plain ASCII replies.
+                response = Encoding.UTF8.GetString(responseArray);
             }
             catch (WebException e)
             {
