@@ -74,7 +74,7 @@ namespace DALLATIX
 			// set colors for Office 2003 schemes
 			currentScheme = GetOffice11Scheme();
 
-			// GetOffice11Scheme never returns NormalColor or None, so only the Homestead and
+			// GetOffice11Scheme never returns None, so only the NormalColor, Homestead and
 			// Metallic cases are reached from here.
 			switch (currentScheme)
 			{
@@ -144,6 +144,7 @@ namespace DALLATIX
 			Win32.GetCurrentThemeName(lpThemeFileName, 1024, lpColorBuff, 1024, lpSizeBuff, 1024);
 			switch (lpColorBuff.ToString().ToLower())
 			{
+				case "normalcolor": return Office11Schemes.NormalColor;
 				case "homestead": return Office11Schemes.Homestead;
 				case "metallic": return Office11Schemes.Metallic;
 			}
