@@ -246,7 +246,7 @@ namespace DALLATIX
 			bool ok;
 			IntPtr expPtr = PushUIWideString(), srcPtr = PushUIWideString();
 			LogicMethodFourArgs(GET_SELECTED_NODE_ASD_INFO, (IntPtr)column, expPtr, srcPtr, new IntPtr(&ok));
-			string exp = PopUIString(), src = PopUIString();
+			string src = PopUIString(), exp = PopUIString();
 			if (ok)
 			{
 				sourceNamesText = src;
@@ -645,7 +645,7 @@ namespace DALLATIX
 		}
 		/// <summary>
 		/// The three buffers are pushed in the order name, desc, names, and popped in reverse. The
-		/// pops and the ref updates only happen when res is true.
+		/// pops always happen, and the ref updates only happen when res is true.
 		/// </summary>
 		public static unsafe bool GetSelectedSearchInfo(ref string name, ref string desc, ref long uid, ref string names)
 		{
@@ -656,9 +656,10 @@ namespace DALLATIX
 			IntPtr namesPtr = PushUIString();
 			LogicMethodFiveArgs(GET_SELECTED_SEARCH_INFO, namePtr, descPtr, new IntPtr(&suid), namesPtr,
 				new IntPtr(&res));
+			string snames = PopUIString(), sdesc = PopUIString(), sname = PopUIString();
 			if (res)
 			{
-				names = PopUIString(); uid = suid; desc = PopUIString(); name = PopUIString();
+				names = snames; uid = suid; desc = sdesc; name = sname;
 			}
 			return res;
 		}
