@@ -9,8 +9,8 @@ namespace DALLATIX
     public partial class TwoButtonDialog : Window
     {
         /// <summary>
-        /// Static, so it outlives the window and keeps the last click across calls: 0 for left, 1
-        /// for right.
+        /// Static, so it outlives the window: 0 for left, 1 for right, -1 when the window is closed
+        /// without either button.
         /// </summary>
         private static int buttonSelection;
 
@@ -36,6 +36,7 @@ namespace DALLATIX
         public static int ShowTwoButtonDialog(string title, string msg, string leftBtnTxt, string rightBtnTxt)
         {
             TwoButtonDialog dlg = new TwoButtonDialog(title, msg, leftBtnTxt, rightBtnTxt);
+            TwoButtonDialog.buttonSelection = -1;
             Utils.X1ShowDialog(dlg);
             return TwoButtonDialog.buttonSelection;
         }
