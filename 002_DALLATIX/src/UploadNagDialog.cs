@@ -185,6 +185,10 @@ namespace DALLATIX
           queryAnswer = Utils.X1ShowDialog(nagForm);
           ToLogic.SaveStringInReg("LastUploadQueryTime",     System.DateTime.Now.ToShortDateString());
         }
+        else
+        {
+          nagForm.HandleClosed(nagForm, EventArgs.Empty);
+        }
 
         // When the dialog was shown, only its answer counts; closing it without a button yields
         // false.
