@@ -85,6 +85,7 @@ public class X1TreeViewNode : TreeViewItem
 
         hStack = new StackPanel();
         vStack.Children.Add(hStack);
+        vStack.Children.Add(bottomRect);
         hStack.Orientation = Orientation.Horizontal;
 
         // Nodes in trees without drag and drop get no handlers at all, so they never start a drag
@@ -338,7 +339,7 @@ public class X1TreeViewNode : TreeViewItem
         }
 
         // Illegal drag; can't drag a node to its own children
-        if (dropTarget != null && dropTarget.HasAsParent(dragNode))
+        if ((dropTarget ?? this).HasAsParent(dragNode))
             return;
 
         // Moving items out and back into the collection changes the selection, so the previously
@@ -347,6 +348,8 @@ public class X1TreeViewNode : TreeViewItem
 
         if (IsFolder && MouseIsInCenter(args))
             dragNode.MoveToFolder(dropTarget);
+        else if (dropTarget == null && parentNode != null)
+            dragNode.MoveToEndOf(parentNode);
         else
             dragNode.MoveTo(dropTarget);
 
@@ -383,6 +386,7 @@ public class X1TreeViewNode : TreeViewItem
                     // Always reset, even if the drag throws. Otherwise every later DragOver would
                     // treat a stale node as being dragged.
                     dragNode = null;
+                    mouseDownNode = null;
                     App.MainForm.FavoritesTree.SetAllowDrop(true);
                     App.MainForm.AllSearchesTree.SetAllowDrop(true);
                 }
@@ -607,6 +611,16 @@ public class X1TreeViewNode : TreeViewItem
         {
             RawRemoveChild(parentNode, this);
             folder.Nodes.Insert(0, this);
+            parentNode = folder;
+        }
+    }
+
+    private void MoveToEndOf(X1TreeViewNode folder)
+    {
+        if (parentNode != null)
+        {
+            RawRemoveChild(parentNode, this);
+            folder.Nodes.Add(this);
             parentNode = folder;
         }
     }
@@ -947,7 +961,6 @@ public class X1TreeViewNode : TreeViewItem
             {
                 empty = false;
                 full = false;
-                break;
             }
             else if (state != X1TreeView.CHECK_STATE_EMPTY)
                 empty = false;
