@@ -49,7 +49,7 @@ namespace DALLATIX
             nameTextBox.Focus();
             nameTextBox.SelectAll();
             // Names longer than 45 characters cannot be typed.
-            nameTextBox.MaxLength = 45;
+            nameTextBox.MaxLength = SearchTreeNode.MAX_SEARCH_NAME_LENGTH;
         }
             
         private void HandleLoaded(object sender, RoutedEventArgs e)

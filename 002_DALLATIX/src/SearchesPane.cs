@@ -89,9 +89,9 @@ namespace DALLATIX {
 			// only exists with tags on.
 			if (Tags.Enabled) {
 				splitter = new GridSplitter();
-				// 22 matches PANEL_HEADER_HEIGHT, so the transparent splitter covers the header
-				// strip and the header serves as the drag handle.
-				splitter.Height = 22;
+				// The transparent splitter covers the header strip, so the header serves as the
+				// drag handle.
+				splitter.Height = PANEL_HEADER_HEIGHT;
 				splitter.Background = Brushes.Transparent;
 				splitter.HorizontalAlignment = HorizontalAlignment.Stretch;
 				splitter.VerticalAlignment = VerticalAlignment.Top;
@@ -116,7 +116,7 @@ namespace DALLATIX {
 			
 			// bottom grid splitter
 			splitter = new GridSplitter();
-			splitter.Height = 22;
+			splitter.Height = PANEL_HEADER_HEIGHT;
 			splitter.Background = Brushes.Transparent;
 			splitter.HorizontalAlignment = HorizontalAlignment.Stretch;
 			splitter.VerticalAlignment = VerticalAlignment.Top;

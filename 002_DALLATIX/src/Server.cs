@@ -193,7 +193,7 @@ namespace DALLATIX
             }
             this.KeyUp += HandleKeyUp;
             // Caption display length limit for tag nodes.
-            maxNameLength = 24;
+            maxNameLength = Tags.MAX_TAG_LENGTH;
         }
 
         /// <summary>

@@ -230,7 +230,7 @@ namespace DALLATIX {
         private void LoadSettings() {
             // Defaults apply when no saved value exists. Values are cast to short, so only stored
             // integers that fit in 16 bits come back unchanged.
-            stellent.BMPFitMode = (short)ToLogic.ReadIniInteger( "Stellent", "BmpFitMode", 1 );
+            stellent.BMPFitMode = (short)ToLogic.ReadIniInteger( "Stellent", "BmpFitMode", SCCVW_FITMODE_ORIGINAL );
             stellent.BMPRotation = (short)ToLogic.ReadIniInteger( "Stellent", "BmpRotation", 0 );
             stellent.WPDisplayMode = (short)ToLogic.ReadIniInteger( "Stellent", "WPDisplayMode", SCCVW_WPMODE_PREVIEW );
             stellent.WPFitMode = (short)ToLogic.ReadIniInteger( "Stellent", "WPFitMode", SCCVW_FITMODE_WINDOW );

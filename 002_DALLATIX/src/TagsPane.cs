@@ -1109,7 +1109,7 @@ namespace DALLATIX
                         // The out parameter reuses chunk to receive the item count for the
                         // compression progress bar; the current loop returns right after, so its
                         // bound no longer matters.
-                        itemIterHandle = ToLogic.BeginNonemptyFieldItemIteration(100, 128, out chunk);
+                        itemIterHandle = ToLogic.BeginNonemptyFieldItemIteration(100, Tags.FIELD_ALL_TAG, out chunk);
                         itemNum = ToLogic.GetNextDBItem(itemIterHandle);
                         compressingTagLog = true;
 
@@ -1192,7 +1192,7 @@ namespace DALLATIX
                 {
                     // Local items are written directly to field 128 and logged, so the log can
                     // restore tags by content hash.
-                    ToLogic.SetFieldString(tab, itemNum, 128, newTags.ToString());
+                    ToLogic.SetFieldString(tab, itemNum, Tags.FIELD_ALL_TAG, newTags.ToString());
                     LogTags(itemNum, newTags.ToString());
                 }
 
@@ -1243,7 +1243,7 @@ namespace DALLATIX
 
 				// IntPtr.Zero with column 128 reads the stored tag field straight from the
 				// database item rather than through a tab.
-				string tags = ToLogic.GetFieldString(IntPtr.Zero, itemNum, 128);
+				string tags = ToLogic.GetFieldString(IntPtr.Zero, itemNum, Tags.FIELD_ALL_TAG);
 				LogTags(itemNum, tags);
 
 				if (progressDialog != null)

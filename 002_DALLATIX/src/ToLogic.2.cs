@@ -10,11 +10,10 @@ namespace DALLATIX
         // must call this first
         public static bool ConnectToDLL(FromLogic fromLogic, out string error)
         {
-            // The native side must report exactly 118. Any other value stops the connection before
-            // any callback is registered, so a mismatched engine never receives pointers into this
-            // UI.
-            int nAPIVer = GetAPIVersion();
-            if (nAPIVer != 118) // API mismatch
+            // The native side must report exactly API_VERSION. Any other value stops the connection
+            // before any callback is registered, so a mismatched engine never receives pointers into
+            // this UI.
+            if (GetAPIVersion() != API_VERSION) // API mismatch
             {
                 // Callers get false plus this text. The static callback fields keep whatever they
                 // held before.
@@ -109,9 +108,9 @@ namespace DALLATIX
             // returns.
             IntPtr psz1 = Marshal.StringToHGlobalUni(param1);
             IntPtr psz2 = Marshal.StringToHGlobalUni(param2);
-            // Call number 0 takes a command selector first. Here the selector is 2, followed by
+            // STARTUP_LOGIC takes a command selector first. Here the selector is 2, followed by
             // the two strings.
-            LogicMethodThreeArgs(0, new IntPtr(2), psz1, psz2);
+            LogicMethodThreeArgs(STARTUP_LOGIC, new IntPtr(2), psz1, psz2);
             Marshal.FreeHGlobal(psz1);
             Marshal.FreeHGlobal(psz2);
 
@@ -127,27 +126,27 @@ namespace DALLATIX
 
         public static void FormCreateInit()
         {
-            LogicMethodNoArgs(1);
+            LogicMethodNoArgs(FORM_CREATE_INIT);
         }
 
         public static void Cleanup()
         {
-            LogicMethodNoArgs(2);
+            LogicMethodNoArgs(CLEANUP_LOGIC);
         }
 
         public static void Shutdown()
         {
-            LogicMethodNoArgs(3);
+            LogicMethodNoArgs(SHUTDOWN_LOGIC);
         }
 
         public static void CleanUpCOMObjectsForShutdown()
         {
-            LogicMethodNoArgs(5);
+            LogicMethodNoArgs(CLEANUP_COM_OBJECTS);
         }
 
         public static void InitDeskbandMessage()
         {
-            LogicMethodNoArgs(7);
+            LogicMethodNoArgs(INIT_DESKBAND_MESSAGE);
         }
 
         public static void ClosePreloadForm()
@@ -396,10 +395,9 @@ namespace DALLATIX
         public static unsafe string BeginStatusPaneCommandEnum(out int iter)
         {
             int item;
-            // This enumeration start uses a literal call number rather than a named constant. The
-            // engine writes the first iterator value into item and the first command text into the
-            // slot.
-            LogicMethodTwoArgs(118, new IntPtr(&item), PushUIWideString());
+            // The engine writes the first iterator value into item and the first command text into
+            // the slot.
+            LogicMethodTwoArgs(BEGIN_STATUS_PANE_COMMAND_ENUM, new IntPtr(&item), PushUIWideString());
             // Keep the iterator the engine returned and pass it back to GetNextStatusPaneCommand
             // to continue the walk.
             iter = item;

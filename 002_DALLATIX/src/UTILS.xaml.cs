@@ -971,7 +971,7 @@ namespace DALLATIX
 			}
 			// Indexes cycle through the five colours, so 7 maps to index 2. Negative indexes are
 			// handled above and return black.
-			num %= 5;
+			num %= NUM_HIGHLIGHT_COLORS;
 			return highlightColors[num];
 		}
 

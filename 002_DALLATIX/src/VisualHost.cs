@@ -81,7 +81,7 @@ namespace DALLATIX
                     Geometry g = text.BuildHighlightGeometry(p, startIndex, idx - startIndex);
                     // The color value picks one of five brushes by remainder, so 7 uses the same
                     // brush as 2.
-                    context.DrawGeometry(ListPane.highlightColors[color%5], null, g);
+                    context.DrawGeometry(ListPane.highlightColors[color%ListPane.NUM_HIGHLIGHT_COLORS], null, g);
                 }
             }
             context.DrawText(text, p);
