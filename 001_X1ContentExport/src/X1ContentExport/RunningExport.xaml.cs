@@ -42,8 +42,7 @@ namespace X1ContentExport
 
         public EXECUTION_STATE SetExecutionState(EXECUTION_STATE state)
         {
-            EXECUTION_STATE prevState = SetThreadExecutionState(state);
-            return prevState;
+            return SetThreadExecutionState(state);
         }
 
         #endregion
@@ -283,7 +282,7 @@ namespace X1ContentExport
         private static readonly DependencyPropertyKey MonitorOnPropertyKey
             = DependencyProperty.RegisterReadOnly("MonitorOn",
             typeof(bool), typeof(UIElement),
-            new FrameworkPropertyMetadata((bool)true,
+            new FrameworkPropertyMetadata(true,
                 FrameworkPropertyMetadataOptions.Inherits |
                 FrameworkPropertyMetadataOptions.OverridesInheritanceBehavior |
                 FrameworkPropertyMetadataOptions.Journal,
@@ -295,7 +294,7 @@ namespace X1ContentExport
         private static readonly DependencyPropertyKey RemainingBatteryPropertyKey
             = DependencyProperty.RegisterReadOnly("RemainingBattery",
             typeof(int), typeof(UIElement),
-            new FrameworkPropertyMetadata((int)0,
+            new FrameworkPropertyMetadata(0,
                 FrameworkPropertyMetadataOptions.Inherits |
                 FrameworkPropertyMetadataOptions.OverridesInheritanceBehavior |
                 FrameworkPropertyMetadataOptions.Journal,
@@ -307,7 +306,7 @@ namespace X1ContentExport
         private static readonly DependencyPropertyKey RunningOnBatteryPropertyKey
             = DependencyProperty.RegisterReadOnly("RunningOnBattery",
             typeof(bool), typeof(UIElement),
-            new FrameworkPropertyMetadata((bool)false,
+            new FrameworkPropertyMetadata(false,
                 FrameworkPropertyMetadataOptions.Inherits |
                 FrameworkPropertyMetadataOptions.OverridesInheritanceBehavior |
                 FrameworkPropertyMetadataOptions.Journal,
@@ -470,11 +469,11 @@ namespace X1ContentExport
                             // Get a pointer to the data field, this is data that may need
                             // parsed depending on the PowerSetting GUID...
                             IntPtr pData = lParam + Marshal.SizeOf(pbs);
-                            if ((long)pbs.DataLength == Marshal.SizeOf(typeof(int)))
+                            if (pbs.DataLength == Marshal.SizeOf(typeof(int)))
                             {
                                 myPBS.PowerChangeData = (int)Marshal.PtrToStructure(pData, typeof(int));
                             }
-                            else if ((long)pbs.DataLength == Marshal.SizeOf(typeof(Guid)))
+                            else if (pbs.DataLength == Marshal.SizeOf(typeof(Guid)))
                             {
                                 myPBS.PowerPlanGuid = (Guid)Marshal.PtrToStructure(pData, typeof(Guid));
                             }
@@ -529,8 +528,7 @@ namespace X1ContentExport
         delegate void VoidVistaDelegate(NativeMethods.my_POWERBROADCAST_SETTING myPBS);
         private void Vista_OnPowerBroadcast(NativeMethods.my_POWERBROADCAST_SETTING myPBS)
         {
-            int wp = ((IntPtr)(myPBS.wParam)).ToInt32();
-            switch (wp)
+            switch (myPBS.wParam.ToInt32())
             {
                 case NativeMethods.PBT_APMSUSPEND:
                     RaiseSystemSuspendingEvent();

@@ -152,7 +152,7 @@ namespace X1Export
                     {
                         // The entry ID together with the store ID identifies the item within the
                         // profile that is now logged on.
-                        sourceOutlookItemObject = (object)m_outlookNS.GetItemFromID(item.Eid, item.Sid);
+                        sourceOutlookItemObject = m_outlookNS.GetItemFromID(item.Eid, item.Sid);
                     }
                     catch (Exception e)
                     {
@@ -1116,7 +1116,7 @@ namespace X1Export
 
                     try
                     {
-                        sourceOutlookItemObject = (object)m_outlookNS.GetItemFromID(item.Eid, item.Sid);
+                        sourceOutlookItemObject = m_outlookNS.GetItemFromID(item.Eid, item.Sid);
                     }
                     catch (Exception e)
                     {
@@ -1800,8 +1800,7 @@ namespace X1Export
         /// </summary>
         private void AddAddrEntryAsContactItem(ref MAPIFolder galFolder, ref AddressEntry addrEntry)
         {
-            object newItem = galFolder.Items.Add(OLItemType.ContactItem);
-            ContactItem newContact = (ContactItem)newItem;
+            ContactItem newContact = (ContactItem)galFolder.Items.Add(OLItemType.ContactItem);
             newContact.BusinessAddress = addrEntry.Address;
             newContact.NickName = addrEntry.Name;
             newContact.Save();
@@ -1975,9 +1974,9 @@ namespace X1Export
 
             for (int i = 1; i <= items.Count; i++)
             {
-                if (((object)items[i]) is MailItem && item != null)
+                if (items[i] is MailItem && item != null)
                 {
-                    MailItem existingItem = (MailItem)(object)items[i];
+                    MailItem existingItem = (MailItem)items[i];
                     if (item.Subject != existingItem.Subject)
                         return false;
 
@@ -2018,9 +2017,9 @@ namespace X1Export
 
             for (int i = 1; i <= items.Count; i++)
             {
-                if (((object)items[i]) is AppointmentItem && obj is AppointmentItem)
+                if (items[i] is AppointmentItem && obj is AppointmentItem)
                 {
-                    AppointmentItem existingItem = (AppointmentItem)(object)items[i];
+                    AppointmentItem existingItem = (AppointmentItem)items[i];
                     AppointmentItem item = (AppointmentItem)obj;
                     if (item.Subject != existingItem.Subject)
                         return false;
@@ -2045,9 +2044,9 @@ namespace X1Export
                             return false;
                     }
                 }
-                if (((object)items[i]) is MeetingItem && obj is MeetingItem)
+                if (items[i] is MeetingItem && obj is MeetingItem)
                 {
-                    MeetingItem existingItem = (MeetingItem)(object)items[i];
+                    MeetingItem existingItem = (MeetingItem)items[i];
                     MeetingItem item = (MeetingItem)obj;
                     if (item.Subject != existingItem.Subject)
                         return false;
@@ -2072,9 +2071,9 @@ namespace X1Export
                             return false;
                     }
                 }
-                if (((object)items[i]) is ContactItem && obj is ContactItem)
+                if (items[i] is ContactItem && obj is ContactItem)
                 {
-                    ContactItem existingItem = (ContactItem)(object)items[i];
+                    ContactItem existingItem = (ContactItem)items[i];
                     ContactItem item = (ContactItem)obj;
                     if (item.Subject != existingItem.Subject)
                         return false;
@@ -2099,9 +2098,9 @@ namespace X1Export
                             return false;
                     }
                 }
-                if (((object)items[i]) is TaskItem && obj is TaskItem)
+                if (items[i] is TaskItem && obj is TaskItem)
                 {
-                    TaskItem existingItem = (TaskItem)(object)items[i];
+                    TaskItem existingItem = (TaskItem)items[i];
                     TaskItem item = (TaskItem)obj;
                     if (item.Subject != existingItem.Subject)
                         return false;

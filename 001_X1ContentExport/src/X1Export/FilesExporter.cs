@@ -199,11 +199,10 @@ namespace X1Export
                     CheckInsideTargetDir(targetDir, targetPath + Path.DirectorySeparatorChar + displayName);
 
                     int failcount = 0;
-                    bool forever = true;
 
                     // Busy files are retried without any delay. After 100 IOExceptions the item is
                     // recorded as failed and the loop moves on.
-                    while (forever)
+                    while (true)
                     {
                         try
                         {
