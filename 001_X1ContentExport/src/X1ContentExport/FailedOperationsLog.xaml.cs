@@ -121,7 +121,7 @@ namespace X1ContentExport
                 tr.FontWeight = FontWeights.Bold;
                 tr.Cells.Add(new TableCell(new Paragraph(new Run("BELDAFEN Content Export Failed Items"))));
                 // The title is a single cell stretched across all five columns.
-                tr.Cells[0].ColumnSpan = 5;
+                tr.Cells[0].ColumnSpan = columnNumber;
                 tr.Cells[0].Style = style;
 
                 printedTable.RowGroups[0].Rows.Add(new TableRow());

@@ -452,7 +452,7 @@ namespace X1ContentExport
                 case NativeMethods.WM_POWERBROADCAST:      // 0x0218
                     if (_osVersion >= 6) //is Vista or greater
                     {
-	                    if (wParam.ToInt32() == 4 && m_status != "Waiting on a request...")
+	                    if (wParam.ToInt32() == NativeMethods.PBT_APMSUSPEND && m_status != "Waiting on a request...")
 	                    {
 	                        Shutdown.m_shutdown = true;
 	                        Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new VoidHandler(() => { }));
