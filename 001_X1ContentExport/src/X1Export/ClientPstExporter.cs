@@ -326,25 +326,25 @@ namespace X1Export
                                 targetSubFolder = theFolder;
                         }
 
-                        bool markAsUnreaded = false;
+                        bool restoreCompleteFlag = false;
                         // A completed flag is cleared before copying and put back afterwards, on
                         // both the source and the copy. This keeps the source item's final flag
                         // unchanged.
                         if (theMail.FlagStatus == OlFlagStatus.olFlagComplete)
                         {
                             theMail.FlagStatus = OlFlagStatus.olNoFlag;
-                            markAsUnreaded = true;
+                            restoreCompleteFlag = true;
                         }
 
                         //move email to targetSubFolder in target pst folder that was specified in the request
-                        MailItem copyMai = (MailItem)theMail.Copy();
+                        MailItem mailCopy = (MailItem)theMail.Copy();
 
                         // Copy then Move leaves the original where it was. If Move throws, the
                         // copy stays in the source folder, because this branch has no
                         // Delete-on-failure.
-                        MailItem movedMail = (MailItem)copyMai.Move(targetSubFolder);
+                        MailItem movedMail = (MailItem)mailCopy.Move(targetSubFolder);
 
-                        if (markAsUnreaded)
+                        if (restoreCompleteFlag)
                         {
                             theMail.FlagStatus = OlFlagStatus.olFlagComplete;
                             // A sent mail takes the flag directly. An unsent draft is first
@@ -372,7 +372,7 @@ namespace X1Export
                             // Release errors are only logged, so a copy that was already exported
                             // is not reported as a failed item.
                             Marshal.ReleaseComObject(theMail);
-                            Marshal.ReleaseComObject(copyMai);
+                            Marshal.ReleaseComObject(mailCopy);
                             Marshal.ReleaseComObject(movedMail);
                         }
                         catch (System.Runtime.InteropServices.InvalidComObjectException e)
@@ -463,7 +463,7 @@ namespace X1Export
                         Logger.Info("An object returned from GetItemFromId is AppointmentItem.");
                         Logger.Info("Exporting AppointmentItem");
 
-                        AppointmentItem theMItem = (AppointmentItem)sourceOutlookItemObject;
+                        AppointmentItem theAppointment = (AppointmentItem)sourceOutlookItemObject;
 
                         //check if the target folder exists - if yes, use it, otherwise create new one
                         MAPIFolder theFolder = null;
@@ -473,7 +473,7 @@ namespace X1Export
                         if (item.Type.Contains("Local Outlook Calendar Appointment") || item.Type.Contains("Local Outlook Attachments") || (folderName == "" && folderPath == ""))
                         {
                             //check if the target folder exists - if yes, use it, otherwise create new one
-                            string prefix = GetItemTopFolderName(theMItem);
+                            string prefix = GetItemTopFolderName(theAppointment);
                             if (prefix == null || prefix == "")
                                 prefix = folderPath;
                             else if (folderPath != "")
@@ -489,13 +489,13 @@ namespace X1Export
 
 
                         AppointmentItem theAppoint = null;
-                        AppointmentItem movedMItem = null;
+                        AppointmentItem movedAppointment = null;
                         MailItem theMail = null;
                         MailItem movedMail = null;
 
                         // Copy can return a MailItem instead of an AppointmentItem, so both shapes
                         // are accepted. Any other type fails the item.
-                        var obj = theMItem.Copy();
+                        var obj = theAppointment.Copy();
                         if (obj is Microsoft.Office.Interop.Outlook.AppointmentItem)
                         {
                             theAppoint = (AppointmentItem)obj;
@@ -503,7 +503,7 @@ namespace X1Export
 
                             try
                             {
-                                movedMItem = (AppointmentItem)theAppoint.Move(targetSubFolder);
+                                movedAppointment = (AppointmentItem)theAppoint.Move(targetSubFolder);
                             }
                             catch (Exception e)
                             {
@@ -512,10 +512,10 @@ namespace X1Export
                                 theAppoint.Delete();
                                 throw;
                             }
-                            movedMItem.Save();
+                            movedAppointment.Save();
 
                             Marshal.ReleaseComObject(theAppoint);
-                            Marshal.ReleaseComObject(movedMItem);
+                            Marshal.ReleaseComObject(movedAppointment);
                         }
                         else if (obj is Microsoft.Office.Interop.Outlook.MailItem)
                         {
@@ -540,7 +540,7 @@ namespace X1Export
                             throw new Exception("A copy of AppointmentItem is of different unrecognized outlook item type");
                         }
 
-                        Marshal.ReleaseComObject(theMItem);
+                        Marshal.ReleaseComObject(theAppointment);
                     }
                     #endregion
 
@@ -1220,7 +1220,7 @@ namespace X1Export
                     List<MAPIFolder> itemFolders = GetItemFoldersHierarchically(sourceOutlookItemObject);
                     // Make path in exportet pst folder according to the source item's folders
                     string prefixPath = "";
-                    string seachPath = "";
+                    string searchFolderName = "";
                     // itemFolders runs from the innermost folder outwards. Example: [Sub, Inbox,
                     // Mailbox] gives search name "Sub" and path "Mailbox\Inbox\Sub".
                     for (int i = 0; i < itemFolders.Count; i++)
@@ -1228,7 +1228,7 @@ namespace X1Export
                         //Save first folder item to be able to find the first folder according to FolderName in LookupFolder method
                         if (i == 0)
                         {
-                            seachPath = itemFolders[i].Name;
+                            searchFolderName = itemFolders[i].Name;
                         }
 
                         if (i == 0)
@@ -1245,7 +1245,7 @@ namespace X1Export
                     MAPIFolder theFolder = null;
                     // Reuses a matching folder left by an earlier item of the same profile, so
                     // items from one folder land together instead of in duplicate folders.
-                    theFolder = LookupFolder(ref parentFolder, "", ref seachPath, ref prefixPath);
+                    theFolder = LookupFolder(ref parentFolder, "", ref searchFolderName, ref prefixPath);
                     if (theFolder == null) // Folder doesnt exist - we should create it
                     {
                         // Builds the chain from the outermost folder inwards, reusing any levels
@@ -1264,25 +1264,25 @@ namespace X1Export
                         MailItem theMail = (MailItem)sourceOutlookItemObject;
 
                         // Preserved unread status has to be set in different way than to target PST file is sent
-                        bool isMarkedAsUnread = false;
+                        bool restoreCompleteFlag = false;
                         // The completed flag is cleared on the source before copying and restored
                         // on both items afterwards, so the source ends with the same flag it
                         // started with.
                         if (theMail.FlagStatus == OlFlagStatus.olFlagComplete)
                         {
                             theMail.FlagStatus = OlFlagStatus.olNoFlag;
-                            isMarkedAsUnread = true;
+                            restoreCompleteFlag = true;
                         }
 
                         // move email to targetSubFolder in target pst folder that was specified in the request
-                        MailItem copyMai = (MailItem)theMail.Copy();
+                        MailItem mailCopy = (MailItem)theMail.Copy();
 
                         // Move returns the item in its new location, and the later flag and save
                         // calls act on that returned object.
-                        MailItem movedMail = (MailItem)copyMai.Move(targetSubFolder);
+                        MailItem movedMail = (MailItem)mailCopy.Move(targetSubFolder);
 
                         // Restore unread status
-                        if (isMarkedAsUnread)
+                        if (restoreCompleteFlag)
                         {
                             theMail.FlagStatus = OlFlagStatus.olFlagComplete;
                             if (movedMail.Sent)
@@ -1304,7 +1304,7 @@ namespace X1Export
                         try
                         {
                             Marshal.ReleaseComObject(theMail);
-                            Marshal.ReleaseComObject(copyMai);
+                            Marshal.ReleaseComObject(mailCopy);
                             Marshal.ReleaseComObject(movedMail);
                         }
                         catch (System.Runtime.InteropServices.InvalidComObjectException e)
@@ -1361,23 +1361,23 @@ namespace X1Export
                         Logger.Info("An object returned from GetItemFromId is AppointmentItem.");
                         Logger.Info("Exporting AppointmentItem");
 
-                        AppointmentItem theMItem = (AppointmentItem)sourceOutlookItemObject;
+                        AppointmentItem theAppointment = (AppointmentItem)sourceOutlookItemObject;
 
                         AppointmentItem theAppoint = null;
-                        AppointmentItem movedMItem = null;
+                        AppointmentItem movedAppointment = null;
                         MailItem theMail = null;
                         MailItem movedMail = null;
 
                         // The copy may come back as a MailItem, so both shapes are handled and
                         // anything else fails the item.
-                        object obj = theMItem.Copy();
+                        object obj = theAppointment.Copy();
                         if (obj is Microsoft.Office.Interop.Outlook.AppointmentItem)
                         {
                             theAppoint = (AppointmentItem)obj;
 
                             try
                             {
-                                movedMItem = (AppointmentItem)theAppoint.Move(targetSubFolder);
+                                movedAppointment = (AppointmentItem)theAppoint.Move(targetSubFolder);
                             }
                             catch (Exception e)
                             {
@@ -1385,10 +1385,10 @@ namespace X1Export
                                 throw;
                             }
 
-                            movedMItem.Save();
+                            movedAppointment.Save();
 
                             Marshal.ReleaseComObject(theAppoint);
-                            Marshal.ReleaseComObject(movedMItem);
+                            Marshal.ReleaseComObject(movedAppointment);
                         }
                         else if (obj is Microsoft.Office.Interop.Outlook.MailItem)
                         {
@@ -1413,7 +1413,7 @@ namespace X1Export
                             throw new Exception("A copy of AppointmentItem is of different unrecognized outlook item type");
                         }
 
-                        Marshal.ReleaseComObject(theMItem);
+                        Marshal.ReleaseComObject(theAppointment);
                     }
                     else if (sourceOutlookItemObject is Microsoft.Office.Interop.Outlook.ContactItem)
                     {
@@ -1690,8 +1690,8 @@ namespace X1Export
                             throw new Exception("Rss Post Items export is not supported.");
                         }
 
-                        PostItem theTask = null;
-                        PostItem movedTask = null;
+                        PostItem postCopy = null;
+                        PostItem movedPost = null;
                         MailItem theMail = null;
                         MailItem movedMail = null;
 
@@ -1699,20 +1699,20 @@ namespace X1Export
                         object obj = thePostItem.Copy();
                         if (obj is Microsoft.Office.Interop.Outlook.PostItem)
                         {
-                            theTask = (PostItem)obj;
+                            postCopy = (PostItem)obj;
                             try
                             {
-                                movedTask = (PostItem)theTask.Move(targetSubFolder);
+                                movedPost = (PostItem)postCopy.Move(targetSubFolder);
                             }
                             catch (Exception e)
                             {
-                                theTask.Delete();
+                                postCopy.Delete();
                                 throw;
                             }
-                            movedTask.Save();
+                            movedPost.Save();
 
-                            Marshal.ReleaseComObject(theTask);
-                            Marshal.ReleaseComObject(movedTask);
+                            Marshal.ReleaseComObject(postCopy);
+                            Marshal.ReleaseComObject(movedPost);
                         }
                         else if (obj is Microsoft.Office.Interop.Outlook.MailItem)
                         {
@@ -2399,96 +2399,96 @@ namespace X1Export
         //Some slightly odd code to extract the path information from PST/OST EIDs.
         public string GetStorePath(string storeId, bool ol2003)
         {
-            //loc_path is always PST/OST provider
+            //provider is always the PST/OST provider dll
             int offset = storeId.IndexOf("0000", 9) + 4;
             int len = storeId.IndexOf("00", offset) - offset; // len is in uints
-            string loc_path = storeId.Substring(offset, len);
-            loc_path = Hex2ToString(loc_path).Trim();
+            string provider = storeId.Substring(offset, len);
+            provider = Hex2ToString(provider).Trim();
             // Lower-cased so the comparisons below do not depend on letter case.
-            loc_path = loc_path.ToLower();
+            provider = provider.ToLower();
 
-            string loc_info = "";
+            string storePath = "";
             // now find the profile path
-            if (loc_path == "mspst.dll" || loc_path == "pstprx.dll")
+            if (provider == "mspst.dll" || provider == "pstprx.dll")
             {
                 // With ol2003 set, the path after the last "00000000" is read as 4-digit
                 // characters. Otherwise reading starts 36 hex digits later, as 2-digit characters.
                 if (ol2003)
                 {
                     offset = storeId.LastIndexOf("00000000") + 8;
-                    loc_info = storeId.Substring(offset);
-                    loc_info = Hex4ToString(loc_info).Trim();
+                    storePath = storeId.Substring(offset);
+                    storePath = Hex4ToString(storePath).Trim();
                 }
                 else
                 {
                     offset = storeId.LastIndexOf("00000000") + 36;
-                    loc_info = storeId.Substring(offset);
-                    loc_info = Hex2ToString(loc_info).Trim();
+                    storePath = storeId.Substring(offset);
+                    storePath = Hex2ToString(storePath).Trim();
                 }
             }
-            else if (loc_path == "msncon.dll")
+            else if (provider == "msncon.dll")
             {
                 offset = storeId.LastIndexOf("00", storeId.Length - 2) + 2;
-                loc_info = storeId.Substring(offset);
-                loc_info = Hex4ToString(loc_info).Trim();
+                storePath = storeId.Substring(offset);
+                storePath = Hex4ToString(storePath).Trim();
             }
-            else if (loc_path == "emsmdb.dll")
+            else if (provider == "emsmdb.dll")
             {
                 // Exchange stores have no file path, so this fixed text never equals a folder
                 // path.
-                loc_info = "Exchange Store";
+                storePath = "Exchange Store";
             }
-            else if (loc_path == "")
+            else if (provider == "")
             {
                 // An empty provider name means the ID did not have the expected layout; it is
                 // logged together with the raw ID.
                 Logger.Error("Cannot determine store provider from storeId=" + storeId);
-                loc_info = "Cannot determine store provider";
+                storePath = "Cannot determine store provider";
             }
             else
             {
-                loc_info = "Unknown store path";
+                storePath = "Unknown store path";
             }
 
-            return loc_info;
+            return storePath;
         }
 
         //return string from hex2 bytes(or 16 bits)
         private string Hex2ToString(string Data)
         {
-            string temp1;
-            string temp2 = "";
+            string decodedChar;
+            string result = "";
             while (Data.Length > 0)
             {
-                temp1 = System.Convert.ToChar(System.Convert.ToUInt32(Data.Substring(0, 2), 16)).ToString();
-                if (temp1 != "\0")
+                decodedChar = System.Convert.ToChar(System.Convert.ToUInt32(Data.Substring(0, 2), 16)).ToString();
+                if (decodedChar != "\0")
                 {
-                    temp2 += temp1;
+                    result += decodedChar;
                 }
                 Data = Data.Substring(2, Data.Length - 2);
             }
-            return temp2;
+            return result;
         }
 
         //return string from hex4 bytes(or 32 bits)
         private string Hex4ToString(string Data)
         {
-            string temp1;
-            string temp2 = "";
+            string decodedChar;
+            string result = "";
             while (Data.Length > 0)
             {
-                temp1 = System.Convert.ToChar(System.Convert.ToUInt32(Data.Substring(0, 2), 16)).ToString();
-                if (temp1 != "\0")
+                decodedChar = System.Convert.ToChar(System.Convert.ToUInt32(Data.Substring(0, 2), 16)).ToString();
+                if (decodedChar != "\0")
                 {
-                    temp2 += temp1;
+                    result += decodedChar;
                 }
                 if (Data.Length < 4)
                 {
-                    return temp2 + Data;
+                    return result + Data;
                 }
                 Data = Data.Substring(4, Data.Length - 4);
             }
-            return temp2;
+            return result;
         }
 
         //Below are functions based on .NET Microsoft examples to check EID of the item to get Store EID and Item Folder EID

@@ -134,8 +134,8 @@ namespace X1Export
                     // Drops the first two characters of Path, such as a drive prefix "C:", and
                     // switches to backslashes. The rest is used as the subfolder under targetDir
                     // that mirrors the source location. Example: Path "C:/data/" becomes "\data\".
-                    string sourceNameTemp = exportItem.Path.Remove(0, 2);
-                    sourceNameTemp = sourceNameTemp.Replace('/', '\\');
+                    string relativeDir = exportItem.Path.Remove(0, 2);
+                    relativeDir = relativeDir.Replace('/', '\\');
                     string sourcePath = exportItem.Path + exportItem.Name;
 
                     // Message files are plain files. They are copied as files and never opened as
@@ -192,18 +192,18 @@ namespace X1Export
                             // The store id is in the list, meaning the file was already open
                             // before export. It is matched by decoded path, trying the ol2003
                             // layout first and then the other layout.
-                            string destFolderPathAfterTrim = GetStorePath(folder.StoreID, true);
-                            if (!StorePathExists(destFolderPathAfterTrim))
+                            string storePath = GetStorePath(folder.StoreID, true);
+                            if (!StorePathExists(storePath))
                             {
-                                destFolderPathAfterTrim = GetStorePath(folder.StoreID, false);
-                                if (!StorePathExists(destFolderPathAfterTrim))
+                                storePath = GetStorePath(folder.StoreID, false);
+                                if (!StorePathExists(storePath))
                                 {
                                     Logger.Error("GetStorePath could not resolve a valid store path for store with storeId = " + folder.StoreID + " and name=" + folder.Name);
                                 }
                             }
                             // The path must match sourcePath, with forward slashes read as
                             // backslashes, exactly including case, for the store to be used.
-                            if (destFolderPathAfterTrim != sourcePath.Replace('/', '\\'))
+                            if (storePath != sourcePath.Replace('/', '\\'))
                             {
                                 continue;
                             }
@@ -232,7 +232,7 @@ namespace X1Export
                     // The target store file sits under targetDir, in the mirrored subfolder, with
                     // the source file's name. AddStore creates it when absent or opens it when it
                     // already holds earlier exports.
-                    m_outlookNS.AddStore(targetDir + "\\" + sourceNameTemp + exportItem.Name); // MS Outlook seems NOT to like forward slashes...
+                    m_outlookNS.AddStore(targetDir + "\\" + relativeDir + exportItem.Name); // MS Outlook seems NOT to like forward slashes...
                     destStoreAdded = true;
                     folders = m_outlookNS.Folders;
                     bool foundDestStore = false;
@@ -241,10 +241,10 @@ namespace X1Export
                         destFolderPaneRootFolder = folders[i];
                         if (StoreIdInList(destFolderPaneRootFolder.StoreID, existingStoreIds))
                         {
-                            string destFolderPathAfterTrim = GetStorePath(destFolderPaneRootFolder.StoreID, true);
+                            string storePath = GetStorePath(destFolderPaneRootFolder.StoreID, true);
                             // Unlike the source search, only the ol2003 path layout is compared
                             // here.
-                            if (destFolderPathAfterTrim != targetDir + "\\" + sourceNameTemp + exportItem.Name)
+                            if (storePath != targetDir + "\\" + relativeDir + exportItem.Name)
                             {
                                 continue;
                             }
@@ -277,30 +277,30 @@ namespace X1Export
                     }
                     else
                     {
-                        MAPIFolder destFolderPaneParentFolder1 = null;
+                        MAPIFolder existingFolder = null;
                         // Looks for an existing folder with this name and full path first. A
                         // folder tree is created only when none matches, so repeated exports reuse
                         // the same folders.
-                        destFolderPaneParentFolder1 = LookupFolder(ref destFolderPaneRootFolder, "", ref exportItem);
+                        existingFolder = LookupFolder(ref destFolderPaneRootFolder, "", ref exportItem);
 
-                        if (destFolderPaneParentFolder1 == null)
+                        if (existingFolder == null)
                         {
                             destFolderPaneAccessedFolder = CreateFullSubFolderPath(destFolderPaneRootFolder, exportItem.ExchFolderPath, exportItem.ExchSource, exportItem.Schema);
                         }
                         else
                         {
-                            destFolderPaneAccessedFolder = destFolderPaneParentFolder1;
+                            destFolderPaneAccessedFolder = existingFolder;
                         }
                     }
 
                     
                     // Reads the item from the source store by entry id. The id must belong to the
                     // store just added, since folder.StoreID is passed.
-                    object item1 = m_outlookNS.GetItemFromID(exportItem.Eid, folder.StoreID);
+                    object sourceItem = m_outlookNS.GetItemFromID(exportItem.Eid, folder.StoreID);
                     
-                    if (item1 is MailItem) // see http://www.developer.com/net/net/article.php/3523586 for getting the type of an object either in .NET or in C#
+                    if (sourceItem is MailItem) // see http://www.developer.com/net/net/article.php/3523586 for getting the type of an object either in .NET or in C#
                     {                        
-                        MailItem mailItem = (MailItem)item1;
+                        MailItem mailItem = (MailItem)sourceItem;
 
                         // Attachment-schema items can arrive more than once. If an equal item is
                         // already in the target folder, both stores are closed and the item is
@@ -390,12 +390,12 @@ namespace X1Export
                         }
                                             
                     }
-                    else if (item1 is MeetingItem)
+                    else if (sourceItem is MeetingItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is MeetingItem");
                         Logger.Info("Exporting MeetingItem");
 
-                        MeetingItem meetingItem = (MeetingItem)item1;                        
+                        MeetingItem meetingItem = (MeetingItem)sourceItem;                        
                         MeetingItem meetingItemCopy = (MeetingItem)meetingItem.Copy();
                         MeetingItem movedMeetingItem = null;
                         try
@@ -425,19 +425,19 @@ namespace X1Export
                             Logger.Info("COMException trown when trying to release ComObjects: " + ex.Message);
                         }
                     }
-                    else if (item1 is AppointmentItem)
+                    else if (sourceItem is AppointmentItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is AppointmentItem.");
                         Logger.Info("Exporting AppointmentItem");
 
-                        AppointmentItem appointmentItem = (AppointmentItem)item1;
+                        AppointmentItem appointmentItem = (AppointmentItem)sourceItem;
                         if ((exportItem.Schema == "ExchAttachments.4") || (exportItem.ExchSource == "Pst Attachments"))
                         {
                             // here we need to check if the item has already been exported: 
-                            if (ItemExistsInDestPstFolder(item1, destFolderPaneAccessedFolder))
+                            if (ItemExistsInDestPstFolder(sourceItem, destFolderPaneAccessedFolder))
                             {
 
-                                Marshal.ReleaseComObject(item1);
+                                Marshal.ReleaseComObject(sourceItem);
                                 // remove pst
                                 if (!StoreIdInList(folder.StoreID, existingStoreIds))
                                 {
@@ -503,12 +503,12 @@ namespace X1Export
 
                         Marshal.ReleaseComObject(appointmentItem);
                     }
-                    else if (item1 is ContactItem)
+                    else if (sourceItem is ContactItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is ContactItem");
                         Logger.Info("Exporting ContactItem");
 
-                        ContactItem contactItem = (ContactItem)item1;                        
+                        ContactItem contactItem = (ContactItem)sourceItem;                        
                         
                         ContactItem contactItemCopy = null;
                         ContactItem movedContactItem = null;
@@ -557,12 +557,12 @@ namespace X1Export
 
                         Marshal.ReleaseComObject(contactItem);
                     }
-                    else if (item1 is TaskItem)
+                    else if (sourceItem is TaskItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is TaskItem");
                         Logger.Info("Exporting TaskItem");
 
-                        TaskItem taskItem = (TaskItem)item1;                        
+                        TaskItem taskItem = (TaskItem)sourceItem;                        
                         
                         TaskItem taskItemCopy = null;
                         TaskItem movedTaskItem = null;
@@ -611,12 +611,12 @@ namespace X1Export
 
                         Marshal.ReleaseComObject(taskItem);
                     }
-                    else if (item1 is DistListItem)
+                    else if (sourceItem is DistListItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is DistListItem");
                         Logger.Info("Exporting DistListItem");
 
-                        DistListItem distListItem = (DistListItem)item1;
+                        DistListItem distListItem = (DistListItem)sourceItem;
                         DistListItem distListItemCopy = (DistListItem)distListItem.Copy();
                         DistListItem movedDistListItem = null;
                         try
@@ -646,12 +646,12 @@ namespace X1Export
                             Logger.Info("COMException trown when trying to release ComObjects: " + ex.Message);
                         }
                     }
-                    else if (item1 is DocumentItem)
+                    else if (sourceItem is DocumentItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is DocumentItem");
                         Logger.Info("Exporting DocumentItem");
 
-                        DocumentItem documentItem = (DocumentItem)item1;
+                        DocumentItem documentItem = (DocumentItem)sourceItem;
                         DocumentItem documentItemCopy = (DocumentItem)documentItem.Copy();
                         DocumentItem movedDocumentItem = null;
                         try
@@ -681,12 +681,12 @@ namespace X1Export
                             Logger.Info("COMException trown when trying to release ComObjects: " + ex.Message);
                         }
                     }
-                    else if (item1 is JournalItem)
+                    else if (sourceItem is JournalItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is JournalItem");
                         Logger.Info("Exporting JournalItem");
 
-                        JournalItem journalItem = (JournalItem)item1;
+                        JournalItem journalItem = (JournalItem)sourceItem;
                         JournalItem journalItemCopy = (JournalItem)journalItem.Copy();
                         JournalItem movedJournalItem = null;
                         try
@@ -716,12 +716,12 @@ namespace X1Export
                             Logger.Info("COMException trown when trying to release ComObjects: " + ex.Message);
                         }
                     }
-                    else if (item1 is NoteItem)
+                    else if (sourceItem is NoteItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is NoteItem");
                         Logger.Info("Exporting NoteItem");
 
-                        NoteItem noteItem = (NoteItem)item1;
+                        NoteItem noteItem = (NoteItem)sourceItem;
                         NoteItem noteItemCopy = (NoteItem)noteItem.Copy();
                         NoteItem movedNoteItem = null;
                         try
@@ -751,12 +751,12 @@ namespace X1Export
                             Logger.Info("COMException trown when trying to release ComObjects: " + ex.Message);
                         }
                     }
-                    else if (item1 is PostItem)
+                    else if (sourceItem is PostItem)
                     {
                         Logger.Info("An object returned from GetItemFromId is PostItem");
                         Logger.Info("Exporting PostItem");
 
-                        PostItem postItem = (PostItem)item1;
+                        PostItem postItem = (PostItem)sourceItem;
                         PostItem postItemCopy = (PostItem)postItem.Copy();
                         PostItem movedPostItem = null;
                         try
@@ -790,7 +790,7 @@ namespace X1Export
                     {
                         // Any item type not listed ends this item with an error. The stores are
                         // then removed in the catch block.
-                        throw new System.Exception("An object returned from GetItemFromId is of unhandled type = " + item1.GetType());
+                        throw new System.Exception("An object returned from GetItemFromId is of unhandled type = " + sourceItem.GetType());
                     }
 
                     // The target store, and the source store unless it was open before the
@@ -876,9 +876,9 @@ namespace X1Export
         /// Returns true when some mail item in the folder has the same subject and attachment set.
         /// An empty folder, or one with no such mail item, gives false.
         /// </summary>
-        private bool ItemExistsInDestPstFolder(MailItem item, MAPIFolder folderPathSubFolder)
+        private bool ItemExistsInDestPstFolder(MailItem item, MAPIFolder destFolder)
         {
-            Items items = folderPathSubFolder.Items;
+            Items items = destFolder.Items;
             if (items.Count <= 0)
             {
                 return false;
@@ -888,14 +888,14 @@ namespace X1Export
             {
                 if (items[itemIt] is MailItem && item != null)
                 {
-                    MailItem itemIn1StoreItem = (MailItem)items[itemIt];
+                    MailItem destItem = (MailItem)items[itemIt];
 
-                    if (item.Subject != itemIn1StoreItem.Subject)
+                    if (item.Subject != destItem.Subject)
                     {
                         continue;
                     }
 
-                    if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
+                    if (destItem.Attachments.Count != item.Attachments.Count)
                     {
                         continue;
                     }
@@ -904,13 +904,13 @@ namespace X1Export
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
-                        for (int attachItDst = 1; attachItDst <= itemIn1StoreItem.Attachments.Count; ++attachItDst)
+                        for (int attachItDst = 1; attachItDst <= destItem.Attachments.Count; ++attachItDst)
                         {
                             // The source index runs over the destination item's attachments and
                             // the destination index over the source's. Because both counts were
                             // found equal before this point, neither index goes out of range.
-                            if ((item.Attachments[attachItDst].FileName == itemIn1StoreItem.Attachments[attachItSrc].FileName) &&
-                                (item.Attachments[attachItDst].PathName == itemIn1StoreItem.Attachments[attachItSrc].PathName))
+                            if ((item.Attachments[attachItDst].FileName == destItem.Attachments[attachItSrc].FileName) &&
+                                (item.Attachments[attachItDst].PathName == destItem.Attachments[attachItSrc].PathName))
                             {
                                 attachFoundInDest = true;
                                 break;
@@ -935,9 +935,9 @@ namespace X1Export
         /// Applies the same rules as the mail version, for each of the four types it handles. Items
         /// of other types are never compared.
         /// </summary>
-        private bool ItemExistsInDestPstFolder(object obj, MAPIFolder folderPathSubFolder)
+        private bool ItemExistsInDestPstFolder(object obj, MAPIFolder destFolder)
         {
-            Items items = folderPathSubFolder.Items;
+            Items items = destFolder.Items;
             if (items.Count <= 0)
             {
                 return false;
@@ -947,15 +947,15 @@ namespace X1Export
             {
                 if (items[itemIt] is AppointmentItem && obj is AppointmentItem)
                 {
-                    AppointmentItem itemIn1StoreItem = (AppointmentItem)items[itemIt];
+                    AppointmentItem destItem = (AppointmentItem)items[itemIt];
                     AppointmentItem item = (AppointmentItem)obj;
 
-                    if (item.Subject != itemIn1StoreItem.Subject)
+                    if (item.Subject != destItem.Subject)
                     {
                         continue;
                     }
 
-                    if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
+                    if (destItem.Attachments.Count != item.Attachments.Count)
                     {
                         continue;
                     }
@@ -964,10 +964,10 @@ namespace X1Export
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
-                        for (int attachItDst = 1; attachItDst <= itemIn1StoreItem.Attachments.Count; ++attachItDst)
+                        for (int attachItDst = 1; attachItDst <= destItem.Attachments.Count; ++attachItDst)
                         {
-                            if ((item.Attachments[attachItDst].FileName == itemIn1StoreItem.Attachments[attachItSrc].FileName) &&
-                                (item.Attachments[attachItDst].PathName == itemIn1StoreItem.Attachments[attachItSrc].PathName))
+                            if ((item.Attachments[attachItDst].FileName == destItem.Attachments[attachItSrc].FileName) &&
+                                (item.Attachments[attachItDst].PathName == destItem.Attachments[attachItSrc].PathName))
                             {
                                 attachFoundInDest = true;
                                 break;
@@ -985,15 +985,15 @@ namespace X1Export
                 }
                 if (items[itemIt] is MeetingItem && obj is MeetingItem)
                 {
-                    MeetingItem itemIn1StoreItem = (MeetingItem)items[itemIt];
+                    MeetingItem destItem = (MeetingItem)items[itemIt];
                     MeetingItem item = (MeetingItem)obj;
 
-                    if (item.Subject != itemIn1StoreItem.Subject)
+                    if (item.Subject != destItem.Subject)
                     {
                         continue;
                     }
 
-                    if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
+                    if (destItem.Attachments.Count != item.Attachments.Count)
                     {
                         continue;
                     }
@@ -1002,10 +1002,10 @@ namespace X1Export
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
-                        for (int attachItDst = 1; attachItDst <= itemIn1StoreItem.Attachments.Count; ++attachItDst)
+                        for (int attachItDst = 1; attachItDst <= destItem.Attachments.Count; ++attachItDst)
                         {
-                            if ((item.Attachments[attachItDst].FileName == itemIn1StoreItem.Attachments[attachItSrc].FileName) &&
-                                (item.Attachments[attachItDst].PathName == itemIn1StoreItem.Attachments[attachItSrc].PathName))
+                            if ((item.Attachments[attachItDst].FileName == destItem.Attachments[attachItSrc].FileName) &&
+                                (item.Attachments[attachItDst].PathName == destItem.Attachments[attachItSrc].PathName))
                             {
                                 attachFoundInDest = true;
                                 break;
@@ -1023,15 +1023,15 @@ namespace X1Export
                 }
                 if (items[itemIt] is ContactItem && obj is ContactItem)
                 {
-                    ContactItem itemIn1StoreItem = (ContactItem)items[itemIt];
+                    ContactItem destItem = (ContactItem)items[itemIt];
                     ContactItem item = (ContactItem)obj;
 
-                    if (item.Subject != itemIn1StoreItem.Subject)
+                    if (item.Subject != destItem.Subject)
                     {
                         continue;
                     }
 
-                    if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
+                    if (destItem.Attachments.Count != item.Attachments.Count)
                     {
                         continue;
                     }
@@ -1040,10 +1040,10 @@ namespace X1Export
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
-                        for (int attachItDst = 1; attachItDst <= itemIn1StoreItem.Attachments.Count; ++attachItDst)
+                        for (int attachItDst = 1; attachItDst <= destItem.Attachments.Count; ++attachItDst)
                         {
-                            if ((item.Attachments[attachItDst].FileName == itemIn1StoreItem.Attachments[attachItSrc].FileName) &&
-                                (item.Attachments[attachItDst].PathName == itemIn1StoreItem.Attachments[attachItSrc].PathName))
+                            if ((item.Attachments[attachItDst].FileName == destItem.Attachments[attachItSrc].FileName) &&
+                                (item.Attachments[attachItDst].PathName == destItem.Attachments[attachItSrc].PathName))
                             {
                                 attachFoundInDest = true;
                                 break;
@@ -1061,15 +1061,15 @@ namespace X1Export
                 }
                 if (items[itemIt] is TaskItem && obj is TaskItem)
                 {
-                    TaskItem itemIn1StoreItem = (TaskItem)items[itemIt];
+                    TaskItem destItem = (TaskItem)items[itemIt];
                     TaskItem item = (TaskItem)obj;
 
-                    if (item.Subject != itemIn1StoreItem.Subject)
+                    if (item.Subject != destItem.Subject)
                     {
                         continue;
                     }
 
-                    if (itemIn1StoreItem.Attachments.Count != item.Attachments.Count)
+                    if (destItem.Attachments.Count != item.Attachments.Count)
                     {
                         continue;
                     }
@@ -1078,10 +1078,10 @@ namespace X1Export
                     for (int attachItSrc = 1; attachItSrc <= item.Attachments.Count; ++attachItSrc)
                     {
                         attachFoundInDest = false;
-                        for (int attachItDst = 1; attachItDst <= itemIn1StoreItem.Attachments.Count; ++attachItDst)
+                        for (int attachItDst = 1; attachItDst <= destItem.Attachments.Count; ++attachItDst)
                         {
-                            if ((item.Attachments[attachItDst].FileName == itemIn1StoreItem.Attachments[attachItSrc].FileName) &&
-                                (item.Attachments[attachItDst].PathName == itemIn1StoreItem.Attachments[attachItSrc].PathName))
+                            if ((item.Attachments[attachItDst].FileName == destItem.Attachments[attachItSrc].FileName) &&
+                                (item.Attachments[attachItDst].PathName == destItem.Attachments[attachItSrc].PathName))
                             {
                                 attachFoundInDest = true;
                                 break;
