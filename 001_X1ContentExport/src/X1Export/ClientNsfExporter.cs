@@ -8,7 +8,7 @@ namespace X1Export
 {
     class ClientNsfExporter : Exporter
     {
-        Domino.NotesSession m_lotesNotesSession;
+        Domino.NotesSession m_lotusNotesSession;
         Domino.NotesDatabase m_sourceDatabase = null;
         Domino.NotesDatabase m_destinationDatabase = null;
         /// <summary>
@@ -37,10 +37,10 @@ namespace X1Export
             return _instance;
         }
 
-        string m_lotusCientPassword = "";
+        string m_lotusClientPassword = "";
         private ClientNsfExporter()
         {
-            m_lotesNotesSession = new Domino.NotesSessionClass();
+            m_lotusNotesSession = new Domino.NotesSessionClass();
 
             // get keyFileName from notes.ini
             string appdata = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -73,9 +73,9 @@ namespace X1Export
                 // show password dialog
                 m_runningExport.Dispatcher.Invoke(DispatcherPriority.Normal, new RunningExport.LNPasswordDialogDelegate(m_runningExport.ShowLNPasswordDialog), keyFileName);
             }
-            m_lotusCientPassword = RunningExport.LnPassword;
+            m_lotusClientPassword = RunningExport.LnPassword;
 
-            if (m_lotusCientPassword == null || m_lotusCientPassword == "")
+            if (m_lotusClientPassword == null || m_lotusClientPassword == "")
             {
                 throw new Exception("The prompt for password was aborted by user");
             }
@@ -86,7 +86,7 @@ namespace X1Export
             {
                 try
                 {
-                    m_lotesNotesSession.Initialize(m_lotusCientPassword);
+                    m_lotusNotesSession.Initialize(m_lotusClientPassword);
                 }
                 catch (Exception e)
                 {
@@ -98,8 +98,8 @@ namespace X1Export
                         RunningExport.WrongPassword = true;
                         m_runningExport.Dispatcher.Invoke(DispatcherPriority.Normal, new RunningExport.LNPasswordDialogDelegate(m_runningExport.ShowLNPasswordDialog), keyFileName);
 
-                        m_lotusCientPassword = RunningExport.LnPassword;
-                        if (m_lotusCientPassword == null || m_lotusCientPassword == "")
+                        m_lotusClientPassword = RunningExport.LnPassword;
+                        if (m_lotusClientPassword == null || m_lotusClientPassword == "")
                         {
                             throw new Exception("The prompt for password was aborted by user");
                         }
@@ -146,7 +146,7 @@ namespace X1Export
 
                 try
                 {
-                    m_sourceDatabase = m_lotesNotesSession.GetDatabase(serverName, uriPath, false);
+                    m_sourceDatabase = m_lotusNotesSession.GetDatabase(serverName, uriPath, false);
 
                     // This adds exactly one separator whether or not targetDir already ends in
                     // one.
@@ -161,7 +161,7 @@ namespace X1Export
                     }
                     else
                     {
-                        m_destinationDatabase = m_lotesNotesSession.GetDatabase("", notesFullPath, false );
+                        m_destinationDatabase = m_lotusNotesSession.GetDatabase("", notesFullPath, false );
                     }
 
                     sourceDocument = m_sourceDatabase.GetDocumentByUNID(unid);
@@ -257,15 +257,15 @@ namespace X1Export
             }
 
 
-            if (m_lotesNotesSession != null)
+            if (m_lotusNotesSession != null)
             {
                 // Release lotus api
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_lotesNotesSession);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_lotusNotesSession);
             }
 
             m_sourceDatabase = null;
             m_destinationDatabase = null;
-            m_lotesNotesSession = null;
+            m_lotusNotesSession = null;
             _instance = null;
 
             GC.Collect();

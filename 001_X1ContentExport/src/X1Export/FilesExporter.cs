@@ -304,18 +304,18 @@ namespace X1Export
             // Same arithmetic as the archive-name extraction above: the zip file name, including
             // ".zip".
             string zipFile = directory.Substring(lastindex + 1, dotzippos - lastindex - 1 + 4);
-            int firstslash = directory.IndexOf(displayName);
+            int entryNamePos = directory.IndexOf(displayName);
 
-            if (firstslash == -1)
+            if (entryNamePos == -1)
             {
-                firstslash = (directory + displayName).IndexOf(displayName);
+                entryNamePos = (directory + displayName).IndexOf(displayName);
             }
 
             // dotzippos + 5 skips ".zip" and the separator that follows it. Any text between that
             // point and the entry name becomes the entry's folder inside the archive.
-            if (firstslash > dotzippos + 5)
+            if (entryNamePos > dotzippos + 5)
             {
-                subFolderPath = directory.Substring(dotzippos + 5, firstslash - dotzippos - 5 - 1);
+                subFolderPath = directory.Substring(dotzippos + 5, entryNamePos - dotzippos - 5 - 1);
                 displayName = subFolderPath + Path.DirectorySeparatorChar + displayName;
             }
             directory = directory.Substring(0, lastindex);
@@ -326,7 +326,7 @@ namespace X1Export
 
             directory = @"\\" + directory.Replace('/', '\\');
 
-            ZipEntry zFile = null;
+            ZipEntry sourceEntry = null;
             // The entry is buffered in memory so the source archive can be closed before the
             // target archive is opened. Large entries take their full size in memory.
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -334,16 +334,16 @@ namespace X1Export
             using (ZipFile zipToExport = Ionic.Zip.ZipFile.Read(directory + Path.DirectorySeparatorChar + zipFile))
             {
 
-                zFile = zipToExport[displayName];
+                sourceEntry = zipToExport[displayName];
 
-                if (zFile == null)
+                if (sourceEntry == null)
                 {
                     // A missing entry throws a plain Exception, which the caller's catch records
                     // against the item.
                     throw new Exception(displayName + " doesn't exist in zip file " + directory + Path.DirectorySeparatorChar + zipFile);
                 }
 
-                zFile.Extract(ms);
+                sourceEntry.Extract(ms);
             }
 
             if (!Directory.Exists(targetPath))
@@ -371,16 +371,16 @@ namespace X1Export
 
             // This opens the existing target archive or starts a new one. Save is called only when
             // an entry is added.
-            using (ZipFile zfile = new ZipFile(targetPath + Path.DirectorySeparatorChar + zipFile))
+            using (ZipFile targetZip = new ZipFile(targetPath + Path.DirectorySeparatorChar + zipFile))
             {
 
                 // Entries already in the target zip are left alone, which keeps reruns from adding
                 // duplicates.
-                if (!zfile.ContainsEntry(zFile.FileName))
+                if (!targetZip.ContainsEntry(sourceEntry.FileName))
                 {
-                    ZipEntry e = zfile.AddEntry(zFile.FileName, ms.ToArray());
-                    e.LastModified = zFile.LastModified;
-                    zfile.Save();
+                    ZipEntry e = targetZip.AddEntry(sourceEntry.FileName, ms.ToArray());
+                    e.LastModified = sourceEntry.LastModified;
+                    targetZip.Save();
                 }
             }
             ms.Close();

@@ -7,7 +7,7 @@ namespace X1Export
 {
     class NsfExporter : Exporter
     {
-        Domino.NotesSession m_lotesNotesSession;
+        Domino.NotesSession m_lotusNotesSession;
         Domino.NotesDatabase m_sourceDatabase = null;
         Domino.NotesDatabase m_destinationDatabase = null;
 
@@ -30,13 +30,13 @@ namespace X1Export
             return _instance;
         }
 
-        string m_lotusCientPassword = "";
+        string m_lotusClientPassword = "";
         private NsfExporter()
         {
-            m_lotesNotesSession = new Domino.NotesSessionClass();
+            m_lotusNotesSession = new Domino.NotesSessionClass();
             // The session is opened once per instance with the stored password and reused for
             // every export until Destroy.
-            m_lotesNotesSession.Initialize(m_lotusCientPassword);
+            m_lotusNotesSession.Initialize(m_lotusClientPassword);
         }
 
         public override void Export(string name, string path, string uri, string eid, string targetDir)
@@ -74,8 +74,8 @@ namespace X1Export
                 {
                     // For attachments the URI ends in the attachment name, so the UNID is the
                     // segment before the last '/'.
-                    string lastToken = exportItem.Uri.Substring(0, exportItem.Uri.LastIndexOf('/'));
-                    unid = lastToken.Substring(lastToken.LastIndexOf('/') + 1);
+                    string uriWithoutAttachment = exportItem.Uri.Substring(0, exportItem.Uri.LastIndexOf('/'));
+                    unid = uriWithoutAttachment.Substring(uriWithoutAttachment.LastIndexOf('/') + 1);
                     // The "- 2" drops the '/' before the UNID and the character before it. This
                     // throws if the UNID does not appear in the path at least two characters in.
                     string headToken = exportItem.Path.Substring(0, exportItem.Path.IndexOf(unid) - 2);
@@ -87,7 +87,7 @@ namespace X1Export
                 try
                 {
                     // The empty server name opens the database locally.
-                    m_sourceDatabase = m_lotesNotesSession.GetDatabase("", uriPath, false);
+                    m_sourceDatabase = m_lotusNotesSession.GetDatabase("", uriPath, false);
 
                     // Remove(0, 2) strips the leading "./", so the copy keeps the source's
                     // relative folder under targetDir. For example "./mail\abc.nsf" becomes
@@ -101,7 +101,7 @@ namespace X1Export
                     }
                     else
                     {
-                        m_destinationDatabase = m_lotesNotesSession.GetDatabase("", notesFullPath, false);
+                        m_destinationDatabase = m_lotusNotesSession.GetDatabase("", notesFullPath, false);
                     }
 
                     sourceDocument = m_sourceDatabase.GetDocumentByUNID(unid);
@@ -109,7 +109,7 @@ namespace X1Export
                         throw new Exception("Failed to retrieve NotesDocument based on its Unid = " + unid);
 
                     // handle items/files in the base folder, the items at the base folder don't have 
-                    string inboxDocument = "";
+                    string inboxFolderName = "";
                     // The whole $Inbox view is scanned for the UNID. Documents filed only in the
                     // inbox have no folder ParentView, so this is how they get refiled.
                     Domino.NotesView inbox = m_sourceDatabase.GetView("$Inbox");
@@ -121,7 +121,7 @@ namespace X1Export
                             Console.WriteLine(doc.UniversalID);
                             if (doc.UniversalID == unid)
                             {
-                                inboxDocument = "$Inbox";
+                                inboxFolderName = "$Inbox";
                             }
                             doc = inbox.GetNextDocument(doc);
                         }
@@ -145,8 +145,8 @@ namespace X1Export
                         // argument creates the folder in the copy if it is missing.
                         destinationDocument.PutInFolder(folderName, true);
                     }
-                    else if (inboxDocument != ""){
-                        destinationDocument.PutInFolder(inboxDocument, true);
+                    else if (inboxFolderName != ""){
+                        destinationDocument.PutInFolder(inboxFolderName, true);
                     }
 
                 }
@@ -179,9 +179,9 @@ namespace X1Export
         public override void Destroy()
         {
             // Release lotus api
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_lotesNotesSession);
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_lotusNotesSession);
 
-            m_lotesNotesSession = null;
+            m_lotusNotesSession = null;
             _instance = null;
 
             // The collect-then-wait pair makes pending finalizers of the Notes wrappers run now,
