@@ -1542,12 +1542,12 @@ namespace X1ContentExport
 	                    while (outlookRunning)
 	                    {
 	                        outlookRunning = false;
-	                        Process[] p = Process.GetProcesses();
+	                        Process[] processes = Process.GetProcesses();
 	                        string app = "OUTLOOK";
 	                        app.ToLower();
-	                        foreach (Process pos in p)            // Process each process in taskmanager
+	                        foreach (Process process in processes)            // Process each process in taskmanager
 	                        {
-	                            if (pos.ProcessName.Equals(app))
+	                            if (process.ProcessName.Equals(app))
 	                            {
 	                                MessageBoxResult headsUpResult =
 	                                    MessageBox.Show("BELDAFEN Content Export detected Outlook is running." +

@@ -4,7 +4,7 @@ using X1ContentExport;
 
 namespace X1Export
 {
-    public class xExporter : Exception
+    public class ExporterException : Exception
     {
     }
 
