@@ -546,83 +546,83 @@ namespace DALLATIX
             allMenus = new List<PSAMenu>();
 
             // one toplevel button is always present
-            OpenItemButton = NewButton(1, "OpenItemButton", OPEN_ICON, Commands.Open);
+            OpenItemButton = NewButton(ButtonIDs.OPEN_ITEM, "OpenItemButton", OPEN_ICON, Commands.Open);
 
             // top-level toolbar buttons
-            SendFileButton = NewButton(2, "SendFileButton", SEND_ICON);
-            PrintButton = NewButton(3, "PrintButton", PRINT_ICON, Commands.Print);
-            AddToZipButton = NewButton(4, "AddToZipButton", ZIP_ICON);
-            DeleteButton = NewButton(5, "DeleteButton", DELETE_ICON);
+            SendFileButton = NewButton(ButtonIDs.SEND_BY_EMAIL, "SendFileButton", SEND_ICON);
+            PrintButton = NewButton(ButtonIDs.PRINT_ITEM, "PrintButton", PRINT_ICON, Commands.Print);
+            AddToZipButton = NewButton(ButtonIDs.ADD_TO_ZIP, "AddToZipButton", ZIP_ICON);
+            DeleteButton = NewButton(ButtonIDs.DELETE_ITEM, "DeleteButton", DELETE_ICON);
 
             // straightmail
-            ReplyButton = NewButton(6, "ReplyButton", REPLY_ICON, Commands.Reply);
-            ReplyToAllButton = NewButton(7, "ReplyToAllButton", REPLY_ALL_ICON, Commands.ReplyToAll);
-            ForwardButton = NewButton(8, "ForwardButton", FORWARD_ICON, Commands.Forward);
-            ViewFolderButton = NewButton(9, "ViewFolderButton", OPEN_FOLDER_ICON, Commands.ViewFolder);
-            MoveToFolderButton = NewButton(10, "MoveToFolderButton", MOVE_ICON, Commands.MoveToFolder);
+            ReplyButton = NewButton(ButtonIDs.REPLY_TO, "ReplyButton", REPLY_ICON, Commands.Reply);
+            ReplyToAllButton = NewButton(ButtonIDs.REPLY_TO_ALL, "ReplyToAllButton", REPLY_ALL_ICON, Commands.ReplyToAll);
+            ForwardButton = NewButton(ButtonIDs.FORWARD_ITEM, "ForwardButton", FORWARD_ICON, Commands.Forward);
+            ViewFolderButton = NewButton(ButtonIDs.VIEW_FOLDER, "ViewFolderButton", OPEN_FOLDER_ICON, Commands.ViewFolder);
+            MoveToFolderButton = NewButton(ButtonIDs.MOVE_ITEM, "MoveToFolderButton", MOVE_ICON, Commands.MoveToFolder);
 
             // Menus are created before their items because NewMenuButton attaches each item to the
             // menu as it is built.
             CopyToMenu = NewSubMenu("CopyToSubItem", REPLY_ALL_ICON);
-            CopyToFolderButton = NewMenuButton(11, "CopyToFolderButton", REPLY_ALL_ICON, CopyToMenu);
-            CopyToPSTButton = NewMenuButton(12, "CopyToPSTButton", REPLY_ALL_ICON, CopyToMenu);
-            CopyToNSFButton = NewMenuButton(43, "CopyToNSFButton", REPLY_ALL_ICON, CopyToMenu);
+            CopyToFolderButton = NewMenuButton(ButtonIDs.COPY_ITEM, "CopyToFolderButton", REPLY_ALL_ICON, CopyToMenu);
+            CopyToPSTButton = NewMenuButton(ButtonIDs.COPY_TO_PST, "CopyToPSTButton", REPLY_ALL_ICON, CopyToMenu);
+            CopyToNSFButton = NewMenuButton(ButtonIDs.COPY_TO_NSF, "CopyToNSFButton", REPLY_ALL_ICON, CopyToMenu);
             CopyToFolderButton.ParentMenu = CopyToMenu;
             CopyToPSTButton.ParentMenu = CopyToMenu;
             CopyToNSFButton.ParentMenu = CopyToMenu;
 
-            OpenAttachmentsButton = NewButton(13, "OpenAttachmentsButton", OPEN_ATTACH_ICON);
-            GoToAttachmentsButton = NewButton(14, "GoToAttachmentsButton", SAVE_ATTACH_ICON);
+            OpenAttachmentsButton = NewButton(ButtonIDs.OPEN_ATTACH, "OpenAttachmentsButton", OPEN_ATTACH_ICON);
+            GoToAttachmentsButton = NewButton(ButtonIDs.GO_TO_ATTACH, "GoToAttachmentsButton", SAVE_ATTACH_ICON);
 
 
             // straightmail toplevel buttons
-            ScheduleMeetingButton = NewButton(41, "ScheduleMeetingButton", NEW_APPT_ICON, Commands.ScheduleMeeting);
-            AnnotateButton = NewButton(42, "AnnotateButton", ANNOTATE_ICON, Commands.Annotate);
+            ScheduleMeetingButton = NewButton(ButtonIDs.SCHEDULE_MEETING, "ScheduleMeetingButton", NEW_APPT_ICON, Commands.ScheduleMeeting);
+            AnnotateButton = NewButton(ButtonIDs.ANNOTATE, "AnnotateButton", ANNOTATE_ICON, Commands.Annotate);
 
             // message
-            NewEmailButton = NewButton(15, "NewEmailButton", NEW_ICON, Commands.NewItem);
-            MarkReadButton = NewButton(16, "MarkReadButton", MARK_READ_ICON, Commands.MarkRead);
-            MarkUnreadButton = NewButton(17, "MarkUnreadButton", MARK_UNREAD_ICON, Commands.MarkUnread);
+            NewEmailButton = NewButton(ButtonIDs.NEW_EMAIL, "NewEmailButton", NEW_ICON, Commands.NewItem);
+            MarkReadButton = NewButton(ButtonIDs.MARK_AS_READ, "MarkReadButton", MARK_READ_ICON, Commands.MarkRead);
+            MarkUnreadButton = NewButton(ButtonIDs.MARK_AS_UNREAD, "MarkUnreadButton", MARK_UNREAD_ICON, Commands.MarkUnread);
 
-            NewContactButton = NewButton(37, "NewContactButton", NEW_CONTACT_ICON, Commands.NewItem);
-            NewContactEmailButton = NewButton(18, "NewContactEmailButton", SEND_EMAIL_ICON);
-            SendContactIMButton = NewButton(19, "SendContactIMButton", SEND_EMAIL_ICON);
+            NewContactButton = NewButton(ButtonIDs.NEW_CONTACT, "NewContactButton", NEW_CONTACT_ICON, Commands.NewItem);
+            NewContactEmailButton = NewButton(ButtonIDs.EMAIL_CONTACT, "NewContactEmailButton", SEND_EMAIL_ICON);
+            SendContactIMButton = NewButton(ButtonIDs.IM_CONTACT, "SendContactIMButton", SEND_EMAIL_ICON);
 
-            OpenAttachmentItemButton = NewButton(20, "OpenAttachmentItemButton", OPEN_EMBEDDED_ICON);
-            GoToItemButton = NewButton(38, "GoToItemButton", SAVE_EMBEDDED_ICON);
-            MoveItemToFolderButton = NewButton(21, "MoveItemToFolderButton", MOVE_ICON);
+            OpenAttachmentItemButton = NewButton(ButtonIDs.OPEN_ATTACH_ITEM, "OpenAttachmentItemButton", OPEN_EMBEDDED_ICON);
+            GoToItemButton = NewButton(ButtonIDs.GO_TO_ATTACH_ITEM, "GoToItemButton", SAVE_EMBEDDED_ICON);
+            MoveItemToFolderButton = NewButton(ButtonIDs.MOVE_ATTACH_ITEM, "MoveItemToFolderButton", MOVE_ICON);
 
             // calendar new menu
             CalendarNewMenu = NewSubMenu("CalendarNewSubItem", NEW_APPT_ICON);
-            NewAppointmentButton = NewMenuButton(22, "NewAppointmentButton", NEW_APPT_ICON, CalendarNewMenu, Commands.NewItem);
-            NewMeetingButton = NewMenuButton(23, "NewMeetingButton", NEW_APPT_ICON, CalendarNewMenu, Commands.NewMeeting);
+            NewAppointmentButton = NewMenuButton(ButtonIDs.NEW_APPOINTMENT, "NewAppointmentButton", NEW_APPT_ICON, CalendarNewMenu, Commands.NewItem);
+            NewMeetingButton = NewMenuButton(ButtonIDs.NEW_MEETING, "NewMeetingButton", NEW_APPT_ICON, CalendarNewMenu, Commands.NewMeeting);
 
             // calendar respond menu
             CalendarRespondMenu = NewSubMenu("CalendarRespondSubItem", REPLY_ICON);
-            AcceptMeetingButton = NewMenuButton(24, "AcceptMeetingButton", MARK_READ_ICON, CalendarRespondMenu);
-            TentativeMeetingButton = NewMenuButton(25, "TentativeMeetingButton", MARK_UNREAD_ICON, CalendarRespondMenu);
-            DeclineMeetingButton = NewMenuButton(26, "DeclineMeetingButton", DELETE_ICON, CalendarRespondMenu);
-            ProposeNewTimeButton = NewMenuButton(27, "ProposeNewTimeButton", MARK_UNREAD_ICON, CalendarRespondMenu);
-            CancelMeetingButton = NewMenuButton(28, "CancelMeetingButton", DELETE_ICON, CalendarRespondMenu);
-            ForwardAppointmentButton = NewButton(29, "ForwardAppointmentButton", FORWARD_APPT_ICON);
+            AcceptMeetingButton = NewMenuButton(ButtonIDs.ACCEPT_MEETING, "AcceptMeetingButton", MARK_READ_ICON, CalendarRespondMenu);
+            TentativeMeetingButton = NewMenuButton(ButtonIDs.TENTATIVE_MEETING, "TentativeMeetingButton", MARK_UNREAD_ICON, CalendarRespondMenu);
+            DeclineMeetingButton = NewMenuButton(ButtonIDs.DECLINE_MEETING, "DeclineMeetingButton", DELETE_ICON, CalendarRespondMenu);
+            ProposeNewTimeButton = NewMenuButton(ButtonIDs.PROPOSE_NEW_TIME, "ProposeNewTimeButton", MARK_UNREAD_ICON, CalendarRespondMenu);
+            CancelMeetingButton = NewMenuButton(ButtonIDs.CANCEL_MEETING, "CancelMeetingButton", DELETE_ICON, CalendarRespondMenu);
+            ForwardAppointmentButton = NewButton(ButtonIDs.FORWARD_MEETING, "ForwardAppointmentButton", FORWARD_APPT_ICON);
 
             // task new menu
             TaskNewMenu = NewSubMenu("TaskNewSubItem", NEW_TASK_ICON);
-            NewTaskButton = NewMenuButton(30, "NewTaskButton", NEW_TASK_ICON, TaskNewMenu, Commands.NewItem);
-            NewTaskRequestButton = NewMenuButton(31, "NewTaskRequestButton", NEW_TASK_ICON, TaskNewMenu, Commands.NewTaskRequest);
+            NewTaskButton = NewMenuButton(ButtonIDs.NEW_TASK, "NewTaskButton", NEW_TASK_ICON, TaskNewMenu, Commands.NewItem);
+            NewTaskRequestButton = NewMenuButton(ButtonIDs.NEW_TASK_REQUEST, "NewTaskRequestButton", NEW_TASK_ICON, TaskNewMenu, Commands.NewTaskRequest);
 
             // task respond menu
             TaskRespondMenu = NewSubMenu("TaskRespondSubItem", TASK_RESPOND_ICON);
-            AcceptTaskButton = NewMenuButton(32, "AcceptTaskButton", MARK_READ_ICON, TaskRespondMenu);
-            DeclineTaskButton = NewMenuButton(33, "DeclineTaskButton", DELETE_ICON, TaskRespondMenu);
+            AcceptTaskButton = NewMenuButton(ButtonIDs.ACCEPT_TASK, "AcceptTaskButton", MARK_READ_ICON, TaskRespondMenu);
+            DeclineTaskButton = NewMenuButton(ButtonIDs.DECLINE_TASK, "DeclineTaskButton", DELETE_ICON, TaskRespondMenu);
 
-            TaskSendStatusReportButton = NewButton(34, "TaskSendStatusReportButton", MARK_UNREAD_ICON);
-            AssignTaskButton = NewButton(35, "AssignTaskButton", ASSIGN_TASK_ICON);
-            MarkCompleteButton = NewButton(36, "MarkCompleteButton", MARK_COMPLETE_ICON, Commands.MarkComplete);
+            TaskSendStatusReportButton = NewButton(ButtonIDs.STATUS_REPORT, "TaskSendStatusReportButton", MARK_UNREAD_ICON);
+            AssignTaskButton = NewButton(ButtonIDs.ASSIGN_TASK, "AssignTaskButton", ASSIGN_TASK_ICON);
+            MarkCompleteButton = NewButton(ButtonIDs.MARK_TASK_COMPLETE, "MarkCompleteButton", MARK_COMPLETE_ICON, Commands.MarkComplete);
 
             // context menu
-            FilePropertiesButton = NewButton(39, "FilePropertiesButton", PROPERTIES_ICON);
-            CopyFilesToFolderButton = NewButton(40, "CopyFilesToFolderButton", OPEN_ICON);
+            FilePropertiesButton = NewButton(ButtonIDs.FILE_PROPERTIES, "FilePropertiesButton", PROPERTIES_ICON);
+            CopyFilesToFolderButton = NewButton(ButtonIDs.COPY_FILES_TO_FOLDER, "CopyFilesToFolderButton", OPEN_ICON);
         }
 
         public static void Retranslate()

@@ -184,7 +184,7 @@ namespace DALLATIX
                 // For plugins, the first custom control is taken to be the source-name TextBox.
                 if (GetSourceName() == "" || !ToLogic.IsValidSourceName(GetSourceName()))
                 {
-                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("IDS_1140") + "\r\n\r\n\\ / : * ? \" < > | && ( ) [ ] { }\r\n\r\n" + ToLogic.GetTranslatedText("IDS_1141") + " \".\".", ToLogic.GetTranslatedText("IDS_3002"), 0x00000040);
+                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("IDS_1140") + "\r\n\r\n\\ / : * ? \" < > | && ( ) [ ] { }\r\n\r\n" + ToLogic.GetTranslatedText("IDS_1141") + " \".\".", ToLogic.GetTranslatedText("IDS_3002"), Utils.MB_ICONINFORMATION);
                     ((TextBox)customControls[0]).Focus();
                     return;
                 }

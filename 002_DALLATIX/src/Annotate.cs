@@ -34,7 +34,7 @@ namespace DALLATIX
                     if (Utils.X1MessageDlg(
                             ToLogic.GetTranslatedText("IDS_950"),
                             ToLogic.GetTranslatedText("IDS_3000"),
-                            DALLATIX.Utils.MB_OKCANCEL | DALLATIX.Utils.MB_ICONWARNING) == 2 // Cancel
+                            DALLATIX.Utils.MB_OKCANCEL | DALLATIX.Utils.MB_ICONWARNING) == DALLATIX.Utils.IDCANCEL
                         )
                     { return; }
                     annotation = "";

@@ -647,7 +647,7 @@ namespace DALLATIX {
 		private void OpenSelectedItemsExecuted( object sender, ExecutedRoutedEventArgs e ) {
 			PerfLog.LogEvent( PerfEvents.PSA_EXECUTE, "PSA Invoke: " + Actions.OpenItemButton.Caption );
 			// Handled is never set here, so the event keeps routing after the action handlers run.
-			ToLogic.ExecuteActionHandlers( ToLogic.GetButtonTagFromID( 1 ), "", Actions.OpenItemButton.Caption );
+			ToLogic.ExecuteActionHandlers( ToLogic.GetButtonTagFromID( ButtonIDs.OPEN_ITEM ), "", Actions.OpenItemButton.Caption );
 		}
 
 		private void ClearExecuted( object sender, ExecutedRoutedEventArgs e ) {

@@ -57,7 +57,7 @@ namespace DALLATIX
             {
                 Utils.X1MessageDlg(ToLogic.GetTranslatedText("ContentExportClientDialog.CheckPath"),
                     ToLogic.GetTranslatedText("IDS_3002"),
-                    64);
+                    Utils.MB_ICONINFORMATION);
                 return;
             }
             string error = "";

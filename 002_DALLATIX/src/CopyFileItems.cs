@@ -42,7 +42,7 @@ namespace DALLATIX
                     if (Utils.X1MessageDlg(
                             ToLogic.GetTranslatedText("IDS_1145"),
                             ToLogic.GetTranslatedText("IDS_3000"),
-                            DALLATIX.Utils.MB_YESNO | DALLATIX.Utils.MB_ICONWARNING) == 7 // No
+                            DALLATIX.Utils.MB_YESNO | DALLATIX.Utils.MB_ICONWARNING) == DALLATIX.Utils.IDNO
                         )
                     { return; }
                     cancelled = true;

@@ -798,8 +798,7 @@ namespace DALLATIX
                 }
             }
             // Only asks when a descendant differs. Yes overwrites the descendants, No keeps their
-            // overrides, and Cancel leaves everything unchanged. The numbers 6, 7 and 2 are the
-            // Win32 IDYES, IDNO and IDCANCEL results.
+            // overrides, and Cancel leaves everything unchanged.
             if (ToLogic.FileTreeNodeChildren((IntPtr)node.DataObject, false) > 0)
             {
                 int reply = Utils.X1MessageDlg(
@@ -807,11 +806,11 @@ namespace DALLATIX
                         ToLogic.GetTranslatedText("IDS_03"),
                     ToLogic.GetTranslatedText("IDS_3003"),
                     (uint)MessageBoxButton.YesNoCancel);
-                if (reply == 6 /* yes */)
+                if (reply == Utils.IDYES)
                     forceChildren = true;
-                else if (reply == 7 /* no */)
+                else if (reply == Utils.IDNO)
                     forceChildren = false;
-                else if (reply == 2 /* cancel */)
+                else if (reply == Utils.IDCANCEL)
                     return;
             }
             SetNodeState(node, newState, forceChildren);

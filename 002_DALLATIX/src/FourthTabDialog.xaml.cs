@@ -96,13 +96,13 @@ namespace DALLATIX
 
             if (item == null)
             {
-                Utils.X1MessageDlg(ToLogic.GetTranslatedText("IDS_1129"), ToLogic.GetTranslatedText("IDS_3001"), 0x10);
+                Utils.X1MessageDlg(ToLogic.GetTranslatedText("IDS_1129"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_ICONERROR);
                 return;
             }
 
             // Removal goes to ToLogic before the item leaves the list, using the handle stored in
             // Tag.
-            if (Utils.X1MessageDlg("Remove the '" + (string)item.Content + "' tab?", "Confirm", 0x34) == 6)
+            if (Utils.X1MessageDlg("Remove the '" + (string)item.Content + "' tab?", "Confirm", Utils.MB_YESNO | Utils.MB_ICONWARNING) == Utils.IDYES)
             {
                 ToLogic.Remove4thTab((IntPtr)item.Tag);
 
