@@ -33,7 +33,7 @@ namespace DALLATIX
         public BrowserClientSite (HTMLViewer v)
         {
             viewer = v;
-            obj = (System.Object)viewer.Browser.ActiveXInstance;
+            obj = viewer.Browser.ActiveXInstance;
 
             allowDownloads = false;
             allowDownloadsSet = false;

@@ -124,7 +124,6 @@ namespace DALLATIX {
 			}
 			
 			String dbOrigin = "";
-			String origin;
 			if (ToLogic.CurrentSearchIsPluginSearch()) {
 				uint theSourceId = ToLogic.GetTabSourceID(tabId);
 				String ns;
@@ -134,8 +133,7 @@ namespace DALLATIX {
 				ToLogic.GetSourceSetting(ns, theSourceId, "searchUID", out dbOrigin); //get the origin
 			}
 			else {
-				origin = ToLogic.GetSearchNodeValueByTagID(node, "DBOrigin");
-				dbOrigin = origin;
+				dbOrigin = ToLogic.GetSearchNodeValueByTagID(node, "DBOrigin");
 			}
 
 			if (dbOrigin.Equals("")) {

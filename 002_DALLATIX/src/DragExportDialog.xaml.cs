@@ -79,8 +79,7 @@ namespace DALLATIX
                 // Stepping adds LargeChange, not v; v only feeds the label text.
                 dlg.progressBar.Value = dlg.progressBar.Value + dlg.progressBar.LargeChange;
             }
-            String txt = v.ToString() + ToLogic.GetTranslatedText("IDS_159") + dlg.progressBar.Maximum.ToString();
-            dlg.label.Content = txt;
+            dlg.label.Content = v.ToString() + ToLogic.GetTranslatedText("IDS_159") + dlg.progressBar.Maximum.ToString();
         }
         unsafe public static void IncDragExportProgressMax()
         {

@@ -280,14 +280,14 @@ namespace DALLATIX
                         // The %s placeholder in the translated text is replaced with the quoted
                         // file name.
                         errorMessage = errorMessage.Replace("%s", "'" + fileName + "'");
-                        Utils.X1MessageDlg(errorMessage, ToLogic.GetTranslatedText("IDS_3001"), (uint)Utils.MB_OK | (uint)Utils.MB_ICONERROR);
+                        Utils.X1MessageDlg(errorMessage, ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_OK | Utils.MB_ICONERROR);
                         return;
                     }
 
                     if (extension != ".txt" && extension != ".csv")
                     {
                         Utils.X1MessageDlg(ToLogic.GetTranslatedText("EnterFile"), ToLogic.GetTranslatedText("IDS_3001"),
-                                     (uint)Utils.MB_OK | (uint)Utils.MB_ICONERROR);
+                                     Utils.MB_OK | Utils.MB_ICONERROR);
                         return;
                     }
 
@@ -299,8 +299,8 @@ namespace DALLATIX
                             (otherRadioButton.IsChecked != true || otherTextBox.Text != ","))
                         {
                             if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("ExportToCSVError"), ToLogic.GetTranslatedText("IDS_3000"),
-                                (uint)Utils.MB_YESNO | (uint)Utils.MB_ICONWARNING) ==
-                                (uint)Utils.IDNO)
+                                Utils.MB_YESNO | Utils.MB_ICONWARNING) ==
+                                Utils.IDNO)
                             {
                                 return;
                             }

@@ -87,7 +87,7 @@ namespace DALLATIX
                 string errorStr = ToLogic.InitSelectTree(dbid, incScanId);
                 if (errorStr != "")
                 {
-                    Utils.X1MessageDlg(errorStr, ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
+                    Utils.X1MessageDlg(errorStr, ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_ICONERROR);
                     return false;
                 }
 

@@ -436,8 +436,7 @@ namespace DALLATIX {
 		/// -1 all give true. The argument is compared as a value and is never dereferenced.
 		/// </summary>
 		private bool BoolFromIntPtr( IntPtr p ) {
-			IntPtr nullPtr = IntPtr.Zero;
-			return !nullPtr.Equals( p );
+			return !IntPtr.Zero.Equals( p );
 		}
 
 		/// <summary>
@@ -665,8 +664,7 @@ namespace DALLATIX {
 				// A null header handle is tolerated and nothing happens. Any other value must be a
 				// live panel handle.
 				case FREE_HEADER_PANEL: {
-						IntPtr nullPtr = IntPtr.Zero;
-						if( nullPtr.Equals( arg1 ) ) {
+						if( IntPtr.Zero.Equals( arg1 ) ) {
 							break;
 						}
 						ColumnHeaderPanel.FromHandle( arg1 ).Free();
@@ -1255,8 +1253,7 @@ namespace DALLATIX {
 				// A null label handle is tolerated and nothing happens. arg2 must be a UTF-16
 				// string.
 				case SET_LABEL_CAPTION: {
-						IntPtr nullPtr = IntPtr.Zero;
-						if( nullPtr.Equals( arg1 ) ) {
+						if( IntPtr.Zero.Equals( arg1 ) ) {
 							break;
 						}
 						PreviewPaneLabel.FromHandle( arg1 ).Caption = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 );
@@ -1360,8 +1357,7 @@ namespace DALLATIX {
 					break;
 				case GET_TREE_NODE_DATA: {
 						// A zero node handle produces zero data instead of a failed lookup.
-						IntPtr nullPtr = IntPtr.Zero;
-						if( nullPtr.Equals( arg1 ) ) {
+						if( IntPtr.Zero.Equals( arg1 ) ) {
 							System.Runtime.InteropServices.Marshal.WriteIntPtr( arg2,
 								IntPtr.Zero );
 							break;

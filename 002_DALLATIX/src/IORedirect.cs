@@ -51,7 +51,7 @@ namespace DALLATIX {
         public void HandleOpen( object sender, _Doixctrl_OpenEvent e ) {
             CloseFile();
 
-            e.pvarFile = (Int32)1;
+            e.pvarFile = 1;
             position = 0;
             apparentLength = 0;
             interrupted = false;

@@ -208,17 +208,17 @@ namespace DALLATIX
                 // check if local file is to blame for failure
                 if (Path.GetExtension(fileTextBox.Text) != ".nsf")
                 {
-                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_FILE"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
+                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_FILE"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_ICONERROR);
                 }
                 else
                 {
-                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
+                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_ICONERROR);
                 }
             }
             else
             {
                 // report problem
-                Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), (uint)(Utils.MB_ICONERROR));
+                Utils.X1MessageDlg(ToLogic.GetTranslatedText("INVALID_DATABASE_OPEN"), ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_ICONERROR);
             }
         }
 
@@ -303,7 +303,7 @@ namespace DALLATIX
                     node.ImageIndex = imageIndexFolderClosed;
                     // A non-null DataObject marks the folder as not yet listed, and the
                     // placeholder child makes it show as expandable.
-                    node.DataObject = (int)1; // add a dummy child for lazy fill
+                    node.DataObject = 1; // add a dummy child for lazy fill
                     node.AddChild();
                     node.Expanded += HandleNodeExpanded;
                     node.Collapsed += HandleNodeCollapsed;

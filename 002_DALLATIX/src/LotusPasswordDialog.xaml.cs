@@ -130,7 +130,7 @@ namespace DALLATIX
                     "Unicode Characters Not Allowed in Password", 16);
                                                                                          
             // The dialog stays open if the login reports failure, so the user can try again.
-            if (ToLogic.LotusPasswordClosed(true, passwordBox.Password, (bool)(checkBox.IsChecked == true)))
+            if (ToLogic.LotusPasswordClosed(true, passwordBox.Password, checkBox.IsChecked == true))
             {
                 closed = true;
                 DialogResult = true;

@@ -373,8 +373,8 @@ namespace DALLATIX
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_YAHOO");
                 {
                     X1TreeViewNode p = node;
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_ADDRESS");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_MESSENGER");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_ADDRESS");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_MESSENGER");
                 }
                 node = parent.AddChild();
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_FILES");
@@ -382,32 +382,32 @@ namespace DALLATIX
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_EMAIL");
                 {
                     X1TreeViewNode p = node;
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_OE");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_EUDORA");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_NETSCAPE");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_OE");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_EUDORA");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_NETSCAPE");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
                 }
                 node = parent.AddChild();
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_CONTACTS");
                 {
                     X1TreeViewNode p = node;
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
                 }
                 node = parent.AddChild();
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_CALENDAR");
                 {
                     X1TreeViewNode p = node;
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
                 }
                 node = parent.AddChild();
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_TASKS");
                 {
                     X1TreeViewNode p = node;
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
-                    ((X1TreeViewNode)p.AddChild()).Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_OUTLOOK");
+                    p.AddChild().Caption = ToLogic.GetTranslatedText("OPTIONS_LOTUS");
                 }
                 node = grandNode.AddChild();
                 node.Caption = ToLogic.GetTranslatedText("OPTIONS_KEYBOARD");
@@ -2145,7 +2145,7 @@ namespace DALLATIX
             scannerPage.intervalRangeTextBox.Value = (uint)num;
             // A tolerance is used because the value is a double. Re-assigning an unchanged time
             // would fire the change handler and push the same time back to the logic side.
-            if (Math.Abs((double)scannerPage.dailyTimeTextBox.Time - sTime) > 0.00001)
+            if (Math.Abs(scannerPage.dailyTimeTextBox.Time - sTime) > 0.00001)
             {
                 scannerPage.dailyTimeTextBox.Time = sTime;
             }

@@ -145,7 +145,7 @@ namespace DALLATIX {
 				if (networkPathTextbox.Text == "" || !networkPathTextbox.Text.StartsWith(@"\\")) {
 					// network path must begin with "\\"
 					Utils.X1MessageDlg(ToLogic.GetTranslatedText("TReportTermsDialog.errorOnNetworkPath"), ToLogic.GetTranslatedText("IDS_3001"),
-						(uint)Utils.MB_ICONERROR | (uint)Utils.MB_OK);
+						Utils.MB_ICONERROR | Utils.MB_OK);
 					return;
 				}
 
@@ -182,7 +182,7 @@ namespace DALLATIX {
 		/// </summary>
 		public static void HandleChangedTerms(string origTerms, string curTerms) {
 			if (origTerms != curTerms) {
-				if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("ReportConfirmation"), ToLogic.GetTranslatedText("IDS_3003"), (uint)Utils.MB_ICONQUESTION | (uint)Utils.MB_YESNO) == (int)Utils.IDYES) {
+				if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("ReportConfirmation"), ToLogic.GetTranslatedText("IDS_3003"), Utils.MB_ICONQUESTION | Utils.MB_YESNO) == Utils.IDYES) {
 					// Join terms with | separator
 					System.Text.StringBuilder sb = new System.Text.StringBuilder();
 					string[] terms = Utils.NewlineSplit(curTerms);
@@ -388,7 +388,7 @@ namespace DALLATIX {
 
 			if (initialIndexPos == -1) {
 				Utils.X1MessageDlg(ToLogic.GetTranslatedText("ReportEnsureResults"), ToLogic.GetTranslatedText("IDS_3002"),
-					(uint)Utils.MB_ICONINFORMATION | (uint)Utils.MB_OK);
+					Utils.MB_ICONINFORMATION | Utils.MB_OK);
 				return;
 			}
 
@@ -438,7 +438,7 @@ namespace DALLATIX {
 					string error;
 					bool browseResult = Utils.OpenURLInBrowser(completeQuery, out error);
 					if (!browseResult) {
-						Utils.X1MessageDlg(error, ToLogic.GetTranslatedText("IDS_3001"), (uint)Utils.MB_ICONERROR | (uint)Utils.MB_OK);
+						Utils.X1MessageDlg(error, ToLogic.GetTranslatedText("IDS_3001"), Utils.MB_ICONERROR | Utils.MB_OK);
 					}
 
 					// Close the dialog
@@ -460,14 +460,14 @@ namespace DALLATIX {
 			initialIndexPos = ToLogic.GetFirstSelection(out count, out initialSelPtr);
 			if (initialIndexPos == -1) {
 				Utils.X1MessageDlg(ToLogic.GetTranslatedText("ReportEnsureResults"), ToLogic.GetTranslatedText("IDS_3002"),
-					(uint)Utils.MB_ICONINFORMATION | (uint)Utils.MB_OK);
+					Utils.MB_ICONINFORMATION | Utils.MB_OK);
 				return;
 			}
 
 			int typeIndex = ToLogic.FindColumnByName(initialSelPtr, "Source Type");
 			if (typeIndex == -1) {
 				Utils.X1MessageDlg(ToLogic.GetTranslatedText("ReportColumnMissing"), ToLogic.GetTranslatedText("IDS_3002"),
-					(uint)Utils.MB_ICONINFORMATION | (uint)Utils.MB_OK);
+					Utils.MB_ICONINFORMATION | Utils.MB_OK);
 				return;
 			}
 
@@ -512,7 +512,7 @@ namespace DALLATIX {
 			// before login info is read.
 			if (string.IsNullOrEmpty(uidValue)) {
 				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TReportTermsDialog.ErrorGettingSearchUID"), ToLogic.GetTranslatedText("IDS_3001"),
-					(uint)Utils.MB_ICONERROR | (uint)Utils.MB_OK);
+					Utils.MB_ICONERROR | Utils.MB_OK);
 				return;
 			}
 

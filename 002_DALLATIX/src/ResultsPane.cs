@@ -419,8 +419,7 @@ namespace DALLATIX
 		{
 			if (listPane != null)
 			{
-				int h = listPane.ClientHeight;
-				return h;
+				return listPane.ClientHeight;
 			}
 			else
 			{

@@ -231,7 +231,7 @@ namespace DALLATIX
             if (IsServerFolder)
             {
                 // A collapsed folder with no children reports IntPtr.Zero as its first child.
-                X1TreeViewNode firstChild = (X1TreeViewNode)GetFirstChild();
+                X1TreeViewNode firstChild = GetFirstChild();
                 
                 ToLogic.HandleTreeNodeCollapsed(
                     searchTree.isFavoritesSelected(),

@@ -75,7 +75,7 @@ namespace DALLATIX {
 			}
 
 			// favorites tree
-			favoritesTree = new SearchTree((int)SearchTree.FAVORITES_TREE_HANDLE);
+			favoritesTree = new SearchTree(SearchTree.FAVORITES_TREE_HANDLE);
 			favoritesPanel = new SearchesPanePanel(
 				ToLogic.GetTranslatedText("TDesktopMainForm.dxBarStatic1"),
 				favoritesTree,
@@ -106,7 +106,7 @@ namespace DALLATIX {
 			grid.Children.Add(favoritesPanel.MinMaxButton);
 			
 			// all searches tree
-			searchesTree = new SearchTree((int)SearchTree.SEARCHES_TREE_HANDLE);
+			searchesTree = new SearchTree(SearchTree.SEARCHES_TREE_HANDLE);
 			allSearchesPanel = new SearchesPanePanel(
 				ToLogic.GetTranslatedText("TDesktopMainForm.dxBarStatic2"),
 				searchesTree,

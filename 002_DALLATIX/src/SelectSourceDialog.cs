@@ -890,8 +890,8 @@ namespace DALLATIX
                 if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("REMOVE_SERVER_FOLDER_QUERY").Replace("%s",
                                        namespc + s),
                                        ToLogic.GetTranslatedText("CONFIRM_DELETE"),
-                                       (uint)Utils.MB_YESNO)
-                    == (uint)Utils.IDYES)
+                                       Utils.MB_YESNO)
+                    == Utils.IDYES)
                 {
                     // Runs only after the user confirms Yes. Any other answer leaves the source
                     // and returns false.

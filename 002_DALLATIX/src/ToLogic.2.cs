@@ -74,8 +74,7 @@ namespace DALLATIX
             // The returned handle names a slot the engine fills with the result text. Every push
             // must be matched by exactly one PopUIString after the call, or the UIString stack
             // drifts.
-            UIString us = UIString.Push();
-            return us.Handle;
+            return UIString.Push().Handle;
         }
 
         private static IntPtr PushUIUtf8String()

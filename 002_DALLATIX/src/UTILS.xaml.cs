@@ -115,8 +115,7 @@ namespace DALLATIX
 		
 		public static long GetFileSize(string fn)
 		{
-			FileInfo fi = new FileInfo(fn);
-			return fi.Length;
+			return new FileInfo(fn).Length;
 		}
 
 		// check that the specified file can be opened for reading
@@ -440,13 +439,13 @@ namespace DALLATIX
 		public static void RemoveMinMaxButtons(Window w)
 		{
 			IntPtr Handle = new WindowInteropHelper( w ).Handle;
-			int ws = Win32.GetWindowLong(Handle, (int)Win32.GWL_STYLE);
+			int ws = Win32.GetWindowLong(Handle, Win32.GWL_STYLE);
 			if (ws != 0)
 			{
 				// Clears both the minimize and maximize style bits. A style of 0 is treated as a
 				// failed read and left unchanged.
-				ws &= ~((int)Win32.WS_MINIMIZEBOX) & ~((int)Win32.WS_MAXIMIZEBOX);
-				Win32.SetWindowLong(Handle, (int)Win32.GWL_STYLE, ws);
+				ws &= ~Win32.WS_MINIMIZEBOX & ~Win32.WS_MAXIMIZEBOX;
+				Win32.SetWindowLong(Handle, Win32.GWL_STYLE, ws);
 			}
 		}
 

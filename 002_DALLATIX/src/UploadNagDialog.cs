@@ -192,8 +192,7 @@ namespace DALLATIX
 
         // When the dialog was shown, only its answer counts; closing it without a button yields
         // false.
-        bool result =  queryAnswer || (!showQuery && lastAnswer);
-        return result;
+        return queryAnswer || (!showQuery && lastAnswer);
       }
       finally
       {

@@ -76,8 +76,7 @@ namespace DALLATIX
             cb.Executed += HandleCopyExecuted;
             CommandBindings.Add(cb);
 
-            int featureEntry = FEATURE_DISABLE_NAVIGATION_SOUNDS;
-            CoInternetSetFeatureEnabled(featureEntry, SET_FEATURE_ON_PROCESS, true);
+            CoInternetSetFeatureEnabled(FEATURE_DISABLE_NAVIGATION_SOUNDS, SET_FEATURE_ON_PROCESS, true);
         }
 
         private void HandleKeyDown(object sender, System.Windows.Input.KeyEventArgs args)

@@ -378,7 +378,7 @@ public class X1TreeViewNode : TreeViewItem
                 {
                     // DoDragDrop blocks until the drop or cancel has finished. The Drop handler
                     // runs inside this call, and dragNode is still set while it does.
-                    DragDropEffects dde = DragDrop.DoDragDrop(this, data,
+                    DragDrop.DoDragDrop(this, data,
                         DragDropEffects.Move);
                 }
                 finally
