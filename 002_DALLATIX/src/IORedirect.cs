@@ -66,7 +66,7 @@ namespace DALLATIX {
             // Only files under 33554431 bytes are accepted; larger ones are reported to the
             // control as a missing file.
             if( length < 33554431 ) { // workaround crash in Stellent DLLs
-                e.pResult = 0;
+                e.pResult = IOERR_OK;
                 if( canBuffer && length <= MAX_BUFFERED_FILE_SIZE ) {
                     if( buffer == null ) {
                         buffer = new byte[MAX_BUFFERED_FILE_SIZE];
@@ -100,11 +100,11 @@ namespace DALLATIX {
             PerfLog.LogEvent( PerfEvents.STELLENT_EVENT, "Stellent close file" );
             CloseFile();
 
-            e.pResult = 0;
+            e.pResult = IOERR_OK;
         }
 
         public void HandleRead( object sender, _Doixctrl_ReadEvent e ) {
-            e.pResult = 0;
+            e.pResult = IOERR_OK;
             e.pCount = 0;
 
             // When the initial view runs past INITIAL_VIEW_INTERVAL, length shrinks to what has

@@ -317,7 +317,7 @@ namespace DALLATIX {
 
 		public void SelectFirst(nint itemList) {
 			SetScrollPos(0, itemList);
-			ToLogic.SelectListPaneRow(0, itemList, true, DEFAULT_ROW_HEIGHT, 0, true);
+			ToLogic.SelectListPaneRow(0, itemList, true, SET_USER_SELECTED | SET_USER_WITH_LAST, 0, true);
 		}
 
 		void SelectLast(nint itemList) {
@@ -327,7 +327,7 @@ namespace DALLATIX {
 				// length.
 				TotalRowCount = itemListCount;
 				ToLogic.SelectListPaneRow(itemListCount - 1, itemList, true,
-					DEFAULT_ROW_HEIGHT, shownRowCount - 1, true);
+					SET_USER_SELECTED | SET_USER_WITH_LAST, shownRowCount - 1, true);
 				SetScrollPos(itemListCount * rowHeight, itemList);
 			}
 		}
@@ -350,11 +350,11 @@ namespace DALLATIX {
 					if (shiftAnchor.Value != -1 && Utils.ShiftKeyIsDown()) {
 						int anchorRow = ToLogic.GetListPaneRow(shiftAnchor.Value, itemList);
 						ToLogic.SetListPaneSelectedRange(true, anchorRow, currentRow, itemList,
-							DEFAULT_ROW_HEIGHT, currentRow - firstVisibleRow);
+							SET_USER_SELECTED | SET_USER_WITH_LAST, currentRow - firstVisibleRow);
 						Refresh();
 					} else {
 						ToLogic.SelectListPaneRow(currentRow, itemList,
-							!Utils.ShiftKeyIsDown(), DEFAULT_ROW_HEIGHT, currentRow - firstVisibleRow, true);
+							!Utils.ShiftKeyIsDown(), SET_USER_SELECTED | SET_USER_WITH_LAST, currentRow - firstVisibleRow, true);
 						UpdateShiftAnchor();
 					}
 					// The new row lies at or below the last fully visible row, so scroll down by
@@ -391,11 +391,11 @@ namespace DALLATIX {
 					if (shiftAnchor.Value != -1 && doShiftArrow) {
 						int anchorRow = ToLogic.GetListPaneRow(shiftAnchor.Value, itemList);
 						ToLogic.SetListPaneSelectedRange(true, anchorRow, currentRow,
-							itemList, DEFAULT_ROW_HEIGHT, currentRow - firstVisibleRow);
+							itemList, SET_USER_SELECTED | SET_USER_WITH_LAST, currentRow - firstVisibleRow);
 						Refresh();
 					} else {
 						ToLogic.SelectListPaneRow(currentRow, itemList, !doShiftArrow /* don't clear if shifting */,
-							DEFAULT_ROW_HEIGHT, currentRow - firstVisibleRow, true);
+							SET_USER_SELECTED | SET_USER_WITH_LAST, currentRow - firstVisibleRow, true);
 						UpdateShiftAnchor();
 					}
 				}

@@ -307,7 +307,7 @@ namespace DALLATIX
                 IntPtr tmp;
                 if (!ToLogic.ValidateLotusFolder(NotesDatabase, newTextBox.Text, s, Folder, out tmp))
                 {
-                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("AlreadyExists"), ToLogic.GetTranslatedText("IDS_3002"), 0);
+                    Utils.X1MessageDlg(ToLogic.GetTranslatedText("AlreadyExists"), ToLogic.GetTranslatedText("IDS_3002"), Utils.MB_OK);
                     return;
                 }
                 else

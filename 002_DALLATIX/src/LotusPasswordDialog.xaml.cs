@@ -127,7 +127,7 @@ namespace DALLATIX
                     "Unicode characters were found in your password. Unfortunately the API that " +
                     "Lotus provides only allows ASCII characters (A-Z, a-z, 0-9, and common symbols). " +
                     "If this login fails we suggest you change your Lotus password to something with only ASCII characters (no accented characters or letters not found in the English alphabet).", 
-                    "Unicode Characters Not Allowed in Password", 16);
+                    "Unicode Characters Not Allowed in Password", Utils.MB_ICONERROR);
                                                                                          
             // The dialog stays open if the login reports failure, so the user can try again.
             if (ToLogic.LotusPasswordClosed(true, passwordBox.Password, checkBox.IsChecked == true))

@@ -1077,13 +1077,13 @@ namespace DALLATIX
 		{
 			ToLogic.SetupAllAvailableSearches();
 			ToLogic.SetupAllAvailableServerSearches();
-			ToLogic.CreateSavedSearchesTree(1);
+			ToLogic.CreateSavedSearchesTree(SearchTree.SEARCHES_TREE_HANDLE);
 			ToLogic.LoadSavedSearchesTree(out searchesUpdated,
 										  out freshSearchesInstall);
 		}
 
 		void SetupFavoritesTree(bool searchesUpdated, out bool freshFavoritesInstall) {
-			ToLogic.CreateFavoritesTree(2);
+			ToLogic.CreateFavoritesTree(SearchTree.FAVORITES_TREE_HANDLE);
 			ToLogic.LoadFavoritesTree(searchesUpdated, out freshFavoritesInstall);
 		}
 

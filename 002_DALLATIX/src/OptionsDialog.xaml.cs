@@ -2040,7 +2040,7 @@ namespace DALLATIX
                 ToLogic.GetTranslatedText("IDS_50");
 
             // 49 is an OK/Cancel box with a warning icon, and 1 is OK.
-            if (Utils.X1MessageDlg(s, ToLogic.GetTranslatedText("IDS_3000"), 49u) == 1)
+            if (Utils.X1MessageDlg(s, ToLogic.GetTranslatedText("IDS_3000"), Utils.MB_OKCANCEL | Utils.MB_ICONWARNING) == Utils.IDOK)
             {
                 return true;
             }
@@ -2542,7 +2542,7 @@ namespace DALLATIX
             }
             // 52 is a Yes/No box with a warning icon, and 7 is No. Declining puts the tick back,
             // so the offline vault stays indexed.
-            if (scannerPage.OutlookPage.sevCheckBox.IsChecked == false && Utils.X1MessageDlg(ToLogic.GetTranslatedText("RemoveOfflineVaultFromIndex"), ToLogic.GetTranslatedText("IDS_3000"), 52u) == 7)
+            if (scannerPage.OutlookPage.sevCheckBox.IsChecked == false && Utils.X1MessageDlg(ToLogic.GetTranslatedText("RemoveOfflineVaultFromIndex"), ToLogic.GetTranslatedText("IDS_3000"), Utils.MB_YESNO | Utils.MB_ICONWARNING) == Utils.IDNO)
             {
                 ignoreChangeEvents = true;
                 scannerPage.OutlookPage.sevCheckBox.IsChecked = true;
@@ -3434,7 +3434,7 @@ namespace DALLATIX
                 ToLogic.GetTranslatedText("IDS_49") + "\r\n" +
                 ToLogic.GetTranslatedText("IDS_50");
 
-            if (Utils.X1MessageDlg(text, ToLogic.GetTranslatedText("IDS_3000"), 49u) == 1)
+            if (Utils.X1MessageDlg(text, ToLogic.GetTranslatedText("IDS_3000"), Utils.MB_OKCANCEL | Utils.MB_ICONWARNING) == Utils.IDOK)
             {
                 ToLogic.OptionsSetIndexSetting(2, num4);
             }
@@ -3479,7 +3479,7 @@ namespace DALLATIX
                 ToLogic.GetTranslatedText("IDS_49") + "\r\n" +
                 ToLogic.GetTranslatedText("IDS_50");
 
-            if (Utils.X1MessageDlg(text, ToLogic.GetTranslatedText("IDS_3000"), 49u) == 1)
+            if (Utils.X1MessageDlg(text, ToLogic.GetTranslatedText("IDS_3000"), Utils.MB_OKCANCEL | Utils.MB_ICONWARNING) == Utils.IDOK)
             {
                 ToLogic.OptionsSetIndexSetting(3, num4);
             }
@@ -3605,7 +3605,7 @@ namespace DALLATIX
             const String warningText2 = "IDS_1149";
 
             // 6 is Yes in this Yes/No prompt.
-            if (Utils.X1MessageDlg(ToLogic.GetTranslatedText(warningText2), ToLogic.GetTranslatedText("IDS_3000"), 52u) == 6)
+            if (Utils.X1MessageDlg(ToLogic.GetTranslatedText(warningText2), ToLogic.GetTranslatedText("IDS_3000"), Utils.MB_YESNO | Utils.MB_ICONWARNING) == Utils.IDYES)
             {
                 ListBoxItem item = (ListBoxItem)pluginPage.pluginListBox.SelectedItem;
 

@@ -43,7 +43,7 @@ namespace DALLATIX
 			// Shows the confirmation; nothing is written unless the dialog returns 1, so
 			// cancelling leaves every hidden prompt as it is.
 			if (Utils.X1MessageDlg(ToLogic.GetTranslatedText("TOptionsForm2.ConfirmDialogsReset"),
-				ToLogic.GetTranslatedText("IDS_3000"), 49u) == 1)
+				ToLogic.GetTranslatedText("IDS_3000"), Utils.MB_OKCANCEL | Utils.MB_ICONWARNING) == Utils.IDOK)
 			{
 				// Turns each previously suppressed prompt back on by writing its ini key as true;
 				// a prompt left out of this list stays hidden.

@@ -108,11 +108,11 @@ namespace DALLATIX
             // separators. A logical column c maps to grid column 2c-1, and its right border goes
             // in column 2c.
             NewColDefinition(1);
-            NewColDefinition(240);
+            NewColDefinition(COL_WIDTH);
             NewColDefinition(1);
-            NewColDefinition(240);
+            NewColDefinition(COL_WIDTH);
             NewColDefinition(1);
-            NewColDefinition(240);
+            NewColDefinition(COL_WIDTH);
             NewColDefinition(1);
 
             int i = 0;
@@ -125,7 +125,7 @@ namespace DALLATIX
             // An empty header row leaves a blank separator line before the term table.
             NewHeaderRow(i++, "", "");
 
-            NewRowDefinition(18);
+            NewRowDefinition(ROW_HEIGHT);
             AddRowBorder(i);
             AddColBorder(i, 0);
             NewCell(i, 1, ToLogic.GetTranslatedText("ReportSearchTerms"),    true, HorizontalAlignment.Center);
@@ -146,7 +146,7 @@ namespace DALLATIX
                 if (!Int64.TryParse(reportValues[k].Substring(pos + 1), out szSize))
                     szSize=0;
 
-                NewRowDefinition(18);
+                NewRowDefinition(ROW_HEIGHT);
                 AddRowBorder(i);
                 AddColBorder(i,0);
                 NewCell(i, 1, reportTerms[k], false, HorizontalAlignment.Left);
@@ -160,7 +160,7 @@ namespace DALLATIX
         {
             // An empty id skips translation, so the blank spacer row stays blank.
             string txt = (silid == "") ? "" : ToLogic.GetTranslatedText(silid);
-            NewRowDefinition(18);
+            NewRowDefinition(ROW_HEIGHT);
             AddRowBorder(rowOffset);
             AddColBorder(rowOffset, 0);
             NewCell(rowOffset, 1, txt, true, HorizontalAlignment.Left);

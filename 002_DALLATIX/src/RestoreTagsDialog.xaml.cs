@@ -235,7 +235,7 @@ namespace DALLATIX
 					{
 						// set new tags
 						int item = dictEnum.Current;
-						ToLogic.SetFieldString(IntPtr.Zero, item, 128, taggedItemsDict[item]);
+						ToLogic.SetFieldString(IntPtr.Zero, item, Tags.FIELD_ALL_TAG, taggedItemsDict[item]);
 						Progress += 1;
 					}
 					else
