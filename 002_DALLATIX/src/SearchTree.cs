@@ -196,7 +196,7 @@ namespace DALLATIX
 	        guidedNavTimer.Start();
         }
 
-        public bool isFavoritesSelected()
+        public bool IsFavoritesTree()
         {
             return handle == FAVORITES_TREE_HANDLE;
         }
@@ -373,11 +373,11 @@ namespace DALLATIX
                 }
             }
 
-            SearchTreeNode selectedNode = contextMenuNode;
-            bool nodeIsSearch = selectedNode != null && selectedNode.IsSearch;
+            SearchTreeNode menuNode = contextMenuNode;
+            bool nodeIsSearch = menuNode != null && menuNode.IsSearch;
             // Server status, non-local server search and server subfolder nodes are treated as
             // read-only for delete, rename and sort.
-            bool nodeIsReadOnly = selectedNode != null && (selectedNode.IsServerStatus || selectedNode.IsNonLocalServerSearch || selectedNode.IsServerSubFolder);
+            bool nodeIsReadOnly = menuNode != null && (menuNode.IsServerStatus || menuNode.IsNonLocalServerSearch || menuNode.IsServerSubFolder);
             ContextMenu popup = ContextMenu;
             popup.Items.Clear();
 
@@ -385,13 +385,13 @@ namespace DALLATIX
             item = new X1MenuItem("OpenButton");
             popup.Items.Add(item);
 
-            if (selectedNode == null)
+            if (menuNode == null)
             {
                 item.IsEnabled = false;
             }
             else
             {
-                item.Header = item.Header + " \"" + selectedNode.Caption + "\"";
+                item.Header = item.Header + " \"" + menuNode.Caption + "\"";
                 item.Click += HandleOpenClick;
             }
 
@@ -410,7 +410,7 @@ namespace DALLATIX
                 ToLogic.UpdateServerSearchButtons();
 
                 item = new X1MenuItem("MakeFederatingSearchButton");
-                item.IsEnabled = nodeIsSearch && ToLogic.SearchCanFederate(selectedNode.Data);
+                item.IsEnabled = nodeIsSearch && ToLogic.SearchCanFederate(menuNode.Data);
                 if (item.IsEnabled)
                     item.Click += HandleFederateClick;
                 popup.Items.Add(item);
@@ -419,20 +419,20 @@ namespace DALLATIX
 
                 item = new X1MenuItem("EditSourceButton");
                 item.Click += HandleEditSourceClick;
-                item.IsEnabled = nodeIsSearch && ToLogic.SearchHasEditableSource(selectedNode.Data);
+                item.IsEnabled = nodeIsSearch && ToLogic.SearchHasEditableSource(menuNode.Data);
                 popup.Items.Add(item);
 
                 // Editing is excluded so the node cannot be modified while an inline edit is in
                 // progress.
-                bool canModify = selectedNode != null
-                             && !ToLogic.IsReadOnlySearchNode(selectedNode.Handle)
+                bool canModify = menuNode != null
+                             && !ToLogic.IsReadOnlySearchNode(menuNode.Handle)
                              && !Editing;
 
-                bool nodeIsFolder = selectedNode != null && selectedNode.IsFolder;
-                bool nodeIsServerFolder = selectedNode != null && selectedNode.IsServerFolder;
+                bool nodeIsFolder = menuNode != null && menuNode.IsFolder;
+                bool nodeIsServerFolder = menuNode != null && menuNode.IsServerFolder;
                 bool nodeIsServerItem = nodeIsServerFolder || nodeIsReadOnly;
-                bool selectedIsSearch = selectedNode != null && selectedNode.IsSearch;
-                bool nodeIsSearchTab = selectedNode != null && selectedIsSearch && ToLogic.SearchNodeHasTabName(selectedNode.Data);
+                bool selectedIsSearch = menuNode != null && menuNode.IsSearch;
+                bool nodeIsSearchTab = menuNode != null && selectedIsSearch && ToLogic.SearchNodeHasTabName(menuNode.Data);
 
                 item = new X1MenuItem("LayoutButton");
                 item.Click += HandleLayoutClick;
@@ -442,8 +442,8 @@ namespace DALLATIX
                 popup.Items.Add(new Separator());
 
                 item = new X1MenuItem("Delete1");
-                if (selectedNode != null)
-                    item.Header = item.Header + " \"" + selectedNode.Caption + "\"";
+                if (menuNode != null)
+                    item.Header = item.Header + " \"" + menuNode.Caption + "\"";
                 item.IconResource = "Delete";
                 // Admin mode enables delete even for read-only or unmodifiable nodes.
                 item.IsEnabled = (canModify && !nodeIsReadOnly) || ToLogic.ParamAdminMode();
@@ -452,8 +452,8 @@ namespace DALLATIX
                 popup.Items.Add(item);
 
                 item = new X1MenuItem("Rename1");
-                if (selectedNode != null)
-                    item.Header = item.Header + " \"" + selectedNode.Caption + "\"";
+                if (menuNode != null)
+                    item.Header = item.Header + " \"" + menuNode.Caption + "\"";
                 item.IconResource = "Rename";
                 // Only search tabs and folders can be renamed; server items never can.
                 item.IsEnabled = canModify && !nodeIsServerItem && !nodeIsReadOnly && (nodeIsSearchTab || nodeIsFolder);
@@ -479,13 +479,13 @@ namespace DALLATIX
             {
                 item = new X1MenuItem("MoveFavoriteUpButton");
                 // AbsoluteIndex 0 means the node is already first, so it cannot move up.
-                item.IsEnabled = selectedNode != null && selectedNode.AbsoluteIndex > 0;
+                item.IsEnabled = menuNode != null && menuNode.AbsoluteIndex > 0;
                 if (item.IsEnabled)
                     item.Click += HandleMoveFavoriteUpClick;
                 popup.Items.Add(item);
 
                 item = new X1MenuItem("MoveFavoriteDownButton");
-                item.IsEnabled = selectedNode != null && selectedNode.GetNextSibling() != null;
+                item.IsEnabled = menuNode != null && menuNode.GetNextSibling() != null;
                 if (item.IsEnabled)
                     item.Click += HandleMoveFavoriteDownClick;
                 popup.Items.Add(item);
@@ -515,7 +515,7 @@ namespace DALLATIX
                 popup.Items.Add(new Separator());
                 // In the favorites tree every search is a favorite, so only removal is offered
                 // there.
-                if (handle == SearchTree.FAVORITES_TREE_HANDLE || ToLogic.IsInFavorites(selectedNode.Handle))
+                if (handle == SearchTree.FAVORITES_TREE_HANDLE || ToLogic.IsInFavorites(menuNode.Handle))
                 {
                     item = new X1MenuItem("RemoveFromFavoritesButton");
                     item.IconResource = "RemoveFromFavorites";

@@ -222,7 +222,7 @@ namespace DALLATIX
             {
                 // Only server folders notify the logic side, which is told whether the favorites
                 // tree is the selected one.
-                ToLogic.HandleTreeNodeExpanded(searchTree.isFavoritesSelected(), this.Handle);
+                ToLogic.HandleTreeNodeExpanded(searchTree.IsFavoritesTree(), this.Handle);
             }
         }
 
@@ -234,7 +234,7 @@ namespace DALLATIX
                 X1TreeViewNode firstChild = GetFirstChild();
                 
                 ToLogic.HandleTreeNodeCollapsed(
-                    searchTree.isFavoritesSelected(),
+                    searchTree.IsFavoritesTree(),
                     this.Handle, 
                     firstChild == null ? IntPtr.Zero : firstChild.Handle);
             }

@@ -383,13 +383,13 @@ namespace DALLATIX {
                 return;
 
             }
-            OUTSIDEXLib.OixPos origPos, selectEndPos, searchPos, onlyAnnotations;
+            OUTSIDEXLib.OixPos origPos, selectEndPos, searchPos, newSelectionPos;
             // Creating the position COM objects can throw; the jump is then dropped.
             try {
                 origPos = new OUTSIDEXLib.OixPosClass();
                 selectEndPos = new OUTSIDEXLib.OixPosClass();
                 searchPos = new OUTSIDEXLib.OixPosClass();
-                onlyAnnotations = new OUTSIDEXLib.OixPosClass();
+                newSelectionPos = new OUTSIDEXLib.OixPosClass();
             } catch {
                 return;
             }
@@ -410,8 +410,8 @@ namespace DALLATIX {
                 stellent.SetActualCount( selectEndPos, actualCount );
                 stellent.SelectionAnchor = selectEndPos;
                 stellent.SelectionEnd = selectEndPos;
-                stellent.SetPositionToSelection( onlyAnnotations, selectEndPos );
-                if( stellent.ComparePositions( origPos, onlyAnnotations ) != 0 ) {
+                stellent.SetPositionToSelection( newSelectionPos, selectEndPos );
+                if( stellent.ComparePositions( origPos, newSelectionPos ) != 0 ) {
                     break;
                 }
                 stellent.CopyPosition( searchPos, stellent.AnnotationStartPos );

@@ -869,9 +869,9 @@ namespace DALLATIX
 			}
 
 			// Process pending server update tag requests regardless if the groups are up to date.
-			foreach (ServerTagRequest str in serverTagRequests)
+			foreach (ServerTagRequest request in serverTagRequests)
 			{
-				str.MaybeSendTagInfoRequest();
+				request.MaybeSendTagInfoRequest();
 			}
 			statusSpinner.Update();
 
@@ -1215,9 +1215,9 @@ namespace DALLATIX
 		{
 			// Each log line is keyed by an MD5 of the item's hashable fields, written as hex, then
 			// the space-separated tags.
-			string str = ToLogic.GetHashableFieldStrings(itemNum);
-			string fields = Utils.ByteArrayToHexString(hash.ComputeHash(UnicodeEncoding.Unicode.GetBytes(str)));
-			tagLog.WriteLine("{0} {1}", fields, tags);
+			string hashableFields = ToLogic.GetHashableFieldStrings(itemNum);
+			string fieldsHash = Utils.ByteArrayToHexString(hash.ComputeHash(UnicodeEncoding.Unicode.GetBytes(hashableFields)));
+			tagLog.WriteLine("{0} {1}", fieldsHash, tags);
 		}
 
         /// <summary>
@@ -1372,10 +1372,10 @@ namespace DALLATIX
         /// <param name="body">The body for the request.</param>
 		private void SendServerUpdateTagsReqest(IntPtr tab, string body)
 		{
-			ServerTagRequest str;
+			ServerTagRequest request;
 			try
 			{
-				str = new ServerTagRequest(tab);
+				request = new ServerTagRequest(tab);
 			}
 			catch (Exception e)
 			{
@@ -1390,12 +1390,12 @@ namespace DALLATIX
 				return;
 			}
 
-			string error = str.SendTagRequest(body);
+			string error = request.SendTagRequest(body);
 			// An empty string from SendTagRequest means the request went out; it is then kept
 			// until a response handles it.
 			if (error == "")
 			{
-				this.serverTagRequests.Add(str);
+				this.serverTagRequests.Add(request);
 				this.ShowServerTagStatus();
 				this.serverStatus.Text = ToLogic.GetTranslatedText("TDesktopMainForm.ProcessingTags");
 				this.statusSpinner.Start();

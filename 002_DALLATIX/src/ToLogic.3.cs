@@ -406,11 +406,11 @@ namespace DALLATIX
         /// </summary>
         public static unsafe int PrepareListPanePositions(int row, int column, string text)
         {
-            int rowCount;
+            int termCount;
             IntPtr ptr = Marshal.StringToHGlobalUni(text);
-            LogicMethodFourArgs(PREPARE_LIST_PANE_POSITIONS, (IntPtr)row, (IntPtr)column, ptr, (IntPtr)(&rowCount) );
+            LogicMethodFourArgs(PREPARE_LIST_PANE_POSITIONS, (IntPtr)row, (IntPtr)column, ptr, (IntPtr)(&termCount) );
             Marshal.FreeHGlobal(ptr);
-            return rowCount;
+            return termCount;
         }
 
         public static unsafe int GetListPaneHighlightTermColor(int termIndex, int columnIndex, int fieldIndex)
@@ -978,9 +978,9 @@ namespace DALLATIX
 
         public static unsafe int GetFileHighlightTermColor(int termIndex)
         {
-            int index;
-            LogicMethodTwoArgs(GET_FILE_HIGHLIGHT_TERM_COLOR, (IntPtr)termIndex, (IntPtr)(&index) );
-            return index;
+            int color;
+            LogicMethodTwoArgs(GET_FILE_HIGHLIGHT_TERM_COLOR, (IntPtr)termIndex, (IntPtr)(&color) );
+            return color;
         }
 
         public static void ReleaseFilePositions()

@@ -37,16 +37,16 @@ namespace DALLATIX
         /// back in reverse push order, so external (pushed last) is popped before market. Swapping
         /// the pops would swap the two values.
         /// </summary>
-        public static void FileTreeOnFormCreate(out bool l, out bool n, out bool g, out string market, out string external)
+        public static void FileTreeOnFormCreate(out bool localIsReadOnly, out bool networkIsReadOnly, out bool generalIsReadOnly, out string market, out string external)
         {
-            bool L, N, G;
+            bool local, network, general;
             // Push order matters: mktS is pushed first and is therefore popped last.
             IntPtr mktS = PushUIString();
             IntPtr extS = PushUIString();
-            LogicMethodFiveArgs(FILE_TREE_ON_FORM_CREATE, (IntPtr)(&L), (IntPtr)(&N), (IntPtr)(&G), mktS, extS);
-            l = L;
-            n = N;
-            g = G;
+            LogicMethodFiveArgs(FILE_TREE_ON_FORM_CREATE, (IntPtr)(&local), (IntPtr)(&network), (IntPtr)(&general), mktS, extS);
+            localIsReadOnly = local;
+            networkIsReadOnly = network;
+            generalIsReadOnly = general;
             // Pop order must mirror the pushes above in reverse: extS first, then mktS.
             external = PopUIString();
             market = PopUIString();
@@ -113,9 +113,9 @@ namespace DALLATIX
 
         public static int FileTreeNodeChildren(nint nodeData, bool reset)
         {
-            int col;
-            LogicMethodThreeArgs(FILE_TREE_NODE_CHILDREN, nodeData, IntPtrFromBool(reset), (IntPtr)(&col));
-            return col;
+            int childCount;
+            LogicMethodThreeArgs(FILE_TREE_NODE_CHILDREN, nodeData, IntPtrFromBool(reset), (IntPtr)(&childCount));
+            return childCount;
         }
 
         public static void FileTreeResetNetwork(nint nodeHandle, nint nodeData)

@@ -363,11 +363,11 @@ public class X1TreeViewNode : TreeViewItem
         if (dragNode == null && mouseDownNode != null &&
             args.LeftButton == MouseButtonState.Pressed)
         {
-            Point mouseDownPos = args.GetPosition(tree);
+            Point currentPos = args.GetPosition(tree);
 
             // A drag starts only once the pointer has moved past the drag distance from where the
             // button went down on a draggable node.
-            if (Utils.IsDragDistance(mouseDownPosition, mouseDownPos))
+            if (Utils.IsDragDistance(mouseDownPosition, currentPos))
             {
                 dragNode = mouseDownNode;
                 if (BeginDrag != null)
