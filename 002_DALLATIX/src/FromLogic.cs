@@ -1290,9 +1290,9 @@ namespace DALLATIX {
 					ColumnHeader.FromHandle( arg1 ).Text = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 );
 					break;
 				case GET_HEADER_PANEL_VISIBLE: {
-						bool i = ColumnHeader.FromHandle( arg1 ).PanelVisible;
+						bool visible = ColumnHeader.FromHandle( arg1 ).PanelVisible;
 						System.Runtime.InteropServices.Marshal.WriteByte( arg2,
-							i ? (byte)1 : (byte)0 );
+							visible ? (byte)1 : (byte)0 );
 					}
 					break;
 				case GET_HEADER_PANEL_HANDLE: {
@@ -1601,10 +1601,10 @@ namespace DALLATIX {
 			try {
 				switch( id ) {
 				case CREATE_THUMBNAIL: {
-						String s1 = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg1 );
-						String s2 = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 );
-						bool b1 = BoolFromIntPtr( arg3 );
-						App.MainForm.fileViewer.CreateThumbnail( s1, s2, b1 );
+						String fileIn = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg1 );
+						String fileOut = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 );
+						bool encrypted = BoolFromIntPtr( arg3 );
+						App.MainForm.fileViewer.CreateThumbnail( fileIn, fileOut, encrypted );
 					}
 					break;
 				case POST_FEDERATOR_STATUS_MESSAGE: {
@@ -1755,18 +1755,18 @@ namespace DALLATIX {
 					break;
 				case GET_SELECT_TREE_STORE_NODE: {
 						IntPtr store;
-						IntPtr node;
-						FolderSelectionDialog.GetSelectTreeStoreNode( arg1, out store, out node );
+						IntPtr storeNodeParentData;
+						FolderSelectionDialog.GetSelectTreeStoreNode( arg1, out store, out storeNodeParentData );
 						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg2, store );
-						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg3, node );
+						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg3, storeNodeParentData );
 					}
 					break;
 				case GET_WHITE_LIST_NODE_PARENT: {
-						IntPtr p1;
-						string arg4a;
-						WhiteListDialog.GetWhiteListNodeParent( (int)arg1, out p1, out arg4a );
-						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg2, p1 );
-						ToLogic.SetLogicWideString( arg3, arg4a );
+						IntPtr parentNodeHandle;
+						string parentNodeText;
+						WhiteListDialog.GetWhiteListNodeParent( (int)arg1, out parentNodeHandle, out parentNodeText );
+						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg2, parentNodeHandle );
+						ToLogic.SetLogicWideString( arg3, parentNodeText );
 					}
 					break;
 				case SET_FILE_TREE_NODE_STATE:
@@ -1846,20 +1846,20 @@ namespace DALLATIX {
 					ColumnHeaderPanel.FromHandle( arg1 ).SetHeader( ColumnHeader.FromHandle( arg4 ), (int)arg2, (int)arg3 );
 					break;
 				case GET_MOVEABLE_PANEL_HANDLE: {
-						ColumnHeader chc = ColumnHeaderPanel.FromHandle( arg1 ).GetHeader( (int)arg2, (int)arg3 );
+						ColumnHeader header = ColumnHeaderPanel.FromHandle( arg1 ).GetHeader( (int)arg2, (int)arg3 );
 						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg4,
-							chc.Handle );
+							header.Handle );
 					}
 					break;
 				case GET_MOVEABLE_PANEL_ID: {
-						ColumnHeader chl = ColumnHeaderPanel.FromHandle( arg1 ).GetHeader( (int)arg2, (int)arg3 );
-						if( chl == null ) {
+						ColumnHeader header = ColumnHeaderPanel.FromHandle( arg1 ).GetHeader( (int)arg2, (int)arg3 );
+						if( header == null ) {
 							System.Runtime.InteropServices.Marshal.WriteInt32( arg4,
 								-1 );
 							break;
 						}
 						System.Runtime.InteropServices.Marshal.WriteInt32( arg4,
-							chl.ID );
+							header.ID );
 					}
 					break;
 				case GET_MOVEABLE_PANEL_LEFT: {
@@ -1963,14 +1963,14 @@ namespace DALLATIX {
 				case GET_OR_ADD_WHITE_LIST_PARENT_NODE: {
 						// Both counters are read from caller memory, updated by reference, and
 						// written back. The parent handle goes to arg4.
-						int childCount = System.Runtime.InteropServices.Marshal.ReadInt32( arg1 );
-						int level = System.Runtime.InteropServices.Marshal.ReadInt32( arg2 );
+						int itemCount = System.Runtime.InteropServices.Marshal.ReadInt32( arg1 );
+						int checkCount = System.Runtime.InteropServices.Marshal.ReadInt32( arg2 );
 
-						IntPtr parent = WhiteListDialog.GetOrAddWhiteListParentNode( ref childCount, ref level,
+						IntPtr parent = WhiteListDialog.GetOrAddWhiteListParentNode( ref itemCount, ref checkCount,
 							System.Runtime.InteropServices.Marshal.PtrToStringUni( arg3 ) );
 
-						System.Runtime.InteropServices.Marshal.WriteInt32( arg1, childCount );
-						System.Runtime.InteropServices.Marshal.WriteInt32( arg2, level );
+						System.Runtime.InteropServices.Marshal.WriteInt32( arg1, itemCount );
+						System.Runtime.InteropServices.Marshal.WriteInt32( arg2, checkCount );
 						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg4, parent );
 					}
 					break;
@@ -2026,36 +2026,36 @@ namespace DALLATIX {
 					break;
 				case SHOW_SAVE_DIALOG: {
 						string fn;
-						int wds;
+						int filterIndex;
 						bool b1 = Utils.ShowSaveDialog( System.Runtime.InteropServices.Marshal.PtrToStringUni( arg1 ), System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 ),
-							out fn, out wds );
+							out fn, out filterIndex );
 						ToLogic.SetLogicWideString( arg3, fn );
-						System.Runtime.InteropServices.Marshal.WriteInt32( arg4, wds );
+						System.Runtime.InteropServices.Marshal.WriteInt32( arg4, filterIndex );
 						System.Runtime.InteropServices.Marshal.WriteByte( arg5, b1 ? (byte)1 : (byte)0 );
 					}
 					break;
 				case SHOW_LOTUS_FOLDER_CHOOSER: {
 						string fn;
-						bool sub;
-						bool inherit;
-						bool b21 = LotusChooseDialog.ShowLotusFolderChooser( arg1, out fn, out sub, out inherit, true );
+						bool copyEmail;
+						bool newFolder;
+						bool chosen = LotusChooseDialog.ShowLotusFolderChooser( arg1, out fn, out copyEmail, out newFolder, true );
 						ToLogic.SetLogicWideString( arg2, fn );
-						System.Runtime.InteropServices.Marshal.WriteByte( arg3, sub ? (byte)1 : (byte)0 );
-						System.Runtime.InteropServices.Marshal.WriteByte( arg4, inherit ? (byte)1 : (byte)0 );
-						System.Runtime.InteropServices.Marshal.WriteByte( arg5, b21 ? (byte)1 : (byte)0 );
+						System.Runtime.InteropServices.Marshal.WriteByte( arg3, copyEmail ? (byte)1 : (byte)0 );
+						System.Runtime.InteropServices.Marshal.WriteByte( arg4, newFolder ? (byte)1 : (byte)0 );
+						System.Runtime.InteropServices.Marshal.WriteByte( arg5, chosen ? (byte)1 : (byte)0 );
 					}
 					break;
 				case ADD_LOTUS_FOLDER_CHOOSER_OBJECT: {
-						uint flgsar;
+						uint flags;
 						// Four flags are unpacked from the bit mask in arg4 with
 						// ParseBoolFromBitmask, using positions 1 to 4.
-						flgsar = (uint)(int)arg4;
-						bool sct = Utils.ParseBoolFromBitmask( flgsar, 1 );
-						bool sft = Utils.ParseBoolFromBitmask( flgsar, 2 );
-						bool sdt = Utils.ParseBoolFromBitmask( flgsar, 3 );
-						bool sit = Utils.ParseBoolFromBitmask( flgsar, 4 );
+						flags = (uint)(int)arg4;
+						bool child = Utils.ParseBoolFromBitmask( flags, 1 );
+						bool isInboxOrJunk = Utils.ParseBoolFromBitmask( flags, 2 );
+						bool isRealEmailFolder = Utils.ParseBoolFromBitmask( flags, 3 );
+						bool isCustomFolder = Utils.ParseBoolFromBitmask( flags, 4 );
 						IntPtr r = LotusChooseDialog.AddLotusFolderChooserObject( arg1, 
-							System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 ), arg3, sct, sft, sdt, sit );
+							System.Runtime.InteropServices.Marshal.PtrToStringUni( arg2 ), arg3, child, isInboxOrJunk, isRealEmailFolder, isCustomFolder );
 						System.Runtime.InteropServices.Marshal.WriteIntPtr( arg5, r );
 					}
 					break;
@@ -2076,16 +2076,16 @@ namespace DALLATIX {
 				case SHOW_LOTUS_EXPORT_TO_NSF_DIALOG: {
 					// The input string comes from arg5. Outputs go to arg1 through arg4, which
 					// reverses the usual order of inputs first.
-					String s = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg5 );
-					string fn;
-					string wds;
-					bool sct;
+					String lotusDataDir = System.Runtime.InteropServices.Marshal.PtrToStringUni( arg5 );
+					string nsfPath;
+					string nsfFolder;
+					bool createNewFolder;
 
-					bool b2 = ExportToNSFOptionsDialog.ShowExportToNSFOptionsDialog( out fn, out wds, out sct, s );
-					ToLogic.SetLogicWideString( arg1, fn );
-					ToLogic.SetLogicWideString( arg2, wds );
-					System.Runtime.InteropServices.Marshal.WriteByte( arg3, sct ? (byte)1 : (byte)0 );
-					System.Runtime.InteropServices.Marshal.WriteByte( arg4, b2 ? (byte)1 : (byte)0 );
+					bool accepted = ExportToNSFOptionsDialog.ShowExportToNSFOptionsDialog( out nsfPath, out nsfFolder, out createNewFolder, lotusDataDir );
+					ToLogic.SetLogicWideString( arg1, nsfPath );
+					ToLogic.SetLogicWideString( arg2, nsfFolder );
+					System.Runtime.InteropServices.Marshal.WriteByte( arg3, createNewFolder ? (byte)1 : (byte)0 );
+					System.Runtime.InteropServices.Marshal.WriteByte( arg4, accepted ? (byte)1 : (byte)0 );
 					}
 					break;
 				default:
@@ -2188,12 +2188,12 @@ namespace DALLATIX {
 				case SETUP_WHITE_LIST_CHILD_NODE: {
 						// arg1 and arg2 are in/out counters. They are read, updated by the call,
 						// and written back.
-						int setSize = System.Runtime.InteropServices.Marshal.ReadInt32( arg1 );
-						int level = System.Runtime.InteropServices.Marshal.ReadInt32( arg2 );
-						WhiteListDialog.SetupWhiteListChildNode( ref setSize, ref level, arg3, System.Runtime.InteropServices.Marshal.PtrToStringUni( arg4 ),
+						int itemCount = System.Runtime.InteropServices.Marshal.ReadInt32( arg1 );
+						int checkCount = System.Runtime.InteropServices.Marshal.ReadInt32( arg2 );
+						WhiteListDialog.SetupWhiteListChildNode( ref itemCount, ref checkCount, arg3, System.Runtime.InteropServices.Marshal.PtrToStringUni( arg4 ),
 							System.Runtime.InteropServices.Marshal.PtrToStringUni( arg5 ), BoolFromIntPtr( arg6 ), arg7 );
-						System.Runtime.InteropServices.Marshal.WriteInt32( arg1, setSize );
-						System.Runtime.InteropServices.Marshal.WriteInt32( arg2, level );
+						System.Runtime.InteropServices.Marshal.WriteInt32( arg1, itemCount );
+						System.Runtime.InteropServices.Marshal.WriteInt32( arg2, checkCount );
 					}
 					break;
 				case SHOW_OPEN_DIALOG: {
