@@ -281,7 +281,7 @@ namespace DALLATIX
                 dlg.SetSrcIndex(srcIndex, true);
                 if (loginFail)
                 {
-                    dlg.SetLogicFailure();
+                    dlg.SetLoginFailure();
                 }
                 dlg.SetMessage(msg);
                 return Utils.X1ShowDialog(dlg);
@@ -292,7 +292,7 @@ namespace DALLATIX
             }
         }
 
-        void SetLogicFailure()
+        void SetLoginFailure()
         {
             loginFailure = true;
             Title = ToLogic.GetTranslatedText("LOGIN_ERROR_TITLE");

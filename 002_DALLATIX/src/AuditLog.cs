@@ -55,21 +55,21 @@ namespace DALLATIX {
 			string fileContents = "";
 			if (Utils.ReadFileAsStringUnicode(fn, ref fileContents, ref errorMsg)) {
 				int index = fileContents.IndexOf("\r\n");
-				string lastLine = fileContents.Substring(0, index);
+				string firstLine = fileContents.Substring(0, index);
 				fileContents = fileContents.Remove(0, index + 2);
 				string prefix = ToLogic.GetTranslatedText("AuditLogID");
 
 				// The translated prefix has to match the text used when Stop signed the file, or
 				// the leftover text won't equal the hash.
-				lastLine = lastLine.Replace(prefix, "");
-				lastLine = lastLine.Replace("\r\n", "");
-				lastLine = lastLine.Trim();
+				firstLine = firstLine.Replace(prefix, "");
+				firstLine = firstLine.Replace("\r\n", "");
+				firstLine = firstLine.Trim();
 
 				// A file with nothing after the first line hashes to an empty string, and that
 				// never matches an empty leftover because of the prefix and Trim.
 				string newLogCode = GenerateSessionLogHashCode(fileContents);
 
-				if (lastLine.Equals(newLogCode))
+				if (firstLine.Equals(newLogCode))
 					result = true;
 			} else if (errorMsg != null && errorMsg.Length > 0) {
 				errorMsg = ToLogic.GetTranslatedText("AuditLogErrorValidatingID") + errorMsg;
@@ -156,10 +156,10 @@ namespace DALLATIX {
 		public static string GenerateSessionLogHashCode(string hashableContents) {
 			string result = "";
 			if (hashableContents.Length > 0) {
-				using (HMACSHA1 session = new HMACSHA1()) {
-					session.Key = X1_SESSION_LOG_KEY;
+				using (HMACSHA1 hmac = new HMACSHA1()) {
+					hmac.Key = X1_SESSION_LOG_KEY;
 					byte[] hashableContentsBytes = System.Text.Encoding.Unicode.GetBytes(hashableContents);
-					result = BitConverter.ToString(session.ComputeHash(hashableContentsBytes));
+					result = BitConverter.ToString(hmac.ComputeHash(hashableContentsBytes));
 				}
 			}
 
@@ -308,22 +308,22 @@ namespace DALLATIX {
 			}
 
 			string sources = "";
-			string columns = "";
-			if (!ToLogic.GetSelectedNodeASDInfo(column, ref sources, ref columns))
+			string expressionsText = "";
+			if (!ToLogic.GetSelectedNodeASDInfo(column, ref sources, ref expressionsText))
 				return;
 
 			string[] srcs = Utils.NewlineSplit(sources);
-			string[] cols = Utils.NewlineSplit(columns);
+			string[] expressions = Utils.NewlineSplit(expressionsText);
 
-			// sources and columns are parallel newline-separated lists. Only the first entry
+			// sources and expressionsText are parallel newline-separated lists. Only the first entry
 			// matching this source is considered, and an empty column entry writes nothing.
 			for (int i = 0; i < srcs.Length; i++)
 				if (source == srcs[i]) {
-					if (cols[i] != "") {
+					if (expressions[i] != "") {
 						if (h == null)
-							logFile.WriteLine("Query:" + cols[i]);
+							logFile.WriteLine("Query:" + expressions[i]);
 						else
-							logFile.WriteLine(h.ColumnName + ":" + cols[i]);
+							logFile.WriteLine(h.ColumnName + ":" + expressions[i]);
 						return;
 					}
 

@@ -36,7 +36,7 @@ namespace DALLATIX
         private void HandleClick(object sender, MouseButtonEventArgs args)
         {
             string utmSource;
-            string utmMedium;
+            string utmCampaign;
 
             // Use special utm values if we are running X1P in evaluation mode.  This allows us to differentiate between prof eval and prof paid upsell.
             bool taggingTrialMode = ToLogic.FeatureIsInTrial("fTagging");
@@ -54,16 +54,16 @@ namespace DALLATIX
             // Use special utm values if we are running X1P/X1E evaluation.  This allows us to differentiate free/pro post eval upsell.
             if (ToLogic.IsTrialMode() || taggingTrialMode)
             {
-                utmMedium = "xpctrial";
+                utmCampaign = "xpctrial";
             }
             else
             {
-                utmMedium = "xpcpaid";
+                utmCampaign = "xpcpaid";
             }
 
             // {0} is filled with the source and {1} with the medium value. That value ends up in
             // the URL's utm_campaign parameter, while utm_medium stays fixed as X1Banner.
-            ToLogic.BrowseInNewWindow(String.Format(URL, utmSource, utmMedium));
+            ToLogic.BrowseInNewWindow(String.Format(URL, utmSource, utmCampaign));
         }
     }
 }

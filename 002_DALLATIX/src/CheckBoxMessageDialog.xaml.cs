@@ -33,9 +33,9 @@ namespace DALLATIX
         {
             CheckBoxMessageDialog dialog = new CheckBoxMessageDialog(msg, caption, flags, checkBoxCaption);
             Utils.X1ShowDialog(dialog);
-            bool? dialogResult = dialog.checkBox.IsChecked;
+            bool? checkBoxState = dialog.checkBox.IsChecked;
             // An indeterminate checkbox (null) counts as unchecked.
-            isChecked = (dialogResult.GetValueOrDefault() == true) && (dialogResult.HasValue == true);
+            isChecked = (checkBoxState.GetValueOrDefault() == true) && (checkBoxState.HasValue == true);
             return 1;
         }
     }

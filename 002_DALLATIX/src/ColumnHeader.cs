@@ -173,9 +173,9 @@ namespace DALLATIX
             int clickedIndex = ColumnHeaderPanel.visiblePanel.visibleHeaders.IndexOf(this);
 
             string newText = "";
-            bool newColor = false;
+            bool hasFederatedExpressions = false;
 
-            if (AdvancedSearchDialog.ShowAdvancedSearchDialog(clickedIndex, this.edit.Text, ref newText, ref newColor))
+            if (AdvancedSearchDialog.ShowAdvancedSearchDialog(clickedIndex, this.edit.Text, ref newText, ref hasFederatedExpressions))
             {
                 if (this.edit.Text == newText)
                 {
@@ -185,7 +185,7 @@ namespace DALLATIX
                 {
                     this.edit.Text = newText;
                 }
-                ASDImage.Bright = newColor;
+                ASDImage.Bright = hasFederatedExpressions;
             }
         }
 

@@ -944,12 +944,12 @@ namespace DALLATIX {
 
         #region Content Export
         private void ContentExportExecuted(object sender, ExecutedRoutedEventArgs e) {
-		    int file;
-		    int line;
-		    IntPtr pNode;
+		    int itemNum;
+		    int iter;
+		    IntPtr tab;
 		    // A file index of -1 means no result is selected, so export is refused with a message.
-		    file = ToLogic.GetFirstSelection(out line, out pNode);
-            if (-1 == file) {
+		    itemNum = ToLogic.GetFirstSelection(out iter, out tab);
+            if (-1 == itemNum) {
                 Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.exportEnsureResults"),
                     ToLogic.GetTranslatedText("IDS_3002"), MB_ICONINFORMATION);
                 // The early return leaves Handled false.
@@ -966,7 +966,7 @@ namespace DALLATIX {
                 string selectedValue;
                 string userId;
                 string pswd;
-                ToLogic.GetServerLoginInfo(pNode, out serverURL, out selectedValue, out userId, out pswd);
+                ToLogic.GetServerLoginInfo(tab, out serverURL, out selectedValue, out userId, out pswd);
                 if (string.IsNullOrEmpty( userId ) || string.IsNullOrEmpty( pswd )) {
                     Utils.X1MessageDlg(ToLogic.GetTranslatedText("EnsureCredentials"),
                         ToLogic.GetTranslatedText("IDS_3002"), MB_ICONINFORMATION);
@@ -1069,11 +1069,11 @@ namespace DALLATIX {
 			// nothing is shown; ReportCanExecute disables the command in the same case.
 			if(" " != searchTerms) {
 
-				int file;
-				int line;
-				IntPtr pNode;
-				file = ToLogic.GetFirstSelection(out line, out pNode);
-				if(-1 == file) {
+				int itemNum;
+				int iter;
+				IntPtr tab;
+				itemNum = ToLogic.GetFirstSelection(out iter, out tab);
+				if(-1 == itemNum) {
 					Utils.X1MessageDlg(ToLogic.GetTranslatedText("ReportEnsureResults"),
 						ToLogic.GetTranslatedText("IDS_3002"), MB_ICONINFORMATION);
 					return;
@@ -1083,7 +1083,7 @@ namespace DALLATIX {
 				string selectedValue;
 				string userId;
 				string pswd;
-				ToLogic.GetServerLoginInfo(pNode, out serverURL, out selectedValue, out userId, out pswd);
+				ToLogic.GetServerLoginInfo(tab, out serverURL, out selectedValue, out userId, out pswd);
 
 				string editTerms = searchTerms;
 				if(ToLogic.CurrentSearchIsLocalAllDB()) {

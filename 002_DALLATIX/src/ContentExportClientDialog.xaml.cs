@@ -129,10 +129,10 @@ namespace DALLATIX
             IntPtr dataToExport = App.MainForm.GetSelectedNodeData();
             if (dataToExport.Equals(IntPtr.Zero))
                 return;
-            string metabasePath = dlg.metaDataPathTextbox.Text.Trim();
+            string metadataPath = dlg.metaDataPathTextbox.Text.Trim();
             // At this point an empty folder means the metadata was not written, so the request is
             // not sent.
-            bool isEmpty = (Directory.GetFiles(metabasePath).Length == 0 && Directory.GetDirectories(metabasePath).Length == 0);
+            bool isEmpty = (Directory.GetFiles(metadataPath).Length == 0 && Directory.GetDirectories(metadataPath).Length == 0);
             if (isEmpty)
             {
                 string noFilesMsg = ToLogic.GetTranslatedText("ContentExportClientDialog.noMetaDataFiles");
@@ -147,7 +147,7 @@ namespace DALLATIX
             // Both query parameters use the same folder, URL-encoded, for example "C:\out" becomes
             // "C%3a%5cout".
             string cmd = "http://localhost:" + Convert.ToString(port)
-                + "/x1?cmd=clientexport&metadata_path=" + HttpUtility.UrlEncode(metabasePath) + "&export_path=" + HttpUtility.UrlEncode(metabasePath)
+                + "/x1?cmd=clientexport&metadata_path=" + HttpUtility.UrlEncode(metadataPath) + "&export_path=" + HttpUtility.UrlEncode(metadataPath)
                 + "&connectorUID=" + ToLogic.GetConnectorsForSearch(dataToExport);
             ServerRequest sr = new ServerRequest();
             string msg; string s;

@@ -109,9 +109,9 @@ namespace DALLATIX {
 			// The service port comes from the registry and defaults to 7777 when the value is
 			// missing.
 			int port = Utils.GetIntFromRegKey(ToLogic.GetBaseRegName() + "\\ContentExport", "ListenerPort", 7777, false);
-			int offset;
+			int iter;
 			IntPtr tabId;
-			int firstSelectedId = ToLogic.GetFirstSelection(out offset, out tabId);
+			int firstSelectedId = ToLogic.GetFirstSelection(out iter, out tabId);
 
 			if (firstSelectedId == -1) {
 				Utils.X1MessageDlg(ToLogic.GetTranslatedText("TContentExportDialog.exportEnsureResults"), ToLogic.GetTranslatedText("IDS_3002"), Utils.MB_OK + Utils.MB_ICONINFORMATION);
@@ -142,12 +142,12 @@ namespace DALLATIX {
 			}
 
 			String x1server;
-			String serverName;
+			String command;
 			String user;
 			String password;
 			String domain;
 
-			ToLogic.GetServerLoginInfo(tabId, out x1server, out serverName, out user, out password);
+			ToLogic.GetServerLoginInfo(tabId, out x1server, out command, out user, out password);
 			domain = "";
 			if (user.Contains("\\")) {
 				String[] split = user.Split('\\');

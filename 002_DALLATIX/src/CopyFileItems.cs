@@ -25,7 +25,7 @@ namespace DALLATIX
             IntPtr firstSelection = selection;
             Int32 firstItemNum = itemNum;
             StringBuilder builder=new StringBuilder();
-            bool cancelled = false;
+            bool missingFolderAccepted = false;
 
             // Each path is ended by a NUL and the list by a second NUL, the double-NUL list form
             // the shell copy expects.
@@ -37,7 +37,7 @@ namespace DALLATIX
                 filePath = filePath.TrimEnd(new char[] { '\\', '/' });
                 // The warning is shown at most once; after the user answers Yes, later missing
                 // folders are added without asking again.
-                if (!System.IO.Directory.Exists(filePath) && !cancelled)
+                if (!System.IO.Directory.Exists(filePath) && !missingFolderAccepted)
                 {
                     if (Utils.X1MessageDlg(
                             ToLogic.GetTranslatedText("IDS_1145"),
@@ -45,7 +45,7 @@ namespace DALLATIX
                             DALLATIX.Utils.MB_YESNO | DALLATIX.Utils.MB_ICONWARNING) == DALLATIX.Utils.IDNO
                         )
                     { return; }
-                    cancelled = true;
+                    missingFolderAccepted = true;
                 }
                 builder.Append(filePath);
                 builder.Append('\0');

@@ -184,39 +184,39 @@ namespace DALLATIX
             // All PSAButtons are in the order of AllButtons, all PSAMenus in the order of AllMenus,
             // and all PSAButtons come before all PSAMenus
 
-            int  icon = 0;
+            int  sortKey = 0;
 
             // Sort key: a button uses its index in AllButtons, and a menu uses AllButtons.Count
             // plus its index in AllMenus. For example, with 10 buttons, menu 2 gets key 12, so
             // every menu sorts after every button.
             if (item.PSA is PSAButton)
             {
-                icon = Actions.AllButtons.IndexOf(item.PSA as PSAButton);
+                sortKey = Actions.AllButtons.IndexOf(item.PSA as PSAButton);
             }
             else
             {
-                icon = Actions.AllButtons.Count + Actions.AllMenus.IndexOf(item.PSA as PSAMenu);
+                sortKey = Actions.AllButtons.Count + Actions.AllMenus.IndexOf(item.PSA as PSAMenu);
             }
 
             // Positionate before the first of the available buttons with bigger or equal position
 
             for (int i = 0; i < availableListBox.Items.Count; i++)
             {
-                PSAItem    inItem = ((ButtonListItem)availableListBox.Items[i]).PSA;
-                int        inIcon;
+                PSAItem    otherItem = ((ButtonListItem)availableListBox.Items[i]).PSA;
+                int        otherSortKey;
 
-                if (inItem is PSAButton)
+                if (otherItem is PSAButton)
                 {
-                    inIcon = Actions.AllButtons.IndexOf(inItem as PSAButton);
+                    otherSortKey = Actions.AllButtons.IndexOf(otherItem as PSAButton);
                 }
                 else
                 {
-                    inIcon = Actions.AllButtons.Count + Actions.AllMenus.IndexOf(inItem as PSAMenu);
+                    otherSortKey = Actions.AllButtons.Count + Actions.AllMenus.IndexOf(otherItem as PSAMenu);
                 }
 
                 // The item goes before the first entry whose key is the same or larger, which
                 // keeps the available list in load order.
-                if (inIcon >= icon)
+                if (otherSortKey >= sortKey)
                 {
                     availableListBox.Items.Insert(i, item);
                     break;

@@ -210,7 +210,7 @@ namespace DALLATIX
         /// set only for file export, so a leftover check mark is ignored when exporting to the
         /// spreadsheet program.
         /// </summary>
-        private uint MakeSplitAPIFlags()
+        private uint MakeExportFlags()
         {
             uint flags = 0;
 
@@ -361,7 +361,7 @@ namespace DALLATIX
 
             // The count is always passed, but it has an effect only when flag 8 is set. Controls
             // are locked only when the export is accepted.
-            if (ToLogic.ExportToFile(excelRadioButton.IsChecked == true, fileName, delimiter, MakeSplitAPIFlags(), (int)countRangeTextBox.Value))
+            if (ToLogic.ExportToFile(excelRadioButton.IsChecked == true, fileName, delimiter, MakeExportFlags(), (int)countRangeTextBox.Value))
             {
                 DisableControls();
             }

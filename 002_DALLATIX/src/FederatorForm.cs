@@ -134,8 +134,8 @@ namespace DALLATIX
 
         private void AddSearch(SearchTreeNode n, string prefix)
         {
-            long fedu = 0;
-            string fedsrcs = "";
+            long federationUid = 0;
+            string federationSourceNames = "";
             if (n == null || n.IsFolder == true || n.IsServerFolder == true)
             {
                 if (n == null)
@@ -153,7 +153,7 @@ namespace DALLATIX
                     AddSearch(node, prefix);
                 }
             }
-            else if (n.IsSearch == true && ToLogic.GetFederationSourceInfo(n.Handle, currentUID, originalUID, ref fedu, ref fedsrcs) == true)
+            else if (n.IsSearch == true && ToLogic.GetFederationSourceInfo(n.Handle, currentUID, originalUID, ref federationUid, ref federationSourceNames) == true)
             {
                 CheckBox innerCheckBox = new CheckBox();
                 // A single underscore would be taken as an access-key marker, so it is doubled to
@@ -165,7 +165,7 @@ namespace DALLATIX
 
                 ListBoxItem searchListItem = new ListBoxItem();
                 searchListItem.Content = innerCheckBox;
-                searchListItem.Tag = new ItemData(fedu, fedsrcs);
+                searchListItem.Tag = new ItemData(federationUid, federationSourceNames);
                 searchListItem.Height = 15;
                 searchListItem.Focusable = false;
                 searchListBox.Items.Add(searchListItem);
