@@ -851,7 +851,7 @@ namespace DALLATIX {
 				// The icon column sits at the far left. Once the view is scrolled 20 pixels or
 				// more horizontally, the icons are out of view and are skipped.
 				for (i = 0; i <= lastRow; i++) {
-					vh.DrawIcon(rowIcons2[i], i * rowHeight + rowOffset);
+					vh.DrawIcon(rowIcons[i], i * rowHeight + rowOffset);
 				}
 			}
 			// Draw the other columns
@@ -1074,7 +1074,7 @@ namespace DALLATIX {
 							extIcons.Add(ext, icon);
 						}
 					}
-					rowIcons2[row] = icon;
+					rowIcons[row] = icon;
 				}
 			}
 		}
@@ -1128,7 +1128,7 @@ namespace DALLATIX {
 				rowForegroundBrushes[i] = Brushes.Black.Clone();
 			}
 			hasRowIcons = ToLogic.CurTabHasRowIcons();
-			rowIcons2 = new BitmapSource[maxRows];
+			rowIcons = new BitmapSource[maxRows];
 			// The grid arrays were just replaced, so DrawCells must wait for the next Paint to
 			// fill them.
 			paintCalled = false;
@@ -1292,7 +1292,7 @@ namespace DALLATIX {
 
 		bool hasRowIcons;
 		BitmapSource smallFolderIcon;
-		BitmapSource[] rowIcons2;
+		BitmapSource[] rowIcons;
 		Dictionary<string, BitmapSource> extIcons;
 		bool mouseIsDown;
 		Point mouseDownPosition;

@@ -18,7 +18,7 @@ namespace DALLATIX
         /// Makes the first server list that arrives fill the folder tree once; later server lists
         /// only add combo entries.
         /// </summary>
-        static bool g_isListPaneEmpty = true;
+        static bool dirTreeNeedsFirstFill = true;
 
         private const double spinSpeed = 0.85;
         private X1TreeView dirTreeView;
@@ -80,7 +80,7 @@ namespace DALLATIX
             // The server list is delivered later through SetLotusBrowseServers, so the tree stays
             // empty until then.
             ToLogic.StartLotusBrowse();
-            g_isListPaneEmpty = true;
+            dirTreeNeedsFirstFill = true;
         }
 
         /// <summary>
@@ -159,10 +159,10 @@ namespace DALLATIX
                 dlg.StopSpinnerAnimation();
                 dlg.serverLabel.Content = ToLogic.GetTranslatedText("TLotusBrowseDialog.Label1");
 
-                if (g_isListPaneEmpty)
+                if (dirTreeNeedsFirstFill)
                 {
                     dlg.ListDir(null);
-                    g_isListPaneEmpty = false;
+                    dirTreeNeedsFirstFill = false;
                 }
             }
         }
@@ -288,18 +288,18 @@ namespace DALLATIX
 
             // use find file names to list from path
             bool isFolder;
-            string caption;
-            string path2;
+            string fileName;
+            string fileInfo;
             // The first call sets the server and path; later calls with empty arguments continue
             // the same enumeration until it returns false.
-            bool found = ToLogic.LotusBrowseDirectoryFind(ServerComboBoxText, path, out isFolder, out caption, out path2);
+            bool found = ToLogic.LotusBrowseDirectoryFind(ServerComboBoxText, path, out isFolder, out fileName, out fileInfo);
             while (found)
             {
                 // add node to tree
                 X1TreeViewNode node = parentNode.AddChild();
                 if (isFolder)
                 {
-                    node.Caption = caption;
+                    node.Caption = fileName;
                     node.ImageIndex = imageIndexFolderClosed;
                     // A non-null DataObject marks the folder as not yet listed, and the
                     // placeholder child makes it show as expandable.
@@ -310,11 +310,11 @@ namespace DALLATIX
                 }
                 else
                 {
-                    node.Caption = path2 + " [" + caption + "]";
+                    node.Caption = fileInfo + " [" + fileName + "]";
                     node.ImageIndex = imageIndexStore;
                 }
 
-                found = ToLogic.LotusBrowseDirectoryFind("", "", out isFolder, out caption, out path2);
+                found = ToLogic.LotusBrowseDirectoryFind("", "", out isFolder, out fileName, out fileInfo);
             }
         }
 

@@ -19,7 +19,7 @@ namespace DALLATIX
         private static LotusChooseDialog dlg = null;
         private IntPtr NotesDatabase;
         private string Folder;
-        private bool Add;
+        private bool copyEmail;
         private bool NewFolder;
 
         private X1TreeViewNode foldersRootNode = null;
@@ -81,7 +81,7 @@ namespace DALLATIX
 
             NotesDatabase = IntPtr.Zero;
             Folder = "";
-            Add = false;
+            copyEmail = false;
             NewFolder = false;
 
             folderTreeView.Focus();
@@ -130,7 +130,7 @@ namespace DALLATIX
                 if (Utils.X1ShowDialog(dlg))
                 {
                     aFolder = dlg.Folder;
-                    CopyEmail = dlg.Add;
+                    CopyEmail = dlg.copyEmail;
                     NewFolder = dlg.NewFolder;
                     return true;
                 }
@@ -280,8 +280,8 @@ namespace DALLATIX
 
         private void HandleCopyButtonClick(object sender, RoutedEventArgs e)
         {
-            // Reuses the move checks; only Add differs.
-            Add = true;
+            // Reuses the move checks; only copyEmail differs.
+            copyEmail = true;
             HandleMoveButtonClick(sender, e);
         }
 

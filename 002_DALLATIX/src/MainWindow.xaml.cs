@@ -387,7 +387,7 @@ namespace DALLATIX
 				ToLogic.KillX1Systray(false);
 				this.DoFileExit();
 				handled = true;
-			} else if (msg == CM_MOUSEWHEEL) {
+			} else if (msg == WM_MOUSEWHEEL) {
 				if (Win32.InSendMessage()) {
 					Win32.PostMessage(new HandleRef(this, hwnd),
 									 (uint) msg,
@@ -1719,7 +1719,7 @@ namespace DALLATIX
 
 		private const int WM_COPYDATA = 0x004A;
 		private const int WM_POWERBROADCAST = 0x0218;
-		private const int CM_MOUSEWHEEL = 0x020A;
+		private const int WM_MOUSEWHEEL = 0x020A;
 		private const int WM_KEYDOWN = 0x0100;
 		private const int WM_KEYUP = 0x0101;
 		private const int VK_ESCAPE = 27;

@@ -457,53 +457,53 @@ namespace DALLATIX
             emailPage.signatureCheckBox.IsChecked = (Utils.GetIntFromRegKey(ToLogic.GetBaseRegName(), "AddX1Signature", 1, true) == 1);
             emailPage.signatureTextbox.Text = ToLogic.GetX1EmailSignature();
 
-            bool clearCheck, boolVal, boolVal2;
-            int indexExclude, cjkVal, wordLen;
+            bool indexMinimized, indexOnBattery, storeEmailBodies;
+            int ignoreAccents, cjkVal, sortLanguage;
 
             ToLogic.OptionsGetIndexSettings(
-                out clearCheck,
-                out boolVal,
-                out boolVal2,
-                out indexExclude,
+                out indexMinimized,
+                out indexOnBattery,
+                out storeEmailBodies,
+                out ignoreAccents,
                 out cjkVal,
-                out wordLen);
+                out sortLanguage);
 
             int maxTotalBytesToIndex;
 
             ToLogic.OptionsGetMoreIndexSettings(out maxTotalBytesToIndex);
 
-            bool html;
+            bool allowEmailImages;
             bool showCheck;
-            bool iniBool;
+            bool allowLanguageChange;
 
             ToLogic.OptionsGetIniSettings(
-                out html,
+                out allowEmailImages,
                 out showCheck,
                 out allow4th,
-                out iniBool);
+                out allowLanguageChange);
 
-            bool jpegBool, carryOverBool;
+            bool autoPlayMedia, carryOverBool;
             int carryOverIndex;
 
             ToLogic.OptionsGetGlobalSettings(
                 out memoryMinimize,
                 out memoryMinutes,
-                out jpegBool,
+                out autoPlayMedia,
                 out carryOverBool,
                 out carryOverIndex);
 
-            basicPage.htmlCheckBox.IsChecked = !html;
+            basicPage.htmlCheckBox.IsChecked = !allowEmailImages;
             ApplyFeatureManagerSettings();
-            indexingPage.minimizeCheckBox.IsChecked = clearCheck;
-            indexingPage.batteryCheckBox.IsChecked = boolVal;
-            indexingPage.ignoreAccentsCheckBox.IsChecked = (indexExclude > 0);
+            indexingPage.minimizeCheckBox.IsChecked = indexMinimized;
+            indexingPage.batteryCheckBox.IsChecked = indexOnBattery;
+            indexingPage.ignoreAccentsCheckBox.IsChecked = (ignoreAccents > 0);
             indexingPage.cjkCheckBox.IsChecked = (cjkVal > 0);
             // The stored limit is in bytes and the box shows megabytes. Shifting right by 20
             // divides by 1,048,576, so 41943040 bytes shows as 40.
             indexingPage.maxWordBytesRangeTextBox.Value = (UInt32)((uint)maxTotalBytesToIndex >> 20);
             indexingPage.curTextBox.Text = ToLogic.OptionsGetDataPath();
-            displayPage.mediaCheckBox.IsChecked = jpegBool;
-            SetStoreEmailBodiesCheck(boolVal2);
+            displayPage.mediaCheckBox.IsChecked = autoPlayMedia;
+            SetStoreEmailBodiesCheck(storeEmailBodies);
             searchingPage.scrollCheckBox.IsChecked = ToLogic.ShouldAutoScroll();
             searchingPage.highlightCheckBox.IsChecked = ToLogic.ShouldHighlightResults();
             searchingPage.carryoverCheckBox.IsChecked = carryOverBool;
@@ -1914,7 +1914,7 @@ namespace DALLATIX
 
             ToLogic.WriteIniBool("General", "AllowEmailImages", basicPage.htmlCheckBox.IsChecked == false);
 
-            bool showCheck;
+            bool locked;
 
             // Only a box the user could see and change is written back. The logic side is only
             // called when the value actually differs.
@@ -1922,12 +1922,12 @@ namespace DALLATIX
             {
                 if (basicPage.usageCheckBox.IsChecked == true)
                 {
-                    if (!ToLogic.GetUploadUsage(out showCheck))
+                    if (!ToLogic.GetUploadUsage(out locked))
                     {
                         ToLogic.SetUploadUsage(true);
                     }
                 }
-                else if (ToLogic.GetUploadUsage(out showCheck))
+                else if (ToLogic.GetUploadUsage(out locked))
                 {
                     ToLogic.SetUploadUsage(false);
                 }
@@ -1937,12 +1937,12 @@ namespace DALLATIX
             {
                 if (basicPage.crashCheckBox.IsChecked == true)
                 {
-                    if (!ToLogic.GetUploadCrash(out showCheck))
+                    if (!ToLogic.GetUploadCrash(out locked))
                     {
                         ToLogic.SetUploadCrash(true);
                     }
                 }
-                else if (ToLogic.GetUploadCrash(out showCheck))
+                else if (ToLogic.GetUploadCrash(out locked))
                 {
                     ToLogic.SetUploadCrash(false);
                 }
@@ -2608,21 +2608,21 @@ namespace DALLATIX
                 return;
             }
 
-            IntPtr newNode = IntPtr.Zero;
+            IntPtr newNodeData = IntPtr.Zero;
             if (node.DataObject != null)
             {
                 SearchTreeNode stn = (SearchTreeNode)(node.DataObject);
-                newNode = stn.Data;
+                newNodeData = stn.Data;
             }
 
-            IntPtr oldNode = IntPtr.Zero;
+            IntPtr oldNodeData = IntPtr.Zero;
             if (e.OldValue != null)
             {
                 node = (X1TreeViewNode)e.OldValue;
                 if (node.DataObject != null)
                 {
                     SearchTreeNode stn = (SearchTreeNode)(node.DataObject);
-                    oldNode = stn.Data;
+                    oldNodeData = stn.Data;
                 }
             }
 
@@ -2630,20 +2630,20 @@ namespace DALLATIX
             int newHotKeyVal;
             String name;
             ToLogic.OptionsHotKeySearch(
-                newNode,
-                oldNode,
+                newNodeData,
+                oldNodeData,
                 out oldHotKeyVal,
                 out newHotKeyVal,
                 out name);
 
             // The previous search's own key is taken out of the list, since it is in use again
             // once that search is no longer selected.
-            if (oldNode != IntPtr.Zero && oldHotKeyVal > 0)
+            if (oldNodeData != IntPtr.Zero && oldHotKeyVal > 0)
             {
                 RemoveHotKeyFromCombo(shortcutPage.searchComboBox, (char)oldHotKeyVal);
             }
 
-            if (newNode != IntPtr.Zero)
+            if (newNodeData != IntPtr.Zero)
             {
                 shortcutPage.searchComboBox.IsEnabled = true;
                 shortcutPage.selectedLabel.Content = name;
@@ -3082,7 +3082,7 @@ namespace DALLATIX
             double leftMargin = 0;
             double rightMargin = 0;
             double topMargin;
-            double buttonMargin;
+            double bottomMargin;
 
             switch (img.HorizontalAlignment)
             {
@@ -3118,14 +3118,14 @@ namespace DALLATIX
             }
 
             topMargin = 0;
-            buttonMargin = 0;
+            bottomMargin = 0;
             switch (img.VerticalAlignment)
             {
                 case VerticalAlignment.Top:
                     topMargin = c.Margin.Top;
                     break;
                 case VerticalAlignment.Bottom:
-                    buttonMargin = c.Margin.Bottom + c.ActualHeight - img.Source.Height;
+                    bottomMargin = c.Margin.Bottom + c.ActualHeight - img.Source.Height;
                     break;
                 case VerticalAlignment.Center:
                 default:
@@ -3133,13 +3133,13 @@ namespace DALLATIX
                     throw new Exception("Unsupported admin check image vertical alignment");
             }
 
-            img.Margin = new Thickness(leftMargin, topMargin, rightMargin, buttonMargin);
+            img.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
 
-            int menuId;
+            int checkState;
             // An index of -1 means the logic side has no record for this check, so it is reset to
             // read-write. Otherwise -1 is passed as the state, which leaves the image and Tag
             // unchanged.
-            int checkIndex = ToLogic.OptionsGetAdminCheckIndex(-1, ((AdminCheck)img).Id, out menuId);
+            int checkIndex = ToLogic.OptionsGetAdminCheckIndex(-1, ((AdminCheck)img).Id, out checkState);
             if (checkIndex == -1)
             {
                 SetAdminCheckState(-1, (AdminCheck)img, stateReadWrite);
@@ -3177,8 +3177,8 @@ namespace DALLATIX
         {
             if (p is AdminCheck)
             {
-                int menuId;
-                int index = ToLogic.OptionsGetAdminCheckIndex(-1, ((AdminCheck)p).Id, out menuId);
+                int checkState;
+                int index = ToLogic.OptionsGetAdminCheckIndex(-1, ((AdminCheck)p).Id, out checkState);
 
                 if (index == -1)
                 {
@@ -3285,8 +3285,8 @@ namespace DALLATIX
         {
             if (p is AdminCheck)
             {
-                int menuId;
-                int index = ToLogic.OptionsGetAdminCheckIndex(d.index, ((AdminCheck)p).Id, out menuId);
+                int checkState;
+                int index = ToLogic.OptionsGetAdminCheckIndex(d.index, ((AdminCheck)p).Id, out checkState);
                 int state;
                 if (index == -1)
                 {
@@ -3294,7 +3294,7 @@ namespace DALLATIX
                 }
                 else
                 {
-                    state = menuId;
+                    state = checkState;
                 }
                 StoreCheckState(ini, s, ((AdminCheck)p).Name, state);
             }

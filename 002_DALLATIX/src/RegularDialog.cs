@@ -295,12 +295,12 @@ namespace DALLATIX {
 						// that column simply adds no sort.
 						int sortLevel = System.Convert.ToInt32(visHeader.SortLevelText) - 1;
 
-						string asc = "";
+						string descendingPrefix = "";
 						if (visHeader.IsSortedDescending)
-							asc = "-";
+							descendingPrefix = "-";
 
 						// Update sort string using the column position as an index starting at 1
-						sortArray[sortLevel] = asc + System.Convert.ToString(curColumnIndex + 1);
+						sortArray[sortLevel] = descendingPrefix + System.Convert.ToString(curColumnIndex + 1);
 					}
 					catch (Exception) {
 					}
@@ -335,12 +335,12 @@ namespace DALLATIX {
 						try {
 							int sortLevel = System.Convert.ToInt32(hidHeader.SortLevelText) - 1;
 
-							string asc = "";
+							string descendingPrefix = "";
 							if (hidHeader.IsSortedDescending)
-								asc = "-";
+								descendingPrefix = "-";
 
 							// Update sort string using the column position as an index starting at 1
-							sortArray[sortLevel] = asc + System.Convert.ToString(curColumnIndex + 1);
+							sortArray[sortLevel] = descendingPrefix + System.Convert.ToString(curColumnIndex + 1);
 						}
 						catch (Exception) {
 						}
@@ -403,9 +403,9 @@ namespace DALLATIX {
 				string terms = CurrentTerms.Trim();
 				terms = terms.Replace("\r\n", " OR ");
 
-				IntPtr file = App.MainForm.GetSelectedNodeData();
+				IntPtr nodeData = App.MainForm.GetSelectedNodeData();
 
-				if (!file.Equals(IntPtr.Zero)) {
+				if (!nodeData.Equals(IntPtr.Zero)) {
 					string server, home, username, password;
 
 					// GetSelectedSearchInfo() overwrites name, so need to re-fetch it for plugin sources:
@@ -417,7 +417,7 @@ namespace DALLATIX {
 						ToLogic.GetSourceSetting(namespacesOut, sourceID, "searchUID", out uidOut);
 						ToLogic.GetSourceSetting(namespacesOut, sourceID, "searchName", out name);
 					} else {
-						uidOut = ToLogic.GetSearchNodeValueByTagID(file, "DBOrigin");
+						uidOut = ToLogic.GetSearchNodeValueByTagID(nodeData, "DBOrigin");
 					}
 
 					ToLogic.GetServerLoginInfo(initialSelPtr, out server, out home, out username, out password);
@@ -492,8 +492,8 @@ namespace DALLATIX {
 
 			// Get selected SourceType value
 
-			IntPtr file = App.MainForm.GetSelectedNodeData();
-			if (file.Equals(IntPtr.Zero)) {
+			IntPtr nodeData = App.MainForm.GetSelectedNodeData();
+			if (nodeData.Equals(IntPtr.Zero)) {
 				return;
 			}
 
@@ -506,7 +506,7 @@ namespace DALLATIX {
 				ToLogic.GetNamespaces(sourceID, out namespacesOut);
 				ToLogic.GetSourceSetting(namespacesOut, sourceID, "searchUID", out uidValue);
 			} else {
-				uidValue = ToLogic.GetSearchNodeValueByTagID(file, "DBOrigin");
+				uidValue = ToLogic.GetSearchNodeValueByTagID(nodeData, "DBOrigin");
 			}
 			// Without a search UID the server request cannot name the search, so it is aborted
 			// before login info is read.
@@ -520,11 +520,11 @@ namespace DALLATIX {
 
 			ToLogic.GetServerLoginInfo(initialSelPtr, out server, out home, out username, out password);
 
-			// Get connection of the server from the current one
-			string cnn = "";
+			// A DOMAIN\user login is split into its domain and user name parts
+			string domain = "";
 			if (username.Contains(@"\")) {
 				string[] userDomain = username.Split('\\');
-				cnn = userDomain[0];
+				domain = userDomain[0];
 				username = userDomain[1];	
 			}
 
@@ -560,7 +560,7 @@ namespace DALLATIX {
 			}
 
 			// Send request
-			serverRequest = new ServerRequest(username, password, cnn);
+			serverRequest = new ServerRequest(username, password, domain);
 			string serverRequestString = @"http://" + server + home + @"?cmd=results&format=serversearch&search=" + uidValue +
 				"&term=" + columnTerms + @"&firstRow=0&count=10&sort=&export_results=" + HttpUtility.UrlEncode(ServerExportPath) + reportTerms + 
 				"&reportGroupBy=" + HttpUtility.UrlEncode("Source Type");

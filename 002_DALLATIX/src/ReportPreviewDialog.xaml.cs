@@ -134,32 +134,32 @@ namespace DALLATIX
 
             for (int k = 0; k < reportTerms.Length; k++)
             {
-                int iSize;
-                Int64 szSize;
+                int docCount;
+                Int64 sizeBytes;
                 // Each value line is "count<TAB>size". If a line has no tab, pos is -1 and
                 // Substring throws. A line that parses badly falls back to 0.
                 int pos = reportValues[k].IndexOf('\t');
 
-                if (!Int32.TryParse(reportValues[k].Substring(0, pos), out iSize))
-                    iSize=0;
+                if (!Int32.TryParse(reportValues[k].Substring(0, pos), out docCount))
+                    docCount=0;
 
-                if (!Int64.TryParse(reportValues[k].Substring(pos + 1), out szSize))
-                    szSize=0;
+                if (!Int64.TryParse(reportValues[k].Substring(pos + 1), out sizeBytes))
+                    sizeBytes=0;
 
                 NewRowDefinition(ROW_HEIGHT);
                 AddRowBorder(i);
                 AddColBorder(i,0);
                 NewCell(i, 1, reportTerms[k], false, HorizontalAlignment.Left);
-                NewCell(i, 2, iSize.ToString("#,##0"), false, HorizontalAlignment.Center);
+                NewCell(i, 2, docCount.ToString("#,##0"), false, HorizontalAlignment.Center);
                 i++;
             }
         }
 
         // fill the header row
-        private void NewHeaderRow(int rowOffset, string silid, string value)
+        private void NewHeaderRow(int rowOffset, string labelTextId, string value)
         {
             // An empty id skips translation, so the blank spacer row stays blank.
-            string txt = (silid == "") ? "" : ToLogic.GetTranslatedText(silid);
+            string txt = (labelTextId == "") ? "" : ToLogic.GetTranslatedText(labelTextId);
             NewRowDefinition(ROW_HEIGHT);
             AddRowBorder(rowOffset);
             AddColBorder(rowOffset, 0);
@@ -302,18 +302,18 @@ namespace DALLATIX
                             ToLogic.GetTranslatedText("ReportResultsSizeBytes"));
                 for (int i = 0; i < reportTerms.Length; i++)
                 {
-                    int iSize;
-                    Int64 szSize;
+                    int docCount;
+                    Int64 sizeBytes;
                     int pos = reportValues[i].IndexOf('\t');
 
-                    if (!Int32.TryParse(reportValues[i].Substring(0, pos), out iSize))
-                        iSize = 0;
+                    if (!Int32.TryParse(reportValues[i].Substring(0, pos), out docCount))
+                        docCount = 0;
 
-                    if (!Int64.TryParse(reportValues[i].Substring(pos + 1), out szSize))
-                        szSize = 0;
+                    if (!Int64.TryParse(reportValues[i].Substring(pos + 1), out sizeBytes))
+                        sizeBytes = 0;
 
                     // The leading space before each term is part of the written cell.
-                    F.WriteLine(" " + reportTerms[i] + '\t' + iSize.ToString() + '\t' + szSize.ToString());
+                    F.WriteLine(" " + reportTerms[i] + '\t' + docCount.ToString() + '\t' + sizeBytes.ToString());
                 }
             }
             finally
