@@ -236,11 +236,11 @@ namespace X1Export
                     {
                         currentFolder = folders[x];
                         // A store that was already open counts as the target only when its decoded
-                        // file path equals targetFolder.
+                        // file path equals the export file's path.
                         if (StoreIdInList(currentFolder.StoreID, existingStores))
                         {
                             string storePath = GetStorePath(currentFolder.StoreID, true);
-                            if (storePath == targetFolder)
+                            if (storePath == targetFolder + "\\X1ContentExport-" + currentProfilePst + ".pst")
                             {
                                 pstfound = true;
                                 break;
@@ -1190,7 +1190,7 @@ namespace X1Export
                         if (StoreIdInList(parentFolder.StoreID, existingStores))
                         {
                             string storePath = GetStorePath(parentFolder.StoreID, true);
-                            if (storePath == targetFolder)
+                            if (storePath == targetFolder + "\\X1ContentExport-" + currentProfilePst + ".pst")
                             {
                                 pstfound = true;
                                 break;
@@ -2331,10 +2331,10 @@ namespace X1Export
                                 folderType = OlDefaultFolders.olFolderInbox;
                                 break;
                             case OlItemType.olNoteItem:
-                                folderType = OlDefaultFolders.olFolderInbox;
+                                folderType = OlDefaultFolders.olFolderNotes;
                                 break;
                             case OlItemType.olPostItem:
-                                folderType = OlDefaultFolders.olFolderNotes;
+                                folderType = OlDefaultFolders.olFolderInbox;
                                 break;
                             case OlItemType.olTaskItem:
                                 folderType = OlDefaultFolders.olFolderTasks;
