@@ -152,10 +152,9 @@ namespace DALLATIX
             }
             else
             {
-                // Any non-empty password turns auto sign-in back on, even if the user unchecked it
-                // before.
+                // A non-empty password only enables the checkbox; its checked state stays the
+                // loaded or the user's choice.
                 checkBox.IsEnabled = true;
-                checkBox.IsChecked = true;
             }
 
             ForceAdminModeSetting();
