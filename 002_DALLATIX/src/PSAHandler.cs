@@ -69,10 +69,6 @@ namespace DALLATIX
                 startPath = lastCopyToDest;
             }
 
-            // Recorded before the dialog, so a cancelled or failed choice still counts as the last
-            // action.
-            lastPSAID = psaID;
-
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
             try
             {
@@ -83,6 +79,8 @@ namespace DALLATIX
                     return "";
 
                 lastCopyToDest = dialog.SelectedPath;
+                // Recorded only with a chosen folder, so a cancelled choice is asked again.
+                lastPSAID = psaID;
                 return dialog.SelectedPath;
             }
             catch
